@@ -36,8 +36,8 @@ namespace Unity.Android.Gradle
                 // assembleDebug, because Development maps to the Debug variant.
                 var taskName = ApplicationType switch
                 {
-                    AndroidApplicationType.DevelopmentAPK => "assemble",
-                    AndroidApplicationType.ReleaseBundle => "bundle",
+                    AndroidApplicationType.APK => "assemble",
+                    AndroidApplicationType.AppBundle => "bundle",
                     _ => throw new NotImplementedException(ApplicationType.ToString()),
                 };
 
@@ -72,8 +72,8 @@ namespace Unity.Android.Gradle
                 // joined with the platform separator by Path.Combine.
                 return ApplicationType switch
                 {
-                    AndroidApplicationType.ReleaseBundle => Path.Combine(k_MainProjectName, "build", "outputs", "bundle", configName),
-                    AndroidApplicationType.DevelopmentAPK => Path.Combine(k_MainProjectName, "build", "outputs", "apk", configName),
+                    AndroidApplicationType.AppBundle => Path.Combine(k_MainProjectName, "build", "outputs", "bundle", configName),
+                    AndroidApplicationType.APK => Path.Combine(k_MainProjectName, "build", "outputs", "apk", configName),
                     _ => throw new NotImplementedException(ApplicationType.ToString()),
                 };
             }
@@ -88,8 +88,8 @@ namespace Unity.Android.Gradle
                 // Debug gives launcher-debug.aab inside the bundle/debug folder.
                 return ApplicationType switch
                 {
-                    AndroidApplicationType.ReleaseBundle => Path.Combine(OutputDirectory, $"{k_MainProjectName}-{configName}.aab"),
-                    AndroidApplicationType.DevelopmentAPK => Path.Combine(OutputDirectory, $"{k_MainProjectName}-{configName}.apk"),
+                    AndroidApplicationType.AppBundle => Path.Combine(OutputDirectory, $"{k_MainProjectName}-{configName}.aab"),
+                    AndroidApplicationType.APK => Path.Combine(OutputDirectory, $"{k_MainProjectName}-{configName}.apk"),
                     _ => throw new NotImplementedException(ApplicationType.ToString()),
                 };
             }

@@ -280,9 +280,9 @@ namespace Unity.Android.Gradle
                         {
                             // Plain elements are never matched against defaults. Each one is
                             // created from its raw text and appended.
-                            var element = new Element(child.RawValue);
-                            elementIdMap.Add(child.ElementId, element.GetID());
-                            currentBlock.AddElement(element);
+                            var newElement = new Element(child.RawValue);
+                            elementIdMap.Add(child.ElementId, newElement.GetID());
+                            currentBlock.AddElement(newElement);
                             break;
                         }
 

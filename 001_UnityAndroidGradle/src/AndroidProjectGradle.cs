@@ -1984,7 +1984,7 @@ keyPassword '{3}'", EscapeString(keystorePath), EscapeString(CreateInfo.Keystore
 
             entries.Add("unityProjectPath=" + CreateInfo.UnityProjectPath);
 
-            if (CreateInfo.ApplicationType == AndroidApplicationType.AndroidAppBundle)
+            if (CreateInfo.ApplicationType == AndroidApplicationType.AppBundle)
             {
                 // Added only for app bundles; APK exports leave this property out.
                 entries.Add("android.bundle.enableUncompressedNativeLibs=false");

@@ -166,7 +166,7 @@ namespace Unity.Android.Gradle
         /// Gathers the block and every element reached through GetAllCopiedElements, then, for each
         /// dependency ID of each of them, looks for an element with that ID inside this set.
         /// </summary>
-        internal static void SetCopiedDependencies(BaseBlock block)
+        internal static void SetCopiedDependencies(this BaseBlock block)
         {
             List<BaseElement> allCopiedElements = new List<BaseElement> { block };
             allCopiedElements.AddRange(GetAllCopiedElements(block));
@@ -427,7 +427,7 @@ namespace Unity.Android.Gradle
         /// becomes x, while text opening with a single quote and closing with a double quote comes
         /// back unchanged.
         /// </summary>
-        internal static string TrimStringQuotes(string text)
+        internal static string TrimStringQuotes(this string text)
         {
             if (text.StartsWith('"') && text.EndsWith('"'))
                 text = text.TrimStart('"').TrimEnd('"');
@@ -442,7 +442,7 @@ namespace Unity.Android.Gradle
         /// renders it as C# source text; generic property types go to the enum formatter, others
         /// are matched on their concrete type.
         /// </summary>
-        internal static string GetPropertyValueString(BaseProperty property)
+        internal static string GetPropertyValueString(this BaseProperty property)
         {
             System.Reflection.MethodInfo method = property.GetType().GetMethod("Get");
             object value = method.Invoke(property, new object[] {});
@@ -606,7 +606,7 @@ namespace Unity.Android.Gradle
         /// the last piece. Example: a and b on two lines give $"a\n" + on one line and $"b" on the
         /// next. Empty lines are dropped, and the last line carries no \n escape.
         /// </summary>
-        public static string GetRawValueBlock(string rawValue)
+        public static string GetRawValueBlock(this string rawValue)
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             string[] lines = rawValue.Split('\n');

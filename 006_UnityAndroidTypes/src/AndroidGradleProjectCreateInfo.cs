@@ -82,5 +82,31 @@ namespace Unity.Android.Types
         public List<AndroidSourceFile> JavaSourcePaths { get; set; } = new List<AndroidSourceFile>();
         public List<AndroidSourceFile> KotlinSourcePaths { get; set; } = new List<AndroidSourceFile>();
         public string[] Dependencies { get; set; }
+        public string AndroidJavaPath { get; set; }
+        /// <summary>
+        /// Template and output paths under the names the Gradle project generator reads.
+        /// </summary>
+        public string UnityLibraryBuildGradleTemplatePath { get; set; }
+        public string LauncherBuildGradleTemplatePath { get; set; }
+        public string ProjectLevelBuildGradleTemplatePath { get; set; }
+        public string UnityProguardTemplatePath { get; set; }
+        public string LauncherBuildGradleRelativePath { get; set; }
+        public string UnityLibraryBuildGradleRelativePath { get; set; }
+        public string BaseProjectBuildGradleRelativePath { get; set; }
+        public string GradlePropertiesRelativePath { get; set; }
+        public string LocalPropertiesRelativePath { get; set; }
+        public string GradleSettingsRelativePath { get; set; }
+        public string UserProguardRelativePath { get; set; }
+        public string UnityProguardRelativePath { get; set; }
+        public string GradleVersion { get; set; }
+        public bool OverrideCMakeIntermdiateDirectory { get; set; }
+        public AndroidApplicationEntry ApplicationEntry { get; set; }
+        public string[] JarFiles { get; set; }
+        public bool UseOptimizedFramePacing { get; set; }
+        public bool ReportGooglePlayAppDependencies { get; set; }
+        public string UnityVersion { get; set; }
+        public string[] EnvironmentVariableInputs { get; set; }
+        public string ArtifactsPath { get; set; }
+        public string[] AdditionalLibrariesRelativePaths { get; set; }
     }
 }

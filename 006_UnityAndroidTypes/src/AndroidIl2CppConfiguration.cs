@@ -22,6 +22,7 @@ namespace Unity.Android.Types
         public AndroidIL2CppConfigurationABI[] ABI { get; set; }
         public string IL2CppBinaryPathWithoutExtension { get; set; }
         public string[] IL2CppCommandLineArguments { get; set; }
+        public bool GenerateUsymFile { get; set; }
 
         /// <summary>
         /// Scans ABI in order and returns the first entry whose architecture equals the argument

@@ -93,6 +93,8 @@ namespace NiceIO
         public NPath[] Files(string filter, bool recurse = false) =>
             Directory.GetFiles(m_Path, filter, recurse ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly).Select(f => new NPath(f)).ToArray();
         public NPath[] Files(bool recurse = false) => Files("*", recurse);
+        public NPath[] Files(string[] extensions, bool recurse = false) =>
+            Files(recurse).Where(f => extensions.Any(e => f.HasExtension(e))).ToArray();
 
         public NPath[] Directories(bool recurse = false) =>
             Directory.GetDirectories(m_Path, "*", recurse ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly).Select(f => new NPath(f)).ToArray();
@@ -147,6 +149,7 @@ namespace NiceIO
         public string ReadAllText() => File.ReadAllText(m_Path);
         public string[] ReadAllLines() => File.ReadAllLines(m_Path);
         public byte[] ReadAllBytes() => File.ReadAllBytes(m_Path);
+        public long GetFileSize() => new FileInfo(m_Path).Length;
 
         public NPath WriteAllText(string contents)
         {

@@ -110,7 +110,7 @@ namespace Unity.Android.Gradle.Manifest
 
         internal static bool SetChromeOSInitialLaunchSize(Manifest manifest, AndroidFullScreenMode fullScreenMode, string orientation)
         {
-            if (fullScreenMode != AndroidFullScreenMode.Windowed && fullScreenMode != AndroidFullScreenMode.Immersive)
+            if (fullScreenMode != AndroidFullScreenMode.Windowed && fullScreenMode != AndroidFullScreenMode.FullScreenWindow)
             {
                 return false;
             }

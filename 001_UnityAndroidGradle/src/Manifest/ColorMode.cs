@@ -1,0 +1,18 @@
+/*
+ * Values of the android:colorMode attribute, read and written through AttributeEnumString. A member is
+ * written as its Description when it has one, otherwise as its name with the first letter
+ * lowered, so each member below spells the manifest value it stands for. NotSet is the zero
+ * member: AttributeEnumString.Get returns it when the attribute is absent and Set rejects it.
+ */
+namespace Unity.Android.Gradle.Manifest
+{
+    /// <summary>
+    /// Colour mode an activity requests on capable displays.
+    /// </summary>
+    public enum ColorMode
+    {
+        NotSet = 0,
+        Hdr,
+        WideColorGamut,
+    }
+}

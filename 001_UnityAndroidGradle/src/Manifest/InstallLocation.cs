@@ -1,0 +1,19 @@
+/*
+ * Values of the android:installLocation attribute, read and written through AttributeEnumString. A member is
+ * written as its Description when it has one, otherwise as its name with the first letter
+ * lowered, so each member below spells the manifest value it stands for. NotSet is the zero
+ * member: AttributeEnumString.Get returns it when the attribute is absent and Set rejects it.
+ */
+namespace Unity.Android.Gradle.Manifest
+{
+    /// <summary>
+    /// Default install location of the application.
+    /// </summary>
+    public enum InstallLocation
+    {
+        NotSet = 0,
+        InternalOnly,
+        Auto,
+        PreferExternal,
+    }
+}

@@ -1,0 +1,20 @@
+/*
+ * Values of the android:protectionLevel attribute, read and written through AttributeEnumString. A member is
+ * written as its Description when it has one, otherwise as its name with the first letter
+ * lowered, so each member below spells the manifest value it stands for. NotSet is the zero
+ * member: AttributeEnumString.Get returns it when the attribute is absent and Set rejects it.
+ */
+namespace Unity.Android.Gradle.Manifest
+{
+    /// <summary>
+    /// Risk level of a permission, deciding how the system grants it.
+    /// </summary>
+    public enum ProtectionLevel
+    {
+        NotSet = 0,
+        Normal,
+        Dangerous,
+        Signature,
+        SignatureOrSystem,
+    }
+}

@@ -1,0 +1,21 @@
+/*
+ * Values of the android:reqNavigation attribute, read and written through AttributeEnumString. A member is
+ * written as its Description when it has one, otherwise as its name with the first letter
+ * lowered, so each member below spells the manifest value it stands for. NotSet is the zero
+ * member: AttributeEnumString.Get returns it when the attribute is absent and Set rejects it.
+ */
+namespace Unity.Android.Gradle.Manifest
+{
+    /// <summary>
+    /// Navigation device the application requires (uses-configuration).
+    /// </summary>
+    public enum ReqNavigation
+    {
+        NotSet = 0,
+        Undefined,
+        Nonav,
+        Dpad,
+        Trackball,
+        Wheel,
+    }
+}

@@ -1,0 +1,20 @@
+/*
+ * Values of the android:screenSize attribute, read and written through AttributeEnumString. A member is
+ * written as its Description when it has one, otherwise as its name with the first letter
+ * lowered, so each member below spells the manifest value it stands for. NotSet is the zero
+ * member: AttributeEnumString.Get returns it when the attribute is absent and Set rejects it.
+ */
+namespace Unity.Android.Gradle.Manifest
+{
+    /// <summary>
+    /// Screen size of a compatible-screens screen entry.
+    /// </summary>
+    public enum ScreenSize
+    {
+        NotSet = 0,
+        Small,
+        Normal,
+        Large,
+        Xlarge,
+    }
+}

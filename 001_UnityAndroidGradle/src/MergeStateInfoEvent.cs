@@ -1,0 +1,13 @@
+/*
+ * What a logged merge step did to an element.
+ */
+namespace Unity.Android.Gradle
+{
+    internal enum MergeStateInfoEvent
+    {
+        Adding,
+        Removing,
+        Modifying,
+        Rewriting
+    }
+}

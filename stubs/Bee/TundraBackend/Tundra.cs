@@ -1,0 +1,126 @@
+// Stand-in for the build system's library (Bee.TundraBackend): runs the actions a backend recorded,
+// in the order they were added. An action whose targets exist and whose signature (what it does
+// plus the stamps of its inputs) is the one recorded when it last ran is up to date and skipped.
+// Signatures are kept in a JSON state file between runs.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using Bee.Core;
+using Bee.Serialization;
+using NiceIO;
+
+namespace Bee.TundraBackend
+{
+    public enum RunResult
+    {
+        /// <summary>Every action ran or was up to date.</summary>
+        Completed,
+        /// <summary>
+        /// An action's input is missing after earlier actions of this run changed files: the build
+        /// program has to set up its actions again from what is on disk now.
+        /// </summary>
+        SetupIsStale,
+    }
+
+    public class Tundra
+    {
+        readonly NPath m_StateFile;
+        readonly Dictionary<string, string> m_Signatures;
+
+        /// <summary>Names of the actions the last Run carried out (up-to-date ones are not listed).</summary>
+        public List<string> RanActions { get; } = new List<string>();
+
+        public Tundra(NPath stateFile)
+        {
+            m_StateFile = stateFile;
+            m_Signatures = stateFile.FileExists()
+                ? BeeJson.Deserialize<Dictionary<string, string>>(stateFile.ReadAllText())
+                : new Dictionary<string, string>();
+        }
+
+        public RunResult Run(Backend backend)
+        {
+            RanActions.Clear();
+            try
+            {
+                foreach (var action in backend.Actions)
+                {
+                    var inputs = backend.InputsOf(action);
+                    var missing = inputs.FirstOrDefault(i => !i.Exists());
+                    if (missing != null)
+                    {
+                        if (RanActions.Count > 0)
+                            return RunResult.SetupIsStale;
+                        throw new Exception($"Action '{action.Name}' needs '{missing}', which does not exist and no earlier action produced");
+                    }
+
+                    if (action.Kind == ActionKind.RPC)
+                    {
+                        RunRPC(backend, action);
+                        continue;
+                    }
+
+                    var key = action.Name + "|" + string.Join("|", action.Targets.Concat(action.AllowUnexpectedOutput));
+                    var signature = Signature(backend, action, inputs);
+                    if (action.Targets.All(t => t.Exists()) && action.AllowUnexpectedOutput.All(d => d.DirectoryExists())
+                        && m_Signatures.TryGetValue(key, out var last) && last == signature)
+                        continue;
+
+                    // The outputs belong to the action, so old ones are removed before it runs.
+                    foreach (var output in action.Targets.Concat(action.AllowUnexpectedOutput))
+                        output.DeleteIfExists();
+                    foreach (var target in action.Targets)
+                        target.EnsureParentDirectoryExists();
+                    foreach (var directory in action.AllowUnexpectedOutput)
+                        directory.CreateDirectory();
+
+                    Console.WriteLine($"[{RanActions.Count + 1}] {action.Name}");
+                    action.Run(new CSharpActionContext(action.Targets, inputs));
+                    RanActions.Add(action.Name);
+
+                    var notWritten = action.Targets.FirstOrDefault(t => !t.Exists());
+                    if (notWritten != null)
+                        throw new Exception($"Action '{action.Name}' did not write its target '{notWritten}'");
+                    m_Signatures[key] = signature;
+                }
+                return RunResult.Completed;
+            }
+            finally
+            {
+                m_StateFile.WriteAllText(BeeJson.Serialize(m_Signatures));
+            }
+        }
+
+        void RunRPC(Backend backend, BackendAction action)
+        {
+            if (!backend.TryGetRPCCallback(action.RpcName, out var callback))
+            {
+                Console.WriteLine($"Skipping '{action.Name}': nothing registered a handler for '{action.RpcName}'");
+                return;
+            }
+            // The callback edits files that other actions wrote, so it is not counted as work
+            // that could make the build program's setup stale.
+            Console.WriteLine($"[rpc] {action.Name}");
+            action.RpcInvoker(callback)();
+        }
+
+        static string Signature(Backend backend, BackendAction action, NPath[] inputs)
+        {
+            var parts = new List<string> { action.Description };
+            foreach (var input in inputs)
+            {
+                string stamp;
+                if (input.DirectoryExists())
+                    stamp = Directory.GetLastWriteTimeUtc(input.ToString()).Ticks.ToString();
+                else if (backend.HashScannedExtensions.Contains(input.Extension))
+                    stamp = Convert.ToHexString(SHA256.HashData(input.ReadAllBytes()));
+                else
+                    stamp = File.GetLastWriteTimeUtc(input.ToString()).Ticks + ":" + input.GetFileSize();
+                parts.Add(input + "=" + stamp);
+            }
+            return Convert.ToHexString(SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(string.Join("\n", parts))));
+        }
+    }
+}
