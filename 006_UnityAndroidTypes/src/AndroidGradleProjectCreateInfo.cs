@@ -108,5 +108,8 @@ namespace Unity.Android.Types
         public string[] EnvironmentVariableInputs { get; set; }
         public string ArtifactsPath { get; set; }
         public string[] AdditionalLibrariesRelativePaths { get; set; }
+        public AdditionalUserOutputs AdditionalUserOutputs { get; set; } = new AdditionalUserOutputs();
+        public string[] AdditionalUserInputs { get; set; } = new string[0];
+        public UserCopyData UserCopyData { get; set; } = new UserCopyData();
     }
 }

@@ -95,6 +95,19 @@ namespace Unity.Android.Types
         }
 
         /// <summary>
+        /// The descriptor whose ABI names the engine library folder: with the Armv9 security
+        /// features on, ARM64 uses the libraries built for them; every other type is kept.
+        /// </summary>
+        public static AndroidTargetDeviceType GetCorrectDeviceType(AndroidTargetDeviceType deviceType, bool enableArmv9SecurityFeatures)
+        {
+            if (enableArmv9SecurityFeatures && deviceType.TargetArchitecture == AndroidArchitecture.ARM64)
+                return ARM64Armv9SecurityFeatures;
+            return deviceType;
+        }
+
+        static readonly AndroidTargetDeviceType ARM64Armv9SecurityFeatures = new AndroidTargetDeviceARM64Armv9();
+
+        /// <summary>
         /// Rejects Mono and accepts every other value, including None and IL2CPP. The comparison
         /// uses == because Mono is 0 and cannot be tested as a bit.
         /// </summary>
@@ -187,5 +200,11 @@ namespace Unity.Android.Types
 
         public override AndroidArchitecture TargetArchitecture { get { return AndroidArchitecture.X86_64; } }
         public override int VersionCodeBase { get { return 4; } }
+    }
+
+    /// <summary>ARM64 built with the Armv9 security features; its libraries sit in their own folder.</summary>
+    public class AndroidTargetDeviceARM64Armv9 : AndroidTargetDeviceARM64
+    {
+        public override string ABI { get { return "arm64-v8a-armv9"; } }
     }
 }

@@ -22,7 +22,7 @@ using Unity.IL2CPP.Bee.IL2CPPExeCompileCppBuildProgram.Data;
 using Bee.Toolchain.Android;
 using BeeBuildProgramCommon;
 using BeeBuildProgramCommon.Data;
-using Unity.Android.Gradle.AssetPacksDistribution;
+using static Unity.Android.Gradle.AssetPacksDistribution;
 using Unity.Android.Types;
 using ZipArchiveContents = Bee.BuildTools.ZipArchiveContents;
 
@@ -160,7 +160,7 @@ namespace AndroidPlayerBuildProgram
 
             // Asset pack copying must follow base setup, which registers data files through
             // AddFileToCoreAssetPack; adding more afterwards throws.
-            if (AndroidConfig.ApplicationSplitMode == AndroidApplicationSplitMode.AssetPack)
+            if (AndroidConfig.ApplicationSplitMode == AndroidApplicationSplitMode.UsingAssetPacks)
                 outputFiles.AddRange(SetupCopyAssetPackFiles());
 
             var gradleProjectFiles = SetupGradleProject().ToList();
@@ -208,7 +208,7 @@ namespace AndroidPlayerBuildProgram
             {
                 GradleProjectDir = GradleProjectPath.ToString(),
                 PlayerManagedAssembliesDir = LinkerOutput.ToString(),
-                Obb =  AndroidConfig.ApplicationSplitMode == AndroidApplicationSplitMode.Obb ? ObbPath.ToString() : null,
+                Obb =  AndroidConfig.ApplicationSplitMode == AndroidApplicationSplitMode.UsingObb ? ObbPath.ToString() : null,
                 SymbolsPackage =  IfCreateSymbolsZip() ? SymbolsPath.ToString() : null,
                 Il2CppBackupFolder =  IfCreateSymbolsZip() ? PlayerBackupDir.ToString() : null,
                 UsedFeatures = RetrieveUsedFeaturesToTrack(),
@@ -249,14 +249,14 @@ namespace AndroidPlayerBuildProgram
             AddAppGuidInputFile(srcFile);
             switch (AndroidConfig.ApplicationSplitMode)
             {
-                case AndroidApplicationSplitMode.Obb:
+                case AndroidApplicationSplitMode.UsingObb:
                     // When a file does not belong in the obb, it falls through to the normal copy
                     // below.
                     if (AddFileToObbArchive(dataRelativePath, srcFile))
                         return Array.Empty<NPath>();
                     break;
 
-                case AndroidApplicationSplitMode.AssetPack:
+                case AndroidApplicationSplitMode.UsingAssetPacks:
                     AddFileToCoreAssetPack(dataRelativePath, srcFile);
                     // In asset pack mode, the actual copy happens later in
                     // SetupCopyAssetPackFiles.
@@ -641,7 +641,7 @@ namespace AndroidPlayerBuildProgram
                     yield return finalFile;
                 }
 
-                if (AndroidConfig.ScriptingImplementation == AndroidScriptingImplementation.Mono2x)
+                if (AndroidConfig.ScriptingImplementation == AndroidScriptingImplementation.Mono)
                 {
                     var src = VariationDirectory.Combine("MonoLibs", abi);
                     yield return FilesHelper.SetupCopyFile(dst.Combine(MonoLibName), src.Combine(MonoLibName));
@@ -760,7 +760,7 @@ namespace AndroidPlayerBuildProgram
             foreach (var asset in m_AssetPackAssets)
             {
                 if (assetMap == null || !assetMap.TryGetValue(asset.SourceFile, out var assetType))
-                    assetType = AssetType.AssetPack;
+                    assetType = AssetType.Builtin;
 
                 // StreamingAssets content goes to the pack's asset root, and everything else goes
                 // under bin/Data.
@@ -768,16 +768,16 @@ namespace AndroidPlayerBuildProgram
 
                 switch (assetType)
                 {
-                    case AssetType.AssetPack:
+                    case AssetType.Builtin:
                         destination = LibrarySrcMainAssets.Combine(destination);
                         break;
-                    case AssetType.CorePack:
+                    case AssetType.CoreAsset:
                         destination = CorePackSrcMainAssets.Combine(destination);
                         break;
-                    case AssetType.StreamingPack:
+                    case AssetType.StreamingAsset:
                         destination = StreamingPackSrcMainAssets.Combine(destination);
                         break;
-                    case AssetType.TextureCompressionPack:
+                    case AssetType.TextureCompressionAsset:
                         destination = TextureCompressionsPackSrcMainAssets.Combine(destination);
                         break;
                 }
@@ -1213,7 +1213,7 @@ namespace AndroidPlayerBuildProgram
             template = template.Replace("$(UNITY_LIBS)", VariationLibsDirectory.Combine(abi).ToString());
             template = template.Replace("$(UNITY_COMMONSTATICLIBS)", VariationCommonStaticLibsDirectory.ToString());
             // On Windows hosts, {HOST_EXE} becomes .exe; elsewhere it is removed.
-            template = template.Replace("{HOST_EXE}", AndroidConfig.GradleProjectCreateInfo.HostPlatform == AndroidHostPlatform.Windows64 ? ".exe" : string.Empty);
+            template = template.Replace("{HOST_EXE}", AndroidConfig.GradleProjectCreateInfo.HostPlatform == AndroidHostPlatform.Windows ? ".exe" : string.Empty);
 
             return template;
         }
@@ -1510,12 +1510,12 @@ namespace AndroidPlayerBuildProgram
 
         IEnumerable<NPath> SetupObbFile()
         {
-            if (AndroidConfig.ApplicationSplitMode != AndroidApplicationSplitMode.Obb)
+            if (AndroidConfig.ApplicationSplitMode != AndroidApplicationSplitMode.UsingObb)
                 yield break;
 
             // The push script is written only for Windows hosts when an IDE project is exported,
             // and is placed next to the obb.
-            if (AndroidConfig.GradleProjectCreateInfo.HostPlatform == AndroidHostPlatform.Windows64 && PlayerBuildConfig.GenerateIdeProject)
+            if (AndroidConfig.GradleProjectCreateInfo.HostPlatform == AndroidHostPlatform.Windows && PlayerBuildConfig.GenerateIdeProject)
                 yield return TextFile.Setup(ObbPath.Parent.Combine("PushObb.cmd"), GenerateWindowsPushObbBatch());
 
             var name = "unity_obb_guid";
@@ -1546,7 +1546,7 @@ namespace AndroidPlayerBuildProgram
 
         private bool FileBelongsInObb(NPath dataRelativePath)
         {
-            if (AndroidConfig.ApplicationSplitMode != AndroidApplicationSplitMode.Obb)
+            if (AndroidConfig.ApplicationSplitMode != AndroidApplicationSplitMode.UsingObb)
                 return false;
 
             // Expansion files always go to the obb when obb splitting is on.
@@ -1656,7 +1656,7 @@ namespace AndroidPlayerBuildProgram
                 gradleProjectCreateInfo.GradlePropertiesTemplatePath,
                 gradleProjectCreateInfo.GradleLibraryTemplatePath,
                 gradleProjectCreateInfo.ProguardUserPath,
-                gradleProjectCreateInfo.GradleSettingsTemplatePath,
+                gradleProjectCreateInfo.SettingsTemplatePath,
                 gradleProjectCreateInfo.UnityProguardTemplatePath
             };
 
@@ -1681,7 +1681,7 @@ namespace AndroidPlayerBuildProgram
                 }
             }
 
-            if (AndroidConfig.ApplicationSplitMode == AndroidApplicationSplitMode.AssetPack)
+            if (AndroidConfig.ApplicationSplitMode == AndroidApplicationSplitMode.UsingAssetPacks)
             {
                 filesToAdd.Add(AssetPackInformation);
                 // When the distribution info has not been written yet, only custom packs are
@@ -1857,7 +1857,7 @@ public class JavaPluginPreloader {
             AddTemplateIfUsed(templatesInUse, AndroidProjectGradle.LauncherBuildGradleRelativePath, gradleProjectCreateInfo.LauncherBuildGradleTemplatePath != null);
             AddTemplateIfUsed(templatesInUse, AndroidProjectGradle.ProjectLevelBuildGradleRelativePath, gradleProjectCreateInfo.ProjectLevelBuildGradleTemplatePath != null);
             AddTemplateIfUsed(templatesInUse, AndroidProjectGradle.GradlePropertiesRelativePath, gradleProjectCreateInfo.GradlePropertiesTemplatePath != null);
-            AddTemplateIfUsed(templatesInUse, AndroidProjectGradle.GradleSettingsRelativePath, gradleProjectCreateInfo.GradleSettingsTemplatePath != null);
+            AddTemplateIfUsed(templatesInUse, AndroidProjectGradle.GradleSettingsRelativePath, gradleProjectCreateInfo.SettingsTemplatePath != null);
             AddTemplateIfUsed(templatesInUse, AndroidProjectGradle.UserProguardRelativePath, gradleProjectCreateInfo.ProguardUserPath != null);
 
             return new AndroidProjectConfigurationAnalytics
@@ -1983,7 +1983,7 @@ public class JavaPluginPreloader {
         {
             //a list of symbols always generated
             var builtinSymbols = new List<string>() { "libmain" };
-            if (AndroidConfig.ScriptingImplementation == AndroidScriptingImplementation.Mono2x)
+            if (AndroidConfig.ScriptingImplementation == AndroidScriptingImplementation.Mono)
                 builtinSymbols.Add("libmonobdwgc-2.0");
 
             if (!StripEngineCode)
@@ -2052,7 +2052,7 @@ public class JavaPluginPreloader {
             if (PlayerBuildConfig.Services.EnableCrashReporting)
                 return true;
 
-            if (AndroidConfig.CreateSymbols == AndroidCreateSymbols.None)
+            if (AndroidConfig.CreateSymbols == AndroidCreateSymbols.Disabled)
                 return false;
 
             return true;
@@ -2065,7 +2065,7 @@ public class JavaPluginPreloader {
             if (PlayerBuildConfig.InstallIntoBuildsFolder)
                 return false;
 
-            if (AndroidConfig.CreateSymbols == AndroidCreateSymbols.None)
+            if (AndroidConfig.CreateSymbols == AndroidCreateSymbols.Disabled)
                 return false;
 
             if (PlayerBuildConfig.GenerateIdeProject)

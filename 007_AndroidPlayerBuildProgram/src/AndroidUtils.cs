@@ -19,9 +19,9 @@ namespace AndroidPlayerBuildProgram
             else if (toolChain.Architecture is Arm64Architecture)
                 device = devices.FirstOrDefault(d => d.TargetArchitecture == AndroidArchitecture.ARM64);
             else if (toolChain.Architecture is x86Architecture)
-                device = devices.FirstOrDefault(d => d.TargetArchitecture == AndroidArchitecture.x86);
+                device = devices.FirstOrDefault(d => d.TargetArchitecture == AndroidArchitecture.X86);
             else if (toolChain.Architecture is x64Architecture)
-                device = devices.FirstOrDefault(d => d.TargetArchitecture == AndroidArchitecture.x86_64);
+                device = devices.FirstOrDefault(d => d.TargetArchitecture == AndroidArchitecture.X86_64);
 
             // Also reached when an architecture is mapped but All holds no device with that
             // TargetArchitecture.
@@ -44,8 +44,8 @@ namespace AndroidPlayerBuildProgram
         {
             if (architecture is ARMv7Architecture) return AndroidArchitecture.ARMv7;
             if (architecture is Arm64Architecture) return AndroidArchitecture.ARM64;
-            if (architecture is x86Architecture) return AndroidArchitecture.x86;
-            if (architecture is x64Architecture) return AndroidArchitecture.x86_64;
+            if (architecture is x86Architecture) return AndroidArchitecture.X86;
+            if (architecture is x64Architecture) return AndroidArchitecture.X86_64;
 
             throw new Exception("Couldn\'t resolve android architecture from Bee architecture \'" + architecture.DisplayName + "\'");
         }

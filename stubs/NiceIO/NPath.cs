@@ -68,12 +68,15 @@ namespace NiceIO
             return rooted ? "/" + joined : (joined.Length == 0 ? "." : joined);
         }
 
+        public bool HasExtension(string extension) => HasExtension(new[] { extension });
         public bool HasExtension(params string[] extensions) =>
             extensions.Any(e => string.Equals(Extension, e.TrimStart('.'), StringComparison.OrdinalIgnoreCase));
 
         public NPath ChangeExtension(string extension) => new NPath(Path.ChangeExtension(m_Path, extension.Length == 0 ? null : extension.TrimStart('.')));
 
         public NPath MakeAbsolute() => IsRelative ? new NPath(Path.GetFullPath(m_Path)) : this;
+        public NPath MakeAbsolute(NPath basePath) => IsRelative ? basePath.MakeAbsolute().Combine(this) : this;
+        public bool IsCurrentDir => m_Path == ".";
 
         public NPath RelativeTo(NPath path) => new NPath(Path.GetRelativePath(path.MakeAbsolute().m_Path, MakeAbsolute().m_Path));
 
@@ -84,11 +87,29 @@ namespace NiceIO
             return me.StartsWith(other, StringComparison.Ordinal);
         }
 
+        public bool IsSameAsOrChildOf(NPath potentialBasePath) => MakeAbsolute() == potentialBasePath.MakeAbsolute() || IsChildOf(potentialBasePath);
+
         public bool Exists() => FileExists() || DirectoryExists();
+        public bool Exists(string append) => Combine(append).Exists();
+        public FileAttributes Attributes => File.GetAttributes(m_Path);
+
+        public NPath SetLastWriteTimeUtc(DateTime lastWriteTimeUtc)
+        {
+            File.SetLastWriteTimeUtc(m_Path, lastWriteTimeUtc);
+            return this;
+        }
+
+        public NPath CreateSymbolicLink(NPath targetPath, bool targetIsDirectory)
+        {
+            EnsureParentDirectoryExists();
+            if (targetIsDirectory) Directory.CreateSymbolicLink(m_Path, targetPath.m_Path);
+            else File.CreateSymbolicLink(m_Path, targetPath.m_Path);
+            return this;
+        }
         public bool FileExists() => File.Exists(m_Path);
         public bool DirectoryExists() => Directory.Exists(m_Path);
 
-        public string InQuotes() => "\"" + m_Path + "\"";
+        public string InQuotes(SlashMode slashMode = SlashMode.Native) => "\"" + ToString(slashMode) + "\"";
 
         public NPath[] Files(string filter, bool recurse = false) =>
             Directory.GetFiles(m_Path, filter, recurse ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly).Select(f => new NPath(f)).ToArray();

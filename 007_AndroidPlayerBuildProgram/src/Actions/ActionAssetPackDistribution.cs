@@ -26,11 +26,11 @@ namespace AndroidPlayerBuildProgram.Actions
                 // Order of checks: streaming assets, then texture format packs (only when
                 // TargetTextureCompression is set), then first scene, otherwise install-time.
                 if (belongsToStreamingAssets)
-                    assetType = AssetPacksDistribution.AssetType.FastFollow;
+                    assetType = AssetPacksDistribution.AssetType.StreamingAsset;
                 else if (arguments.TargetTextureCompression && AndroidProjectGradle.BelongsToTextureCompressionsAssetPack(asset.DestinationFile))
-                    assetType = AssetPacksDistribution.AssetType.CompressionFormat;
+                    assetType = AssetPacksDistribution.AssetType.TextureCompressionAsset;
                 else
-                    assetType = AndroidProjectGradle.IsFirstSceneResource(asset.DestinationFile) ? AssetPacksDistribution.AssetType.FirstSceneAssetPack : AssetPacksDistribution.AssetType.InstallTime;
+                    assetType = AndroidProjectGradle.IsFirstSceneResource(asset.DestinationFile) ? AssetPacksDistribution.AssetType.Builtin : AssetPacksDistribution.AssetType.CoreAsset;
 
                 // The pack is chosen from the destination path, but the source file is what gets
                 // registered.

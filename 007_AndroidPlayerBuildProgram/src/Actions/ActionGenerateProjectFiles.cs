@@ -79,7 +79,7 @@ namespace AndroidPlayerBuildProgram.Actions
                         arguments.GradleProjectCreateInfo,
                         supportedTargetDeviceTypes);
 
-                case AndroidBuildSystem.GradleForVisualStudio:
+                case AndroidBuildSystem.VisualStudio:
                     return new AndroidProjectVisualStudioGradle(
                         arguments.ProjectPath,
                         arguments.VisualStudioCreateInfo,

@@ -1,5 +1,5 @@
 /*
- * The start of the Android player build program, doing the build system's part: it reads the
+ * Stand-in for the build system's driver: the start of the Android player build program. It reads the
  * program's input data (the JSON file named on the command line), creates the program, lets it
  * set up its actions and runs them in the order they were set up. The working directory is the
  * input file's folder, the game project, so relative paths in the input are taken from there.
@@ -16,7 +16,7 @@ using Bee.Core;
 using Bee.TundraBackend;
 using NiceIO;
 
-namespace AndroidPlayerBuildProgram.Start
+namespace BuildDriver
 {
     public static class Program
     {
@@ -26,7 +26,7 @@ namespace AndroidPlayerBuildProgram.Start
         {
             if (args.Length != 1)
             {
-                Console.Error.WriteLine("usage: AndroidPlayerBuildProgram <input.json>");
+                Console.Error.WriteLine("usage: BuildDriver <input.json>");
                 return 2;
             }
             try
@@ -53,7 +53,7 @@ namespace AndroidPlayerBuildProgram.Start
                 for (var setup = 1; setup <= MaxSetups; setup++)
                 {
                     Console.WriteLine($"Setting up the build program ({setup})");
-                    var program = new AndroidPlayerBuildProgram(new[] { input });
+                    var program = new AndroidPlayerBuildProgram.AndroidPlayerBuildProgram(new[] { input });
                     program.SetupPlayerBuild().ToList();
                     if (tundra.Run(Backend.Current) == RunResult.Completed && tundra.RanActions.Count == 0)
                     {
