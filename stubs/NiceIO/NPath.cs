@@ -111,8 +111,9 @@ namespace NiceIO
 
         public string InQuotes(SlashMode slashMode = SlashMode.Native) => "\"" + ToString(slashMode) + "\"";
 
+        /// <summary>A filter without '*', '?' or '.' is taken as an extension: "so" lists *.so.</summary>
         public NPath[] Files(string filter, bool recurse = false) =>
-            Directory.GetFiles(m_Path, filter, recurse ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly).Select(f => new NPath(f)).ToArray();
+            Directory.GetFiles(m_Path, filter.IndexOfAny(new[] { '*', '?', '.' }) < 0 ? "*." + filter : filter, recurse ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly).Select(f => new NPath(f)).ToArray();
         public NPath[] Files(bool recurse = false) => Files("*", recurse);
         public NPath[] Files(string[] extensions, bool recurse = false) =>
             Files(recurse).Where(f => extensions.Any(e => f.HasExtension(e))).ToArray();
