@@ -40,6 +40,14 @@ namespace UnityEditor.Android
         /// </summary>
         public int Size { get { return m_Active ? m_Targets.Count : 0; } }
 
+        public TargetProcessor() { }
+
+        /// <summary>Merged from the 003 copy, where a request is made with its list at once.</summary>
+        public TargetProcessor(List<string> targets, CancellationToken cancelToken)
+        {
+            Assign(targets, cancelToken);
+        }
+
         public void Assign(List<string> targets, CancellationToken cancelToken)
         {
             // A null list leaves the processor inactive, so Execute then does nothing.

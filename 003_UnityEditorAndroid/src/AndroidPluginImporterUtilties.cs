@@ -3,10 +3,12 @@
  * CPU architecture as Android platform-data strings. Setters throw on values they refuse to store.
  * Getters fall back to a default when nothing usable is stored.
  */
+using Unity.Android.Types;
+
 namespace UnityEditor.Android
 {
     // Since the only way of extending PluginImporter is to add extension methods we are putting the specific Android stuff in a separate class.
-    public static class AndroidPluginImporterUtilties
+    public static partial class AndroidPluginImporterUtilties
     {
         public static void SetAndroidSharedLibraryType(this PluginImporter importer, AndroidSharedLibraryType type)
         {
@@ -38,16 +40,16 @@ namespace UnityEditor.Android
             return AndroidSharedLibraryType.Executable;
         }
 
-        public static void SetAndroidCPU(this PluginImporter importer, UnityEditor.AndroidArchitecture architecture)
+        public static void SetAndroidCPU(this PluginImporter importer, AndroidArchitecture architecture)
         {
             // All and None are rejected, so only a specific architecture is ever stored.
-            if (architecture == UnityEditor.AndroidArchitecture.All || architecture == UnityEditor.AndroidArchitecture.None)
+            if (architecture == AndroidArchitecture.All || architecture == AndroidArchitecture.None)
                 throw new System.Exception($"Invalid CPU value: {architecture}");
 
             importer.SetPlatformData(BuildTarget.Android, AndroidPluginImporterExtension.cpuTag, architecture.ToString());
         }
 
-        public static UnityEditor.AndroidArchitecture GetAndroidCPU(this PluginImporter importer)
+        public static AndroidArchitecture GetAndroidCPU(this PluginImporter importer)
         {
             string tagValue = importer.GetPlatformData(BuildTarget.Android, AndroidPluginImporterExtension.cpuTag);
             if (string.IsNullOrEmpty(tagValue))

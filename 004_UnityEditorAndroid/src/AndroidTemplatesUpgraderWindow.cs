@@ -484,7 +484,7 @@ namespace UnityEditor.Android
                 var callbackFile = new AndroidCallbackFile(FindClassName());
                 m_ConvertedGradleFiles = false;
                 m_Warnings = new List<string>();
-                // Passed by ref to each Gradle conversion to collect its warnings.
+                // Set by each Gradle conversion to the warnings it gives.
                 var warnings = new List<string>();
 
                 foreach (var template in m_TemplateFiles)
@@ -507,24 +507,24 @@ namespace UnityEditor.Android
                                 break;
                             case "mainTemplate.gradle":
                                 m_ConvertedGradleFiles = true;
-                                callbackFile.AddContent(TemplateConverter.ConvertGradleFile("projectFiles.UnityLibraryBuildGradle", template.OriginalPath, template.UserPath, typeof(ModuleBuildGradleFile), ref warnings));
+                                callbackFile.AddContent(TemplateConverter.ConvertGradleFile("projectFiles.UnityLibraryBuildGradle", template.OriginalPath, template.UserPath, typeof(ModuleBuildGradleFile), out warnings));
                                 break;
                             case "launcherTemplate.gradle":
                                 m_ConvertedGradleFiles = true;
-                                callbackFile.AddContent(TemplateConverter.ConvertGradleFile("projectFiles.LauncherBuildGradle", template.OriginalPath, template.UserPath, typeof(ModuleBuildGradleFile), ref warnings));
+                                callbackFile.AddContent(TemplateConverter.ConvertGradleFile("projectFiles.LauncherBuildGradle", template.OriginalPath, template.UserPath, typeof(ModuleBuildGradleFile), out warnings));
                                 break;
                             case "baseProjectTemplate.gradle":
                                 m_ConvertedGradleFiles = true;
-                                callbackFile.AddContent(TemplateConverter.ConvertGradleFile("projectFiles.ProjectLevelBuildGradle", template.OriginalPath, template.UserPath, typeof(ProjectLevelBuildGradleFile), ref warnings));
+                                callbackFile.AddContent(TemplateConverter.ConvertGradleFile("projectFiles.ProjectLevelBuildGradle", template.OriginalPath, template.UserPath, typeof(ProjectLevelBuildGradleFile), out warnings));
                                 break;
                             // The properties file does not set m_ConvertedGradleFiles, so
                             // converting it alone adds no quotes warning.
                             case "gradleTemplate.properties":
-                                callbackFile.AddContent(TemplateConverter.ConvertGradleFile("projectFiles.GradleProperties", template.OriginalPath, template.UserPath, typeof(GradlePropertiesFile), ref warnings));
+                                callbackFile.AddContent(TemplateConverter.ConvertGradleFile("projectFiles.GradleProperties", template.OriginalPath, template.UserPath, typeof(GradlePropertiesFile), out warnings));
                                 break;
                             case "settingsTemplate.gradle":
                                 m_ConvertedGradleFiles = true;
-                                callbackFile.AddContent(TemplateConverter.ConvertGradleFile("projectFiles.GradleSettings", template.OriginalPath, template.UserPath, typeof(GradleSettingsFile), ref warnings));
+                                callbackFile.AddContent(TemplateConverter.ConvertGradleFile("projectFiles.GradleSettings", template.OriginalPath, template.UserPath, typeof(GradleSettingsFile), out warnings));
                                 break;
                         }
                     }

@@ -702,16 +702,16 @@ namespace UnityEditor.Android
 
         /// <summary>
         /// Play Asset Delivery needs the asset-delivery library, which is added only when custom
-        /// asset packs exist or the split mode is PlayAssetDelivery. It is skipped when the main or
+        /// asset packs exist or the split mode is UsingAssetPacks. It is skipped when the main or
         /// launcher Gradle template already names it. In every case Dependencies is replaced, so it
         /// is empty when nothing is added.
         /// </summary>
-        private void AddGradleDependencies(PostProcessorContext context, AndroidGradleProjectCreateInfo createInfo)
+        private void AddGradleDependencies(PostProcessor.PostProcessorContext context, AndroidGradleProjectCreateInfo createInfo)
         {
             List<string> dependencies = new List<string>();
             var customAssetPacks = context.Get<string[]>("CustomAssetPacks");
             var applicationSplitMode = context.Get<AndroidApplicationSplitMode>("ApplicationSplitMode");
-            if ((customAssetPacks != null && customAssetPacks.Length > 0) || applicationSplitMode == AndroidApplicationSplitMode.PlayAssetDelivery)
+            if ((customAssetPacks != null && customAssetPacks.Length > 0) || applicationSplitMode == AndroidApplicationSplitMode.UsingAssetPacks)
             {
                 var playCoreDependencyGroup = "com.google.android.play";
                 var playCoreDependencyName = "asset-delivery";
@@ -816,7 +816,7 @@ namespace UnityEditor.Android
                     dependencies = new AndroidUnityDependencyInfo[0],
                     name = registeredPackage.name,
                     resolvedPath = registeredPackage.resolvedPath,
-                    source = registeredPackage.source,
+                    source = (AndroidUnityPackageSource)registeredPackage.source,
                     version = registeredPackage.version,
                     location = string.Empty
                 };
@@ -1024,7 +1024,7 @@ namespace UnityEditor.Android
             var createInfo = new AndroidGradleProjectCreateInfo
             {
                 HostPlatform = Utils.GetAndroidHostPlatform(Application.platform),
-                ApplicationType = EditorUserBuildSettings.buildAppBundle ? AndroidApplicationType.AndroidApplication : AndroidApplicationType.AndroidLibrary,
+                ApplicationType = EditorUserBuildSettings.buildAppBundle ? AndroidApplicationType.AppBundle : AndroidApplicationType.APK,
                 BuildType = context.Get<AndroidBuildType>("BuildType"),
                 ScriptingImplementation = Utils.GetAndroidScriptingImplementation(scriptingImplementation),
                 AndroidSDKPath = ((AndroidSDKTools)context.Get<AndroidSDKTools>("SDKTools")).SDKRootDir,
@@ -1215,16 +1215,16 @@ namespace UnityEditor.Android
                 BannerEnabled = PlayerSettings.Android.androidBannerEnabled,
                 IsGame = PlayerSettings.Android.androidIsGame,
                 PreferredInstallLocation = PlayerSettings.Android.preferredInstallLocation,
-                TextureSupport = context.Get<bool>("TargetTextureCompression") ? MobileTextureSubtarget.Generic: EditorUserBuildSettings.androidBuildSubtarget,
+                TextureSupport = (AndroidTextureSupport)(context.Get<bool>("TargetTextureCompression") ? MobileTextureSubtarget.Generic: EditorUserBuildSettings.androidBuildSubtarget),
                 GamepadSupportLevel = PlayerSettings.Android.androidGamepadSupportLevel,
                 TargetDevices = PlayerSettings.Android.androidTargetDevices,
-                SupportedAspectRatioMode = PlayerSettings.Android.supportedAspectRatioMode,
+                SupportedAspectRatioMode = (int)PlayerSettings.Android.supportedAspectRatioMode,
                 MaxAspectRatio = PlayerSettings.Android.maxAspectRatio,
                 ForceInternetPermission = PlayerSettings.Android.forceInternetPermission,
                 UseLowAccuracyLocation = PlayerSettings.Android.useLowAccuracyLocation,
                 ForceSDCardPermission = PlayerSettings.Android.forceSDCardPermission,
                 PreserveFramebufferAlpha = PlayerSettings.preserveFramebufferAlpha,
-                DefaultInterfaceOrientation = PlayerSettings.defaultInterfaceOrientation,
+                DefaultInterfaceOrientation = (AndroidOrientation)PlayerSettings.defaultInterfaceOrientation,
                 AllowedAutorotateToPortrait = PlayerSettings.allowedAutorotateToPortrait,
                 AllowedAutorotateToPortraitUpsideDown = PlayerSettings.allowedAutorotateToPortraitUpsideDown,
                 AllowedAutorotateToLandscapeLeft = PlayerSettings.allowedAutorotateToLandscapeLeft,

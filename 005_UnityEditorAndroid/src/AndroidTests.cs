@@ -4,6 +4,7 @@
  * changes to the console.
  */
 using UnityEditor;
+using Unity.Android.Types;
 
 namespace UnityEditor.Android
 {

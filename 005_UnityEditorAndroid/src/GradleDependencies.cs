@@ -6,6 +6,8 @@
 using System.Collections.Generic;
 using Unity.Android.Gradle;
 
+using Unity.Android.Types;
+
 namespace UnityEditor.Android
 {
     public class GradleDependencies

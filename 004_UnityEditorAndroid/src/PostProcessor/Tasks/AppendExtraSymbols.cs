@@ -9,7 +9,9 @@
 using System.IO;
 using UnityEditor;
 using UnityEditor.Android;
-using static UnityEditor.Android.PostProcessor.Command;
+using static UnityEditor.Android.Command;
+
+using Unity.Android.Types;
 
 namespace UnityEditor.Android.PostProcessor.Tasks
 {

@@ -2,7 +2,7 @@
  * Compares the App Bundle at InstallPath with the size threshold from Player Settings. When the
  * bundle is larger and the user agrees, bundletool builds an APK set in the staging area and is
  * queried twice for minimum and maximum download sizes. The result is shown in a dialog and the
- * log. The range for the isMinSizeRequested-true query is labeled as the base module. The other
+ * log. The range for the onlyBaseModule-true query is labeled as the base module. The other
  * range is added, labeled as base plus install-time asset packs, only when either end differs.
  * Failures of those bundletool calls abort the build.
  */
@@ -54,8 +54,8 @@ namespace UnityEditor.Android.PostProcessor.Tasks
                         OnProgress?.Invoke(this, "Checking APK sizes");
                         // Each call returns a pair that is read as (min, max) bytes and shown
                         // divided by MegaByte.
-                        var usCompressedSize = BundleToolWrapper.CheckApksSize(javaTools, stagingArea, isMinSizeRequested: false);
-                        var dsCompressedSize = BundleToolWrapper.CheckApksSize(javaTools, stagingArea, isMinSizeRequested: true);
+                        var usCompressedSize = BundleToolWrapper.CheckApksSize(javaTools, stagingArea, onlyBaseModule: false);
+                        var dsCompressedSize = BundleToolWrapper.CheckApksSize(javaTools, stagingArea, onlyBaseModule: true);
                         var msg = new System.Text.StringBuilder("The download sizes of APKs generated from your App Bundle will be ")
                             .Append(dsCompressedSize.Item1 / MegaByte).Append('-').Append(dsCompressedSize.Item2 / MegaByte)
                             .Append(" MB for \"base\" module");

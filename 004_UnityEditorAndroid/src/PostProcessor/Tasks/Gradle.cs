@@ -40,7 +40,7 @@ namespace UnityEditor.Android.PostProcessor.Tasks
             // TaskName, OutputFilePath, OutputDirectory and ConfigName used below all come from
             // this configuration, which is built from the build type and whether an App Bundle is
             // requested.
-            var gradleConfig = new Unity.Android.Gradle.AndroidGradleConfiguration(buildType, buildAppBundle ? Unity.Android.Types.AndroidApplicationType.AppBundle : Unity.Android.Types.AndroidApplicationType.Apk);
+            var gradleConfig = new Unity.Android.Gradle.AndroidGradleConfiguration(buildType, buildAppBundle ? Unity.Android.Types.AndroidApplicationType.AppBundle : Unity.Android.Types.AndroidApplicationType.APK);
             var javaTools = context.Get<AndroidJavaTools>("JavaTools");
             var gradle = GradleWrapper.CreateGradleInstance();
             GradleWrapper.GradleNeedsCleanup = true;
