@@ -130,12 +130,19 @@ namespace UnityEditor.Android
             var request = base.SetupBuildRequest(args, ilpp);
 
             // Setup collects the callbacks' declared dependency and output files; they are stored
-            // in the context under the keys that GetDataForBuildProgramFor later copies into
-            // AdditionalInputs and AdditionalOutputs, so the build program sees them as inputs and
-            // outputs of the callback step.
+            // in the context under the keys that GetDataForBuildProgramFor later copies into the
+            // Gradle create info's AdditionalUserInputs and AdditionalUserOutputs, so the build
+            // program sees them as inputs and outputs of the callback step.
             var modifyAndroidFilesContext = PostProcessor.ProcessModifyProjectFilesCallbacks.Setup();
             PostProcessAndroidPlayer.Context.Set("AdditionalInputFiles", modifyAndroidFilesContext.Dependencies.DependencyFiles);
-            PostProcessAndroidPlayer.Context.Set("AdditionalOutputFiles", modifyAndroidFilesContext.Outputs.OutputFiles);
+            var outputs = modifyAndroidFilesContext.Outputs;
+            PostProcessAndroidPlayer.Context.Set("AdditionalOutputFiles", new AdditionalUserOutputs
+            {
+                AdditionalManifests = outputs.AdditionalManifests.ToArray(),
+                AdditionalBuildGradleFiles = outputs.AdditionalBuildGradleFiles.ToArray(),
+                AdditionalGradleSettings = outputs.AdditionalGradleSettings.ToArray(),
+                AdditionalGradleProperties = outputs.AdditionalGradleProperties.ToArray(),
+            });
 
             request.RegisterRPCCallback<AndroidProjectFileArgs>("ModifyAndroidProjectCallback", ModifyAndroidProjectCallback);
 
@@ -1046,6 +1053,8 @@ namespace UnityEditor.Android
                 GradleSettingsRelativePath = gradleSettingsOutput,
                 UserProguardRelativePath = userProguardOutput,
                 UnityProguardRelativePath = defaultProGuardTemplateOutput,
+                AdditionalUserInputs = context.Get<string[]>("AdditionalInputFiles"),
+                AdditionalUserOutputs = context.Get<AdditionalUserOutputs>("AdditionalOutputFiles"),
                 ProguardUserPath = File.Exists(proguardUserPath) ? proguardUserPath : null,
                 BuildTools = SDKManager.GetInstance().HighestVersionInstalled(SDKManager.Component.BuildTools).ToString(),
                 TargetSDKVersion = context.Get<int>("TargetSDKVersion"),
@@ -1153,8 +1162,6 @@ namespace UnityEditor.Android
                 ApplicationEntry = appEntry,
                 UserSymbols = context.Get<AndroidSymbol[]>("UserSymbols"),
                 BuildFingerPrintContents = GetBuildFingerprintContents(projectCreateInfo),
-                AdditionalInputs = context.Get<string[]>("AdditionalInputFiles"),
-                AdditionalOutputs = context.Get<string[]>("AdditionalOutputFiles"),
                 TrackedFeatures = GetFeaturesToTrack(),
                 ApplicationName = PlayerSettings.productName,
             };

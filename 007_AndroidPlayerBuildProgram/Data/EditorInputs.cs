@@ -1,7 +1,6 @@
 /*
  * What the editor module also hands the build program, written from its callers in the editor
- * assembly (002-005): the rest of the manifest settings, the extra inputs and outputs of the
- * project-file callbacks, and the packages reported to the Play Store.
+ * assembly (002-005): the rest of the manifest settings and the packages reported to the Play Store.
  */
 using Unity.Android.Types;
 
@@ -46,14 +45,6 @@ namespace AndroidPlayerBuildProgram.Data
         public AndroidApplicationEntry ApplicationEntry { get; set; }
         /// <summary>File names of the Java classes the application has, built-in and from plugins.</summary>
         public string[] JavaFileNames { get; set; } = new string[0];
-    }
-
-    public partial class AndroidPlayerBuildConfiguration
-    {
-        /// <summary>Files the project-file callbacks read, as inputs of their step.</summary>
-        public string[] AdditionalInputs { get; set; } = new string[0];
-        /// <summary>Files the project-file callbacks write, as outputs of their step.</summary>
-        public string[] AdditionalOutputs { get; set; } = new string[0];
     }
 
     /// <summary>Where a package comes from; the values follow the editor's package sources, with the Asset Store last.</summary>
