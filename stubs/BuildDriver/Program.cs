@@ -10,6 +10,7 @@
  * Library/Bee/AndroidPlayerBuildProgram.output.json.
  */
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Bee.Core;
@@ -41,12 +42,16 @@ namespace BuildDriver
             }
         }
 
-        /// <summary>Builds from <paramref name="inputFile"/>; gives the output data file.</summary>
-        public static NPath Run(string inputFile)
+        /// <summary>
+        /// Builds from <paramref name="inputFile"/> in <paramref name="projectFolder"/> (by default
+        /// the input file's folder), with the RPC handlers of the party that started the build;
+        /// gives the output data file.
+        /// </summary>
+        public static NPath Run(string inputFile, string projectFolder = null, IReadOnlyDictionary<string, Delegate> rpcCallbacks = null)
         {
             var input = Path.GetFullPath(inputFile);
             var previousDirectory = Directory.GetCurrentDirectory();
-            Directory.SetCurrentDirectory(Path.GetDirectoryName(input));
+            Directory.SetCurrentDirectory(projectFolder ?? Path.GetDirectoryName(input));
             try
             {
                 var tundra = new Tundra("Library/Bee/tundra-state.json");
@@ -54,6 +59,8 @@ namespace BuildDriver
                 {
                     Console.WriteLine($"Setting up the build program ({setup})");
                     var program = new AndroidPlayerBuildProgram.AndroidPlayerBuildProgram(new[] { input });
+                    foreach (var callback in rpcCallbacks ?? new Dictionary<string, Delegate>())
+                        Backend.Current.RegisterRPCCallback(callback.Key, callback.Value);
                     program.SetupPlayerBuild().ToList();
                     if (tundra.Run(Backend.Current) == RunResult.Completed && tundra.RanActions.Count == 0)
                     {

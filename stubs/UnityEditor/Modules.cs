@@ -115,7 +115,7 @@ namespace UnityEditor.Modules
 
         /// <summary>
         /// The editor's flow: cleans the output when asked, sets up the request, gathers the plugin
-        /// data and the module's data for the build program, and runs it.
+        /// data, the player's build settings and the module's data for the build program, and runs it.
         /// </summary>
         public override void PostProcess(BuildPostProcessArgs args, out BuildProperties outProperties)
         {
@@ -124,6 +124,18 @@ namespace UnityEditor.Modules
             var request = SetupBuildRequest(args, null);
             request.DataForBuildProgram.Add(PluginsDataFor(args));
             args.installPath = GetInstallPathFor(args);
+            request.DataForBuildProgram.Add(new PlayerBuildConfig
+            {
+                DestinationPath = args.installPath,
+                StagingArea = args.stagingArea,
+                PlayerPackage = args.playerPackage,
+                ProductName = args.productName,
+                Development = (args.options & BuildOptions.Development) != 0,
+                GenerateIdeProject = GetCreateSolution(args),
+                InstallIntoBuildsFolder = GetInstallingIntoBuildsFolder(args),
+            });
+            request.DataForBuildProgram.Add(new LinkerConfig { PerformEngineStripping = PlayerSettings.stripEngineCode });
+            request.DataForBuildProgram.Add(new BeeBuildProgramCommon.Data.ConfigurationData());
             request.DataForBuildProgram.AddRange(GetDataForBuildProgramFor(args));
             request.ResultProcessors = ResultProcessors;
             BeeDriverResult = RunBuildProgram?.Invoke(request) ?? new BeeDriverResult { Success = false };

@@ -163,6 +163,7 @@ namespace Bee.Core
 
         /// <summary>Registers the handler that RPC actions named <paramref name="name"/> call.</summary>
         public void RegisterRPCCallback<T>(string name, Action<T> callback) => m_RpcCallbacks[name] = callback;
+        public void RegisterRPCCallback(string name, Delegate callback) => m_RpcCallbacks[name] = callback;
 
         internal bool TryGetRPCCallback(string name, out Delegate callback) => m_RpcCallbacks.TryGetValue(name, out callback);
 

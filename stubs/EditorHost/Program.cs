@@ -1,0 +1,159 @@
+/*
+ * Stand-in for the editor: the start of the Android module. It loads the module the way the editor
+ * does (TargetExtension, OnLoad), takes the build settings from the command line, writes the
+ * player data of the project's scenes into the staging area (the engine's part), and runs the
+ * module's build post-processor to its end. The build program the post-processor hands its data to
+ * is run through the build driver stand-in, in this process, with the editor's RPC callbacks.
+ *
+ *   EditorHost build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--apk]
+ *
+ * The tool folders default to the stand-in Android player (stubs/AndroidPlayer), whose SDK, JDK,
+ * NDK and Gradle hold small fakes of the tools. --apk builds the package instead of exporting.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AndroidPlayerBuildProgram.Data;
+using Bee.BeeDriver;
+using Bee.Serialization;
+using UnityEditor;
+using UnityEditor.Android;
+using UnityEditor.Build;
+using UnityEditor.Build.Reporting;
+using UnityEditor.Modules;
+using Unity.Android.Types;
+
+namespace EditorHost
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            try
+            {
+                var verb = args.Length > 0 ? args[0] : "build";
+                var options = Options.Parse(args.Skip(1));
+                switch (verb)
+                {
+                    case "build":
+                        Console.WriteLine("Output: " + Build(options));
+                        return 0;
+                    default:
+                        Console.Error.WriteLine("usage: EditorHost build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--apk]");
+                        return 2;
+                }
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine(e.Message);
+                return 1;
+            }
+        }
+
+        /// <summary>The Android player folder of the install; the stand-in one beside this program's sources.</summary>
+        static string AndroidPlayer =>
+            Environment.GetEnvironmentVariable("UNITY_ANDROID_PLAYER") ?? Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "AndroidPlayer"));
+
+        /// <summary>Loads the module and points the editor's settings at the project and the tool folders.</summary>
+        internal static TargetExtension Load(Options options)
+        {
+            Environment.SetEnvironmentVariable("UNITY_ANDROID_PLAYER", AndroidPlayer);
+            var project = Path.GetFullPath(options.Get("project", Directory.GetCurrentDirectory()));
+            UnityEngine.Application.dataPath = Path.Combine(project, "Assets");
+            Directory.SetCurrentDirectory(project);
+            AndroidExternalToolsSettings.sdkRootPath = Path.GetFullPath(options.Get("sdk", Path.Combine(AndroidPlayer, "SDK")));
+            AndroidExternalToolsSettings.jdkRootPath = Path.GetFullPath(options.Get("jdk", Path.Combine(AndroidPlayer, "OpenJDK")));
+            AndroidExternalToolsSettings.ndkRootPath = Path.GetFullPath(options.Get("ndk", Path.Combine(AndroidPlayer, "NDK")));
+            AndroidExternalToolsSettings.gradlePath = Path.GetFullPath(options.Get("gradle", Path.Combine(AndroidPlayer, "Tools", "gradle")));
+            var extension = new TargetExtension();
+            extension.OnLoad();
+            return extension;
+        }
+
+        /// <summary>Builds the project the options name; gives the folder of the exported project (or the package).</summary>
+        public static string Build(Options options)
+        {
+            var extension = Load(options);
+            PlayerSettings.SetApplicationIdentifier(NamedBuildTarget.Android, options.Get("package", "com.example.game"));
+            PlayerSettings.productName = Path.GetFileName(Directory.GetCurrentDirectory());
+            // The stand-in player holds the Mono libraries for ARMv7 and the Activity entry alone.
+            PlayerSettings.SetScriptingBackend(NamedBuildTarget.Android, ScriptingImplementation.Mono2x);
+            PlayerSettings.Android.targetArchitectures = AndroidArchitecture.ARMv7;
+            PlayerSettings.Android.applicationEntry = AndroidApplicationEntry.Activity;
+            EditorUserBuildSettings.exportAsGoogleAndroidProject = !options.Has("apk");
+            var output = Path.GetFullPath(options.Get("output", "Build"));
+            var args = new BuildPostProcessArgs
+            {
+                target = BuildTarget.Android,
+                stagingArea = Path.GetFullPath("Temp/StagingArea"),
+                playerPackage = AndroidPlayer,
+                installPath = output,
+                productName = PlayerSettings.productName,
+                companyName = PlayerSettings.companyName,
+                options = BuildOptions.None,
+                report = new BuildReport(),
+            };
+            args.stagingAreaData = Path.Combine(args.stagingArea, "Data");
+            BeeBuildPostprocessor.RunBuildProgram = RunBuildProgram;
+            var postprocessor = extension.CreateBuildPostprocessor();
+            postprocessor.PrepareForBuild(args.options, args.target);
+            WritePlayerData(args.stagingAreaData);
+            postprocessor.PostProcess(args, out _);
+            return output;
+        }
+
+        /// <summary>The engine's part: each scene of the project becomes one level file of the player data.</summary>
+        static void WritePlayerData(string dataFolder)
+        {
+            Directory.CreateDirectory(dataFolder);
+            var scenes = Directory.GetFiles(UnityEngine.Application.dataPath, "*.unity", SearchOption.AllDirectories).OrderBy(s => s).ToArray();
+            for (var i = 0; i < scenes.Length; i++)
+                File.Copy(scenes[i], Path.Combine(dataFolder, "level" + i), true);
+        }
+
+        /// <summary>
+        /// The build system's driver: writes the data the module gives to the build program's
+        /// input file, runs the program with the module's RPC callbacks, and reads its output back.
+        /// </summary>
+        static BeeDriverResult RunBuildProgram(BuildRequest request)
+        {
+            var data = new ObjectsToDisk();
+            foreach (var item in request.DataForBuildProgram)
+                data.Add(item);
+            var input = Path.GetFullPath("Library/Bee/AndroidPlayerBuildProgram.input.json");
+            data.Write(input);
+            var callbacks = request.RPCCallbacks.ToDictionary(c => c.Key, c => c.Value.callback);
+            var output = new ObjectsFromDisk(BuildDriver.Program.Run(input, Directory.GetCurrentDirectory(), callbacks).ToString());
+            var result = new DataContainer();
+            result.Items.Add(output.Get<AndroidPlayerBuildProgramOutput>());
+            return new BeeDriverResult { Success = true, DataFromBuildProgram = result };
+        }
+    }
+
+    /// <summary>Command-line options: --name value, or --name alone for a switch.</summary>
+    public class Options
+    {
+        readonly Dictionary<string, string> m_Values = new Dictionary<string, string>();
+        public List<string> Arguments { get; } = new List<string>();
+
+        public static Options Parse(IEnumerable<string> args)
+        {
+            var options = new Options();
+            var list = args.ToList();
+            for (var i = 0; i < list.Count; i++)
+            {
+                if (!list[i].StartsWith("--"))
+                    options.Arguments.Add(list[i]);
+                else if (i + 1 < list.Count && !list[i + 1].StartsWith("--"))
+                    options.m_Values[list[i].Substring(2)] = list[++i];
+                else
+                    options.m_Values[list[i].Substring(2)] = "";
+            }
+            return options;
+        }
+
+        public bool Has(string name) => m_Values.ContainsKey(name);
+        public string Get(string name, string defaultValue) => m_Values.TryGetValue(name, out var v) ? v : defaultValue;
+    }
+}

@@ -1,0 +1,107 @@
+using System;
+using System.IO;
+using System.Linq;
+using Unity.Android.Gradle;
+using UnityEditor.Android;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace EditorHost.Tests
+{
+    /// <summary>A user's project-file modifier: active only in the test that asks for it.</summary>
+    public class ExtraPropertiesModifier : AndroidProjectFilesModifier
+    {
+        public static bool Active;
+
+        public override AndroidProjectFilesModifierContext Setup()
+        {
+            if (!Active)
+                return null;
+            var context = new AndroidProjectFilesModifierContext();
+            context.Outputs.AddGradlePropertiesFile("extra/gradle.properties");
+            return context;
+        }
+
+        public override void OnModifyAndroidProjectFiles(AndroidProjectFiles projectFiles)
+        {
+            if (!Active)
+                return;
+            projectFiles.GradleProperties.JvmArgs.Set("-Xmx1024M");
+            var extra = new GradlePropertiesFile();
+            extra.Parallel.Set(false);
+            projectFiles.SetGradlePropertiesFile("extra/gradle.properties", extra);
+        }
+    }
+
+    public class BuildTests
+    {
+        /// <summary>A copy of the sample project, built by the editor start with the given options.</summary>
+        static string Build(params string[] options)
+        {
+            var project = Directory.CreateTempSubdirectory("project").FullName;
+            Directory.CreateDirectory(Path.Combine(project, "Assets", "Scenes"));
+            File.WriteAllText(Path.Combine(project, "Assets", "Scenes", "Main.unity"), "scene: Main\n");
+            return Program.Build(Options.Parse(new[] { "--project", project, "--output", Path.Combine(project, "Build") }.Concat(options)));
+        }
+
+        /// <summary>The build exports a Gradle project written through 001, with the scene as player data.</summary>
+        [Fact]
+        public void Build_ExportsTheGradleProject()
+        {
+            var output = Build("--package", "com.acme.rocket");
+
+            Assert.Contains("applicationId \"com.acme.rocket\"", File.ReadAllText(Path.Combine(output, "launcher", "build.gradle")));
+            Assert.Contains("apply plugin: 'com.android.library'", File.ReadAllText(Path.Combine(output, "unityLibrary", "build.gradle")));
+            Assert.Contains("include ':unityLibrary'", File.ReadAllText(Path.Combine(output, "settings.gradle")));
+            Assert.StartsWith("sdk.dir=", File.ReadAllText(Path.Combine(output, "local.properties")));
+            Assert.Contains("org.gradle.jvmargs", File.ReadAllText(Path.Combine(output, "gradle.properties")));
+            Assert.Contains("UnityPlayerActivity", File.ReadAllText(Path.Combine(output, "unityLibrary", "src", "main", "AndroidManifest.xml")));
+            Assert.Equal("scene: Main\n", File.ReadAllText(Path.Combine(output, "unityLibrary", "src", "main", "assets", "bin", "Data", "level0")));
+        }
+
+        /// <summary>A user's modifier edits a generated file and writes the extra file it declared.</summary>
+        [Fact]
+        public void Build_RunsTheUsersProjectFilesModifier()
+        {
+            ExtraPropertiesModifier.Active = true;
+            try
+            {
+                var output = Build();
+
+                Assert.Contains("org.gradle.jvmargs = -Xmx1024M", File.ReadAllText(Path.Combine(output, "gradle.properties")));
+                Assert.Contains("org.gradle.parallel = false", File.ReadAllText(Path.Combine(output, "extra", "gradle.properties")));
+            }
+            finally
+            {
+                ExtraPropertiesModifier.Active = false;
+            }
+        }
+
+        /// <summary>Without export the post-processor goes on to build the project with Gradle through java.</summary>
+        [Fact]
+        public void Build_WithApk_RunsTheGradleBuild()
+        {
+            var log = Path.Combine(Directory.CreateTempSubdirectory("tools").FullName, "tools.log");
+            Environment.SetEnvironmentVariable("ANDROID_TOOLS_LOG", log);
+            try
+            {
+                Build("--apk");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ANDROID_TOOLS_LOG", null);
+            }
+
+            Assert.Contains(File.ReadAllLines(log), l => l.StartsWith("java ") && l.Contains("org.gradle.launcher.GradleMain") && l.EndsWith(" assembleRelease"));
+        }
+
+        /// <summary>A path that holds no SDK and a package name against the convention stop the build.</summary>
+        [Fact]
+        public void Build_StopsOnAMissingSdkOrABadPackageName()
+        {
+            Assert.Contains("is not valid Android SDK path", Assert.ThrowsAny<Exception>(() => Build("--sdk", "/nonexistent/sdk")).Message);
+            Assert.StartsWith("Package Name has not been set up correctly", Assert.ThrowsAny<Exception>(() => Build("--package", "1bad")).Message);
+        }
+    }
+}
