@@ -7,7 +7,8 @@
  *
  *   EditorHost build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--apk]
  *
- * The tool folders default to the stand-in Android player (stubs/AndroidPlayer), whose SDK, JDK,
+ * The other verbs run one editor job each (see Usage); they take the same --project and tool
+ * folder options. The tool folders default to the stand-in Android player (stubs/AndroidPlayer), whose SDK, JDK,
  * NDK and Gradle hold small fakes of the tools. --apk builds the package instead of exporting.
  */
 using System;
@@ -26,8 +27,11 @@ using Unity.Android.Types;
 
 namespace EditorHost
 {
-    public static class Program
+    public static partial class Program
     {
+        const string Usage = @"usage: EditorHost VERB [options]
+  build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--apk]";
+
         public static int Main(string[] args)
         {
             try
@@ -40,7 +44,7 @@ namespace EditorHost
                         Console.WriteLine("Output: " + Build(options));
                         return 0;
                     default:
-                        Console.Error.WriteLine("usage: EditorHost build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--apk]");
+                        Console.Error.WriteLine(Usage);
                         return 2;
                 }
             }

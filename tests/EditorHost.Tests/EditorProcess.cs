@@ -1,0 +1,26 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+
+namespace EditorHost.Tests
+{
+    /// <summary>Starts the editor stand-in as its own process, so each run starts a fresh editor session.</summary>
+    static class EditorProcess
+    {
+        public static (int exitCode, string output) Run(IDictionary<string, string> environment, params string[] args)
+        {
+            var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+            psi.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "EditorHost.dll"));
+            foreach (var a in args) psi.ArgumentList.Add(a);
+            foreach (var e in environment ?? new Dictionary<string, string>()) psi.Environment[e.Key] = e.Value;
+            using var process = Process.Start(psi);
+            var error = process.StandardError.ReadToEndAsync();
+            var output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            return (process.ExitCode, output + error.Result);
+        }
+
+        public static (int exitCode, string output) Run(params string[] args) => Run(null, args);
+    }
+}
