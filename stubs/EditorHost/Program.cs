@@ -30,7 +30,10 @@ namespace EditorHost
     public static partial class Program
     {
         const string Usage = @"usage: EditorHost VERB [options]
-  build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--apk]";
+  build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--apk]
+  devices
+  connect ADDRESS
+  tools";
 
         public static int Main(string[] args)
         {
@@ -43,6 +46,12 @@ namespace EditorHost
                     case "build":
                         Console.WriteLine("Output: " + Build(options));
                         return 0;
+                    case "devices":
+                        return Devices(options);
+                    case "connect":
+                        return Connect(options);
+                    case "tools":
+                        return Tools(options);
                     default:
                         Console.Error.WriteLine(Usage);
                         return 2;

@@ -1,7 +1,7 @@
 // Stands in for the editor's windows and GUI helpers (UnityEditor: EditorWindow, EditorGUI,
 // EditorGUILayout, EditorGUIUtility, EditorStyles). A window is an object with its root element;
-// the host's messages (OnEnable, OnGUI) are sent to it by name. Nothing is drawn: text fields and
-// popups give back the value passed in.
+// the host's messages (OnEnable, OnGUI) are sent to it by name. Nothing is drawn: popups give back
+// the value passed in, and a text field gives the text the host typed, else the value passed in.
 using System;
 using System.IO;
 using System.Reflection;
@@ -98,7 +98,15 @@ namespace UnityEditor
     {
         public static void BeginVertical(params GUILayoutOption[] options) { }
         public static void EndVertical() { }
-        public static string TextField(string text, params GUILayoutOption[] options) => text;
+        /// <summary>The text the person types into the next text field; set by the host.</summary>
+        public static string typedText { get; set; }
+
+        public static string TextField(string text, params GUILayoutOption[] options)
+        {
+            var typed = typedText ?? text;
+            typedText = null;
+            return typed;
+        }
         public static void HelpBox(string message, MessageType type) => Debug.Log($"{type}: {message}");
         public static Rect GetControlRect(bool hasLabel, float height, GUIStyle style, params GUILayoutOption[] options) => new Rect(0, 0, 0, height);
     }

@@ -1,5 +1,5 @@
 // Stands in for the engine's immediate-mode GUI (UnityEngine: Event, GUI, GUILayout, GUIUtility).
-// Nothing is drawn: a button is never pressed and no key event arrives.
+// Nothing is drawn and no key event arrives; a button is pressed only when the host clicks it.
 namespace UnityEngine
 {
     public enum EventType { MouseDown = 0, KeyDown = 4, Repaint = 7, Layout = 8 }
@@ -24,7 +24,17 @@ namespace UnityEngine
 
     public static class GUILayout
     {
-        public static bool Button(GUIContent content, params GUILayoutOption[] options) => false;
+        /// <summary>The label of the button the person clicks in the next GUI pass; set by the host.</summary>
+        public static string clickedButton { get; set; }
+
+        /// <summary>True once for the clicked button, while the GUI is enabled.</summary>
+        public static bool Button(GUIContent content, params GUILayoutOption[] options)
+        {
+            if (!GUI.enabled || content.text != clickedButton)
+                return false;
+            clickedButton = null;
+            return true;
+        }
         public static void Space(float pixels) { }
     }
 

@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace EditorHost.Tests
+{
+    public class DeviceVerbTests
+    {
+        /// <summary>The module's scan lists the emulator adb reports, named from its properties.</summary>
+        [Fact]
+        public void Devices_ListsWhatAdbReports()
+        {
+            var (exitCode, output) = EditorProcess.Run("devices");
+
+            Assert.Equal(0, exitCode);
+            Assert.Contains("emulator-5554\tAndroidPlayer(Generic_Emulator 34@ADB:emulator-5554)", output);
+        }
+
+        /// <summary>The Enter IP window hands the address to adb connect; with no address its Add button is disabled.</summary>
+        [Fact]
+        public void Connect_ConnectsTheAddressAndRefusesAnEmptyOne()
+        {
+            var log = Path.Combine(Directory.CreateTempSubdirectory("tools").FullName, "tools.log");
+            var environment = new Dictionary<string, string> { ["ANDROID_TOOLS_LOG"] = log };
+
+            Assert.Equal(0, EditorProcess.Run(environment, "connect", "localhost:5555").exitCode);
+            Assert.Equal(1, EditorProcess.Run(environment, "connect").exitCode);
+            Assert.Single(File.ReadAllLines(log), l => l.StartsWith("adb connect"));
+            Assert.Contains("adb connect localhost:5555", File.ReadAllLines(log));
+        }
+
+        /// <summary>The configured folders pass their roots' checks; an NDK of another revision is refused.</summary>
+        [Fact]
+        public void Tools_ChecksTheConfiguredFolders()
+        {
+            var ndk = Directory.CreateTempSubdirectory("ndk").FullName;
+            File.WriteAllText(Path.Combine(ndk, "source.properties"), "Pkg.Desc = Android NDK\nPkg.Revision = 21.4.7075529\n");
+
+            var (exitCode, output) = EditorProcess.Run("tools");
+            var (wrongExitCode, wrongOutput) = EditorProcess.Run("tools", "--ndk", ndk);
+
+            Assert.Equal(0, exitCode);
+            Assert.Equal(4, output.Split('\n').Count(l => l.EndsWith("(valid)")));
+            Assert.Equal(1, wrongExitCode);
+            Assert.Contains("NDK 21.4.7075529 detected", wrongOutput);
+        }
+    }
+}
