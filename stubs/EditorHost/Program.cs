@@ -33,7 +33,8 @@ namespace EditorHost
   build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--apk]
   devices
   connect ADDRESS
-  tools";
+  tools
+  symbols FILE ADDR... [--aab FILE]";
 
         public static int Main(string[] args)
         {
@@ -52,6 +53,8 @@ namespace EditorHost
                         return Connect(options);
                     case "tools":
                         return Tools(options);
+                    case "symbols":
+                        return Symbols(options);
                     default:
                         Console.Error.WriteLine(Usage);
                         return 2;
