@@ -34,7 +34,9 @@ namespace EditorHost
   devices
   connect ADDRESS
   tools
-  symbols FILE ADDR... [--aab FILE]";
+  symbols FILE ADDR... [--aab FILE]
+  textures FORMAT... [--project DIR] [--output DIR] [--texture-format F]
+  icons [--project DIR]";
 
         public static int Main(string[] args)
         {
@@ -55,6 +57,10 @@ namespace EditorHost
                         return Tools(options);
                     case "symbols":
                         return Symbols(options);
+                    case "textures":
+                        return Textures(options);
+                    case "icons":
+                        return Icons(options);
                     default:
                         Console.Error.WriteLine(Usage);
                         return 2;

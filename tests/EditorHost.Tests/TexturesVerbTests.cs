@@ -1,0 +1,27 @@
+using System.IO;
+using Xunit;
+
+namespace EditorHost.Tests
+{
+    public class TexturesVerbTests
+    {
+        /// <summary>An app bundle with two formats is built once per format; each format's data gets its own folder.</summary>
+        [Fact]
+        public void Textures_KeepsEachFormatsDataApart()
+        {
+            var project = Directory.CreateTempSubdirectory("project").FullName;
+            Directory.CreateDirectory(Path.Combine(project, "Assets", "Scenes"));
+            File.WriteAllText(Path.Combine(project, "Assets", "Scenes", "Main.unity"), "scene: Main\n");
+            Directory.CreateDirectory(Path.Combine(project, "Assets", "Pack.androidpack"));
+            File.WriteAllText(Path.Combine(project, "Assets", "Pack.androidpack", "build.gradle"), "apply plugin: 'com.android.asset-pack'\n");
+
+            var (exitCode, output) = EditorProcess.Run("textures", "ASTC", "ETC2", "--project", project, "--texture-format", "ASTC_HDR_4x4");
+
+            Assert.Equal(0, exitCode);
+            Assert.Contains("Warning: ASTC HDR formats are supported only on GPUs", output);
+            Assert.Contains("Targeting: True", output);
+            Assert.Contains("UnityTextureCompressionsAssetPack: Data#tcf_astc (1 files)", output);
+            Assert.Contains("UnityTextureCompressionsAssetPack: Data#tcf_etc2 (1 files)", output);
+        }
+    }
+}
