@@ -36,7 +36,8 @@ namespace EditorHost
   tools
   symbols FILE ADDR... [--aab FILE]
   textures FORMAT... [--project DIR] [--output DIR] [--texture-format F]
-  icons [--project DIR]";
+  icons [--project DIR]
+  upgrade-templates FOLDER";
 
         public static int Main(string[] args)
         {
@@ -61,6 +62,8 @@ namespace EditorHost
                         return Textures(options);
                     case "icons":
                         return Icons(options);
+                    case "upgrade-templates":
+                        return UpgradeTemplates(options);
                     default:
                         Console.Error.WriteLine(Usage);
                         return 2;

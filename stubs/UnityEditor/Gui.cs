@@ -77,9 +77,12 @@ namespace UnityEditor
         public static float singleLineHeight => 18f;
         public static GUIContent TrTextContent(string text) => new GUIContent(text);
 
-        /// <summary>Loads an editor resource file: a .uxml file gives a VisualTreeAsset.</summary>
-        public static UnityEngine.Object Load(string path) =>
-            File.Exists(path) && path.EndsWith(".uxml", StringComparison.OrdinalIgnoreCase) ? new VisualTreeAsset(File.ReadAllText(path)) { name = path } : null;
+        /// <summary>Loads an editor resource file from the editor's resources (EditorResources beside the host program): a .uxml file gives a VisualTreeAsset.</summary>
+        public static UnityEngine.Object Load(string path)
+        {
+            var file = Path.Combine(AppContext.BaseDirectory, "EditorResources", path);
+            return File.Exists(file) && path.EndsWith(".uxml", StringComparison.OrdinalIgnoreCase) ? new VisualTreeAsset(File.ReadAllText(file)) { name = path } : null;
+        }
     }
 
     public static class EditorGUI
