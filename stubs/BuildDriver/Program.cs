@@ -13,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Bee.BinLog;
 using Bee.Core;
 using Bee.TundraBackend;
 using NiceIO;
@@ -44,10 +45,11 @@ namespace BuildDriver
 
         /// <summary>
         /// Builds from <paramref name="inputFile"/> in <paramref name="projectFolder"/> (by default
-        /// the input file's folder), with the RPC handlers of the party that started the build;
-        /// gives the output data file.
+        /// the input file's folder), with the RPC handlers of the party that started the build and
+        /// its processors of the finished RPC nodes, by RPC name; gives the output data file.
         /// </summary>
-        public static NPath Run(string inputFile, string projectFolder = null, IReadOnlyDictionary<string, Delegate> rpcCallbacks = null)
+        public static NPath Run(string inputFile, string projectFolder = null, IReadOnlyDictionary<string, Delegate> rpcCallbacks = null,
+            IReadOnlyDictionary<string, Action<NodeFinishedMessage>> resultProcessors = null)
         {
             var input = Path.GetFullPath(inputFile);
             var previousDirectory = Directory.GetCurrentDirectory();
@@ -55,6 +57,11 @@ namespace BuildDriver
             try
             {
                 var tundra = new Tundra("Library/Bee/tundra-state.json");
+                tundra.NodeFinished += node =>
+                {
+                    if (resultProcessors != null && resultProcessors.TryGetValue(node.Annotation, out var process))
+                        process(node);
+                };
                 for (var setup = 1; setup <= MaxSetups; setup++)
                 {
                     Console.WriteLine($"Setting up the build program ({setup})");

@@ -139,7 +139,8 @@ namespace EditorHost
 
         /// <summary>
         /// The build system's driver: writes the data the module gives to the build program's
-        /// input file, runs the program with the module's RPC callbacks, and reads its output back.
+        /// input file, runs the program with the module's RPC callbacks and result processors, and
+        /// reads its output back.
         /// </summary>
         static BeeDriverResult RunBuildProgram(BuildRequest request)
         {
@@ -149,7 +150,7 @@ namespace EditorHost
             var input = Path.GetFullPath("Library/Bee/AndroidPlayerBuildProgram.input.json");
             data.Write(input);
             var callbacks = request.RPCCallbacks.ToDictionary(c => c.Key, c => c.Value.callback);
-            var output = new ObjectsFromDisk(BuildDriver.Program.Run(input, Directory.GetCurrentDirectory(), callbacks).ToString());
+            var output = new ObjectsFromDisk(BuildDriver.Program.Run(input, Directory.GetCurrentDirectory(), callbacks, request.ResultProcessors).ToString());
             var result = new DataContainer();
             result.Items.Add(output.Get<AndroidPlayerBuildProgramOutput>());
             return new BeeDriverResult { Success = true, DataFromBuildProgram = result };

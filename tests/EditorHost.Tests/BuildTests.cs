@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Unity.Android.Gradle;
 using UnityEditor.Android;
+using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -31,6 +33,18 @@ namespace EditorHost.Tests
             var extra = new GradlePropertiesFile();
             extra.Parallel.Set(false);
             projectFiles.SetGradlePropertiesFile("extra/gradle.properties", extra);
+        }
+    }
+
+    /// <summary>A user's project-file modifier that fails, in the test that asks for it.</summary>
+    public class FailingModifier : AndroidProjectFilesModifier
+    {
+        public static bool Active;
+
+        public override void OnModifyAndroidProjectFiles(AndroidProjectFiles projectFiles)
+        {
+            if (Active)
+                throw new InvalidOperationException("no signing config");
         }
     }
 
@@ -76,6 +90,23 @@ namespace EditorHost.Tests
             {
                 ExtraPropertiesModifier.Active = false;
             }
+        }
+
+        /// <summary>A modifier that throws fails the callback's node; the editor logs the node's error and the build stops.</summary>
+        [Fact]
+        public void Build_StopsWhenAUserModifierFails()
+        {
+            FailingModifier.Active = true;
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => Build());
+            }
+            finally
+            {
+                FailingModifier.Active = false;
+            }
+
+            Assert.Contains(new KeyValuePair<LogType, string>(LogType.Error, "Modifying Android project files: no signing config"), Debug.Messages);
         }
 
         /// <summary>Without export the post-processor goes on to build the project with Gradle through java.</summary>

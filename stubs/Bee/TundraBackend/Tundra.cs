@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using Bee.BinLog;
 using Bee.Core;
 using Bee.Serialization;
 using NiceIO;
@@ -28,6 +29,9 @@ namespace Bee.TundraBackend
     {
         readonly NPath m_StateFile;
         readonly Dictionary<string, string> m_Signatures;
+
+        /// <summary>Told when an RPC node finished, with its RPC name, output and exit code.</summary>
+        public event Action<NodeFinishedMessage> NodeFinished;
 
         /// <summary>Names of the actions the last Run carried out (up-to-date ones are not listed).</summary>
         public List<string> RanActions { get; } = new List<string>();
@@ -103,7 +107,29 @@ namespace Bee.TundraBackend
             // The callback edits files that other actions wrote, so it is not counted as work
             // that could make the build program's setup stale.
             Console.WriteLine($"[rpc] {action.Name}");
-            action.RpcInvoker(callback)();
+            // What the handler prints is the node's output; a handler that throws fails the node
+            // with an "error:" line, and the build stops once the node is reported.
+            var console = Console.Out;
+            var output = new StringWriter();
+            var exitCode = 0;
+            Console.SetOut(output);
+            try
+            {
+                action.RpcInvoker(callback)();
+            }
+            catch (Exception e)
+            {
+                output.WriteLine("error: " + e.Message);
+                exitCode = 1;
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            console.Write(output);
+            NodeFinished?.Invoke(new NodeFinishedMessage { Annotation = action.RpcName, Output = output.ToString(), ExitCode = exitCode });
+            if (exitCode != 0)
+                throw new Exception($"Action '{action.Name}' failed");
         }
 
         static string Signature(Backend backend, BackendAction action, NPath[] inputs)
