@@ -170,6 +170,7 @@ namespace Unity.Android.Gradle
                 if (conflict == null)
                     throw new Exception($"{fileName}: Trying to resolve a conflict on an element that does not have a conflict. Element ID: {resolveElementId}");
                 conflict.Resolved = true;
+                m_UserResolvedConflicts.Add(resolveElementId);
             }
         }
     }

@@ -48,6 +48,8 @@ namespace Unity.Android.Gradle.Tests
             second.Android.DefaultConfig.MinSdkVersion.ResolveConflict();
             state.ResolveConflicts("build.gradle", second.ResolvedElements);
             Assert.Empty(state.Conflicts);
+            Assert.Contains("already resolved by another AndroidProjectFilesModifier",
+                Assert.ThrowsAny<System.Exception>(() => state.ResolveConflicts("build.gradle", second.ResolvedElements)).Message);
         }
 
         [Fact]
@@ -73,6 +75,12 @@ namespace Unity.Android.Gradle.Tests
             second.Manifest.Application.Attributes.ExtractNativeLibs.Set(true);
             ManifestMerger.MergeElements(file.Manifest, second.Manifest, state);
             Assert.Single(state.Conflicts);
+
+            second.Manifest.Application.Attributes.ExtractNativeLibs.ResolveConflict();
+            state.ResolveConflicts("AndroidManifest.xml", second.Manifest.ResolvedElements);
+            Assert.Empty(state.Conflicts);
+            Assert.Contains("already resolved by another AndroidProjectFilesModifier",
+                Assert.ThrowsAny<System.Exception>(() => state.ResolveConflicts("AndroidManifest.xml", second.Manifest.ResolvedElements)).Message);
         }
     }
 }

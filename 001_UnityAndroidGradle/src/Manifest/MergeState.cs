@@ -158,6 +158,7 @@ namespace Unity.Android.Gradle.Manifest
                     throw new Exception(fileName + ": Trying to resolve a conflict on an element that does not have a conflict. Element ID: " + resolveElementId);
 
                 missingConflict.Resolved = true;
+                m_UserResolvedConflicts.Add(resolveElementId);
             }
         }
     }
