@@ -60,17 +60,18 @@ namespace Bee.TundraBackend
                         throw new Exception($"Action '{action.Name}' needs '{missing}', which does not exist and no earlier action produced");
                     }
 
-                    if (action.Kind == ActionKind.RPC)
-                    {
-                        RunRPC(backend, action);
-                        continue;
-                    }
-
                     var key = action.Name + "|" + string.Join("|", action.Targets.Concat(action.AllowUnexpectedOutput));
                     var signature = Signature(backend, action, inputs);
                     if (action.Targets.All(t => t.Exists()) && action.AllowUnexpectedOutput.All(d => d.DirectoryExists())
                         && m_Signatures.TryGetValue(key, out var last) && last == signature)
                         continue;
+
+                    if (action.Kind == ActionKind.RPC)
+                    {
+                        if (RunRPC(backend, action))
+                            m_Signatures[key] = signature;
+                        continue;
+                    }
 
                     // The outputs belong to the action, so old ones are removed before it runs.
                     foreach (var output in action.Targets.Concat(action.AllowUnexpectedOutput))
@@ -97,12 +98,13 @@ namespace Bee.TundraBackend
             }
         }
 
-        void RunRPC(Backend backend, BackendAction action)
+        /// <summary>False when nothing registered a handler, so the action stays to be run.</summary>
+        bool RunRPC(Backend backend, BackendAction action)
         {
             if (!backend.TryGetRPCCallback(action.RpcName, out var callback))
             {
                 Console.WriteLine($"Skipping '{action.Name}': nothing registered a handler for '{action.RpcName}'");
-                return;
+                return false;
             }
             // The callback edits files that other actions wrote, so it is not counted as work
             // that could make the build program's setup stale.
@@ -130,6 +132,7 @@ namespace Bee.TundraBackend
             NodeFinished?.Invoke(new NodeFinishedMessage { Annotation = action.RpcName, Output = output.ToString(), ExitCode = exitCode });
             if (exitCode != 0)
                 throw new Exception($"Action '{action.Name}' failed");
+            return true;
         }
 
         static string Signature(Backend backend, BackendAction action, NPath[] inputs)
