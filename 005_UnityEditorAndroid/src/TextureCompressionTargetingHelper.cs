@@ -51,7 +51,7 @@ namespace UnityEditor.Android
         /// <summary>
         /// Both DXTC and DXTC_RGTC map to DXT, so they share the "#tcf_dxt1" folder.
         /// </summary>
-        static MobileTextureSubtarget ConvertToMobileTextureSubtarget(TextureCompressionFormat compression)
+        internal static MobileTextureSubtarget ConvertToMobileTextureSubtarget(TextureCompressionFormat compression)
         {
             return compression switch
             {

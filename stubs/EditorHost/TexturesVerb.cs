@@ -34,8 +34,7 @@ namespace EditorHost
             var output = "";
             foreach (var format in formats.Reverse())
             {
-                EditorUserBuildSettings.androidBuildSubtarget = format is TextureCompressionFormat.DXTC or TextureCompressionFormat.DXTC_RGTC
-                    ? MobileTextureSubtarget.DXT : Enum.Parse<MobileTextureSubtarget>(format.ToString());
+                EditorUserBuildSettings.androidBuildSubtarget = TextureCompressionTargetingHelper.ConvertToMobileTextureSubtarget(format);
                 output = Build(options);
             }
             foreach (var pack in new[] { "UnityTextureCompressionsAssetPack", "UnityDataAssetPack" })
