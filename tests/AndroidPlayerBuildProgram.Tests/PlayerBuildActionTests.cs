@@ -42,7 +42,7 @@ namespace AndroidPlayerBuildProgram.Tests
 
         static JObject Config(JObject input) => (JObject)input["AndroidPlayerBuildProgram.Data.AndroidPlayerBuildConfiguration"];
         string Gradle(string relative) => File.ReadAllText(Path.Combine(m_Project, "Library/Bee/artifacts/Android/Gradle", relative));
-        string Data(string relative) => Path.Combine(m_Project, "Build/GradleProject/unityLibrary/src/main/assets/bin/Data", relative);
+        string Data(string relative, string module = "unityLibrary") => Path.Combine(m_Project, "Build/GradleProject", module, "src/main/assets/bin/Data", relative);
 
         [Fact]
         public void GradleProjectFiles_GeneratedFromTheInput()
@@ -62,8 +62,10 @@ namespace AndroidPlayerBuildProgram.Tests
             File.WriteAllBytes(Path.Combine(m_Project, "Temp/StagingArea/Data/sharedassets1.assets"), new byte[2 * 1024 * 1024 + 10]);
             BuildDriver.Program.Run(Input());
 
-            Assert.Equal(1024 * 1024, new FileInfo(Data("sharedassets1.assets.split0")).Length);
-            Assert.Equal(10, new FileInfo(Data("sharedassets1.assets.split2")).Length);
+            // The split parts are core assets, which the distribution sends to the data asset pack.
+            Assert.Equal(1024 * 1024, new FileInfo(Data("sharedassets1.assets.split0", "UnityDataAssetPack")).Length);
+            Assert.Equal(10, new FileInfo(Data("sharedassets1.assets.split2", "UnityDataAssetPack")).Length);
+            Assert.False(File.Exists(Data("sharedassets1.assets.split0")));
             Assert.False(File.Exists(Data("sharedassets1.assets")));
             Assert.True(File.Exists(Data("level0")));
         }
@@ -76,6 +78,7 @@ namespace AndroidPlayerBuildProgram.Tests
             var info = File.ReadAllText(Path.Combine(m_Project, "Library/Bee/artifacts/Android/AssetPacks/assets_info.json"));
             Assert.Contains("\"AssetType\": \"StreamingAsset\"", info);
             Assert.True(File.Exists(Path.Combine(m_Project, "Build/GradleProject/UnityStreamingAssetsPack/src/main/assets/readme.txt")));
+            Assert.False(File.Exists(Path.Combine(m_Project, "Build/GradleProject/unityLibrary/src/main/assets/readme.txt")));
             Assert.Contains("install-time", File.ReadAllText(Path.Combine(m_Project, "Build/GradleProject/UnityStreamingAssetsPack/build.gradle")));
         }
 

@@ -1,7 +1,8 @@
 // Stand-in for the build system's library (Bee.TundraBackend): runs the actions a backend recorded,
 // in the order they were added. An action whose targets exist and whose signature (what it does
 // plus the stamps of its inputs) is the one recorded when it last ran is up to date and skipped.
-// Signatures are kept in a JSON state file between runs.
+// Signatures and targets are kept in a JSON state file between runs; once a run completes, the
+// targets of recorded actions that the current setup no longer holds are deleted (stale outputs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,8 +28,14 @@ namespace Bee.TundraBackend
 
     public class Tundra
     {
+        class ActionState
+        {
+            public string Signature;
+            public NPath[] Targets;
+        }
+
         readonly NPath m_StateFile;
-        readonly Dictionary<string, string> m_Signatures;
+        readonly Dictionary<string, ActionState> m_States;
 
         /// <summary>Told when an RPC node finished, with its RPC name, output and exit code.</summary>
         public event Action<NodeFinishedMessage> NodeFinished;
@@ -39,9 +46,9 @@ namespace Bee.TundraBackend
         public Tundra(NPath stateFile)
         {
             m_StateFile = stateFile;
-            m_Signatures = stateFile.FileExists()
-                ? BeeJson.Deserialize<Dictionary<string, string>>(stateFile.ReadAllText())
-                : new Dictionary<string, string>();
+            m_States = stateFile.FileExists()
+                ? BeeJson.Deserialize<Dictionary<string, ActionState>>(stateFile.ReadAllText())
+                : new Dictionary<string, ActionState>();
         }
 
         public RunResult Run(Backend backend)
@@ -60,16 +67,16 @@ namespace Bee.TundraBackend
                         throw new Exception($"Action '{action.Name}' needs '{missing}', which does not exist and no earlier action produced");
                     }
 
-                    var key = action.Name + "|" + string.Join("|", action.Targets.Concat(action.AllowUnexpectedOutput));
-                    var signature = Signature(backend, action, inputs);
+                    var key = Key(action);
+                    var state = new ActionState { Signature = Signature(backend, action, inputs), Targets = action.Targets.Concat(action.AllowUnexpectedOutput).ToArray() };
                     if (action.Targets.All(t => t.Exists()) && action.AllowUnexpectedOutput.All(d => d.DirectoryExists())
-                        && m_Signatures.TryGetValue(key, out var last) && last == signature)
+                        && m_States.TryGetValue(key, out var last) && last.Signature == state.Signature)
                         continue;
 
                     if (action.Kind == ActionKind.RPC)
                     {
                         if (RunRPC(backend, action))
-                            m_Signatures[key] = signature;
+                            m_States[key] = state;
                         continue;
                     }
 
@@ -88,13 +95,28 @@ namespace Bee.TundraBackend
                     var notWritten = action.Targets.FirstOrDefault(t => !t.Exists());
                     if (notWritten != null)
                         throw new Exception($"Action '{action.Name}' did not write its target '{notWritten}'");
-                    m_Signatures[key] = signature;
+                    m_States[key] = state;
                 }
+                DeleteStaleOutputs(backend);
                 return RunResult.Completed;
             }
             finally
             {
-                m_StateFile.WriteAllText(BeeJson.Serialize(m_Signatures));
+                m_StateFile.WriteAllText(BeeJson.Serialize(m_States));
+            }
+        }
+
+        static string Key(BackendAction action) => action.Name + "|" + string.Join("|", action.Targets.Concat(action.AllowUnexpectedOutput));
+
+        /// <summary>Deletes what recorded actions that the setup no longer holds wrote, but for what a held action writes too.</summary>
+        void DeleteStaleOutputs(Backend backend)
+        {
+            var held = backend.Actions.SelectMany(a => a.Targets.Concat(a.AllowUnexpectedOutput)).Select(t => t.ToString()).ToHashSet();
+            foreach (var stale in m_States.Keys.Except(backend.Actions.Select(Key)).ToList())
+            {
+                foreach (var target in m_States[stale].Targets.Where(t => !held.Contains(t.ToString())))
+                    target.DeleteIfExists();
+                m_States.Remove(stale);
             }
         }
 
