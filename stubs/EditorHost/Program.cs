@@ -1,9 +1,10 @@
 /*
- * Stand-in for the editor: the start of the Android module. It loads the module the way the editor
- * does (TargetExtension, OnLoad), takes the build settings from the command line, writes the
- * player data of the project's scenes into the staging area (the engine's part), and runs the
- * module's build post-processor to its end. The build program the post-processor hands its data to
- * is run through the build driver stand-in, in this process, with the editor's RPC callbacks.
+ * Stand-in for the editor: the start of the Android module. It compiles and loads the project's
+ * scripts, loads the module the way the editor does (TargetExtension, OnLoad), takes the build
+ * settings from the command line, writes the player data of the project's scenes into the staging
+ * area (the engine's part), and runs the module's build post-processor to its end. The build
+ * program the post-processor hands its data to is run through the build driver stand-in, in this
+ * process, with the editor's RPC callbacks.
  *
  *   EditorHost build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--apk]
  *
@@ -80,13 +81,14 @@ namespace EditorHost
         static string AndroidPlayer =>
             Environment.GetEnvironmentVariable("UNITY_ANDROID_PLAYER") ?? Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "AndroidPlayer"));
 
-        /// <summary>Loads the module and points the editor's settings at the project and the tool folders.</summary>
+        /// <summary>Compiles and loads the project's scripts, loads the module and points the editor's settings at the project and the tool folders.</summary>
         internal static TargetExtension Load(Options options)
         {
             Environment.SetEnvironmentVariable("UNITY_ANDROID_PLAYER", AndroidPlayer);
             var project = Path.GetFullPath(options.Get("project", Directory.GetCurrentDirectory()));
             UnityEngine.Application.dataPath = Path.Combine(project, "Assets");
             Directory.SetCurrentDirectory(project);
+            CompileProjectScripts(UnityEngine.Application.dataPath);
             AndroidExternalToolsSettings.sdkRootPath = Path.GetFullPath(options.Get("sdk", Path.Combine(AndroidPlayer, "SDK")));
             AndroidExternalToolsSettings.jdkRootPath = Path.GetFullPath(options.Get("jdk", Path.Combine(AndroidPlayer, "OpenJDK")));
             AndroidExternalToolsSettings.ndkRootPath = Path.GetFullPath(options.Get("ndk", Path.Combine(AndroidPlayer, "NDK")));

@@ -11,31 +11,6 @@ using Xunit;
 
 namespace EditorHost.Tests
 {
-    /// <summary>A user's project-file modifier: active only in the test that asks for it.</summary>
-    public class ExtraPropertiesModifier : AndroidProjectFilesModifier
-    {
-        public static bool Active;
-
-        public override AndroidProjectFilesModifierContext Setup()
-        {
-            if (!Active)
-                return null;
-            var context = new AndroidProjectFilesModifierContext();
-            context.Outputs.AddGradlePropertiesFile("extra/gradle.properties");
-            return context;
-        }
-
-        public override void OnModifyAndroidProjectFiles(AndroidProjectFiles projectFiles)
-        {
-            if (!Active)
-                return;
-            projectFiles.GradleProperties.JvmArgs.Set("-Xmx1024M");
-            var extra = new GradlePropertiesFile();
-            extra.Parallel.Set(false);
-            projectFiles.SetGradlePropertiesFile("extra/gradle.properties", extra);
-        }
-    }
-
     /// <summary>A user's project-file modifier that fails, in the test that asks for it.</summary>
     public class FailingModifier : AndroidProjectFilesModifier
     {
@@ -74,22 +49,61 @@ namespace EditorHost.Tests
             Assert.Equal("scene: Main\n", File.ReadAllText(Path.Combine(output, "unityLibrary", "src", "main", "assets", "bin", "Data", "level0")));
         }
 
-        /// <summary>A user's modifier edits a generated file and writes the extra file it declared.</summary>
+        /// <summary>A copy of the sample project with the given scripts in its Assets/Editor.</summary>
+        static string ProjectWithScript(string name, string script)
+        {
+            var project = Directory.CreateTempSubdirectory("project").FullName;
+            Directory.CreateDirectory(Path.Combine(project, "Assets", "Scenes"));
+            File.WriteAllText(Path.Combine(project, "Assets", "Scenes", "Main.unity"), "scene: Main\n");
+            Directory.CreateDirectory(Path.Combine(project, "Assets", "Editor"));
+            File.WriteAllText(Path.Combine(project, "Assets", "Editor", name), script);
+            return project;
+        }
+
+        /// <summary>A user's modifier script in the project is compiled and loaded; it edits a generated file and writes the extra file it declared.</summary>
         [Fact]
         public void Build_RunsTheUsersProjectFilesModifier()
         {
-            ExtraPropertiesModifier.Active = true;
-            try
-            {
-                var output = Build();
+            var project = ProjectWithScript("ExtraPropertiesModifier.cs", @"
+using Unity.Android.Gradle;
+using UnityEditor.Android;
 
-                Assert.Contains("org.gradle.jvmargs = -Xmx1024M", File.ReadAllText(Path.Combine(output, "gradle.properties")));
-                Assert.Contains("org.gradle.parallel = false", File.ReadAllText(Path.Combine(output, "extra", "gradle.properties")));
-            }
-            finally
-            {
-                ExtraPropertiesModifier.Active = false;
-            }
+public class ExtraPropertiesModifier : AndroidProjectFilesModifier
+{
+    public override AndroidProjectFilesModifierContext Setup()
+    {
+        var context = new AndroidProjectFilesModifierContext();
+        context.Outputs.AddGradlePropertiesFile(""extra/gradle.properties"");
+        return context;
+    }
+
+    public override void OnModifyAndroidProjectFiles(AndroidProjectFiles projectFiles)
+    {
+        projectFiles.GradleProperties.JvmArgs.Set(""-Xmx1024M"");
+        var extra = new GradlePropertiesFile();
+        extra.Parallel.Set(false);
+        projectFiles.SetGradlePropertiesFile(""extra/gradle.properties"", extra);
+    }
+}");
+
+            var (exitCode, output) = EditorProcess.Run("build", "--project", project);
+
+            Assert.True(exitCode == 0, output);
+            Assert.Contains("org.gradle.jvmargs = -Xmx1024M", File.ReadAllText(Path.Combine(project, "Build", "gradle.properties")));
+            Assert.Contains("org.gradle.parallel = false", File.ReadAllText(Path.Combine(project, "Build", "extra", "gradle.properties")));
+        }
+
+        /// <summary>A script that does not compile stops the build with the compiler's error.</summary>
+        [Fact]
+        public void Build_StopsOnAScriptThatDoesNotCompile()
+        {
+            var project = ProjectWithScript("Broken.cs", "public class Broken { int x }\n");
+
+            var (exitCode, output) = EditorProcess.Run("build", "--project", project);
+
+            Assert.Equal(1, exitCode);
+            Assert.Contains(Path.Combine("Assets", "Editor", "Broken.cs") + "(1,29): error CS1002: ; expected", output);
+            Assert.False(Directory.Exists(Path.Combine(project, "Build")));
         }
 
         /// <summary>A modifier that throws fails the callback's node; the editor logs the node's error and the build stops.</summary>
