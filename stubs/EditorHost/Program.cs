@@ -38,7 +38,8 @@ namespace EditorHost
   symbols FILE ADDR... [--aab FILE]
   textures FORMAT... [--project DIR] [--output DIR] [--texture-format F]
   icons [--project DIR]
-  upgrade-templates FOLDER";
+  upgrade-templates FOLDER
+  execute-method CLASS.METHOD [--project DIR]";
 
         public static int Main(string[] args)
         {
@@ -65,6 +66,8 @@ namespace EditorHost
                         return Icons(options);
                     case "upgrade-templates":
                         return UpgradeTemplates(options);
+                    case "execute-method":
+                        return ExecuteMethod(options);
                     default:
                         Console.Error.WriteLine(Usage);
                         return 2;

@@ -4,6 +4,8 @@
  * player once per format, the last listed first, with that format as the build subtarget; after each
  * build the module's TextureCompressionTargetingHelper keeps that format's data in its own folder of
  * the asset packs (made when the project has a custom pack, an Assets folder ending in .androidpack).
+ * The formats are set through the module's player settings handler, which refuses a format it does
+ * not offer and names the formats by their display names.
  * The verb prints the helper's check and the per-format folders it left. First it shows the
  * module's Android texture import settings for a texture of --texture-format.
  */
@@ -25,8 +27,12 @@ namespace EditorHost
             extension.CreateTextureImportSettingsExtension().ShowImportSettings(texture);
             Console.WriteLine("ETC2 fallback: " + texture.model.platformTextureSettings.androidETC2FallbackOverride);
 
+            // The player settings' list of formats, the module's handler found as the editor finds it.
+            var handler = (PlayerSettingsDefaultTextureCompressionHandler)Activator.CreateInstance(
+                TypeCache.GetTypesDerivedFrom<PlayerSettingsDefaultTextureCompressionHandler>().Single());
             var formats = options.Arguments.Select(Enum.Parse<TextureCompressionFormat>).ToArray();
-            PlayerSettings.Android.textureCompressionFormats = formats;
+            handler.Formats = formats;
+            Console.WriteLine("Formats: " + string.Join(", ", handler.Formats.Select(handler.DisplayName)));
             EditorUserBuildSettings.buildAppBundle = true;
             // The Play Store dependency report's format is not in this repository.
             PlayerSettings.Android.reportGooglePlayAppDependencies = false;

@@ -21,6 +21,7 @@ namespace UnityEditor
         public void Set(string key, string value) => Values[key] = value;
     }
 
+    /// <summary>The player settings' list of a platform's texture compression formats: the formats offered, by their display names.</summary>
     public class PlayerSettingsDefaultTextureCompressionHandler
     {
         readonly Func<TextureCompressionFormat[]> m_Available;
@@ -29,6 +30,21 @@ namespace UnityEditor
         protected virtual TextureCompressionFormat[] CurrentPlatformGlobalEditorTextureFormat { get; set; }
         protected virtual string ToString(TextureCompressionFormat textureCompression) => textureCompression.ToString();
         public TextureCompressionFormat[] AvailableFormats => m_Available();
+        public string DisplayName(TextureCompressionFormat format) => ToString(format);
+
+        /// <summary>The stored formats; setting one the list does not offer is refused.</summary>
+        public TextureCompressionFormat[] Formats
+        {
+            get => CurrentPlatformGlobalEditorTextureFormat;
+            set
+            {
+                var available = AvailableFormats;
+                foreach (var format in value)
+                    if (Array.IndexOf(available, format) < 0)
+                        throw new ArgumentException($"{format} is not a texture compression format for {PlatformName}; offered: {string.Join(", ", Array.ConvertAll(available, DisplayName))}");
+                CurrentPlatformGlobalEditorTextureFormat = value;
+            }
+        }
     }
 }
 

@@ -19,9 +19,20 @@ namespace EditorHost.Tests
 
             Assert.Equal(0, exitCode);
             Assert.Contains("Warning: ASTC HDR formats are supported only on GPUs", output);
+            Assert.Contains("Formats: ASTC, ETC2", output);
             Assert.Contains("Targeting: True", output);
             Assert.Contains("UnityTextureCompressionsAssetPack: Data#tcf_astc (1 files)", output);
             Assert.Contains("UnityTextureCompressionsAssetPack: Data#tcf_etc2 (1 files)", output);
+        }
+
+        /// <summary>The player settings' handler refuses a format it does not offer and lists the offered ones by their display names.</summary>
+        [Fact]
+        public void Textures_RefusesAFormatTheHandlerDoesNotOffer()
+        {
+            var (exitCode, output) = EditorProcess.Run("textures", "PVRTC", "--project", Directory.CreateTempSubdirectory("project").FullName);
+
+            Assert.Equal(1, exitCode);
+            Assert.Contains("PVRTC is not a texture compression format for Android; offered: ETC, ETC2, ASTC, DXTC, DXT + RGTC(BC4, BC5)", output);
         }
     }
 }
