@@ -25,12 +25,19 @@ namespace EditorHost.Tests
 
     public class BuildTests
     {
-        /// <summary>A copy of the sample project, built by the editor start with the given options.</summary>
-        static string Build(params string[] options)
+        /// <summary>A new project in a temporary folder with one scene, Assets/Scenes/Main.unity.</summary>
+        internal static string NewProject()
         {
             var project = Directory.CreateTempSubdirectory("project").FullName;
             Directory.CreateDirectory(Path.Combine(project, "Assets", "Scenes"));
             File.WriteAllText(Path.Combine(project, "Assets", "Scenes", "Main.unity"), "scene: Main\n");
+            return project;
+        }
+
+        /// <summary>A new project, built by the editor start with the given options.</summary>
+        static string Build(params string[] options)
+        {
+            var project = NewProject();
             return Program.Build(Options.Parse(new[] { "--project", project, "--output", Path.Combine(project, "Build") }.Concat(options)));
         }
 
@@ -49,12 +56,10 @@ namespace EditorHost.Tests
             Assert.Equal("scene: Main\n", File.ReadAllText(Path.Combine(output, "unityLibrary", "src", "main", "assets", "bin", "Data", "level0")));
         }
 
-        /// <summary>A copy of the sample project with the given scripts in its Assets/Editor.</summary>
+        /// <summary>A new project with the given script in its Assets/Editor.</summary>
         static string ProjectWithScript(string name, string script)
         {
-            var project = Directory.CreateTempSubdirectory("project").FullName;
-            Directory.CreateDirectory(Path.Combine(project, "Assets", "Scenes"));
-            File.WriteAllText(Path.Combine(project, "Assets", "Scenes", "Main.unity"), "scene: Main\n");
+            var project = NewProject();
             Directory.CreateDirectory(Path.Combine(project, "Assets", "Editor"));
             File.WriteAllText(Path.Combine(project, "Assets", "Editor", name), script);
             return project;

@@ -9,9 +9,7 @@ namespace EditorHost.Tests
         [Fact]
         public void Textures_KeepsEachFormatsDataApart()
         {
-            var project = Directory.CreateTempSubdirectory("project").FullName;
-            Directory.CreateDirectory(Path.Combine(project, "Assets", "Scenes"));
-            File.WriteAllText(Path.Combine(project, "Assets", "Scenes", "Main.unity"), "scene: Main\n");
+            var project = BuildTests.NewProject();
             Directory.CreateDirectory(Path.Combine(project, "Assets", "Pack.androidpack"));
             File.WriteAllText(Path.Combine(project, "Assets", "Pack.androidpack", "build.gradle"), "apply plugin: 'com.android.asset-pack'\n");
 

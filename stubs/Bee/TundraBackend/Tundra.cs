@@ -68,7 +68,7 @@ namespace Bee.TundraBackend
                     }
 
                     var key = Key(action);
-                    var state = new ActionState { Signature = Signature(backend, action, inputs), Targets = action.Targets.Concat(action.AllowUnexpectedOutput).ToArray() };
+                    var state = new ActionState { Signature = Signature(backend, action, inputs), Targets = Outputs(action).ToArray() };
                     if (action.Targets.All(t => t.Exists()) && action.AllowUnexpectedOutput.All(d => d.DirectoryExists())
                         && m_States.TryGetValue(key, out var last) && last.Signature == state.Signature)
                         continue;
@@ -81,7 +81,7 @@ namespace Bee.TundraBackend
                     }
 
                     // The outputs belong to the action, so old ones are removed before it runs.
-                    foreach (var output in action.Targets.Concat(action.AllowUnexpectedOutput))
+                    foreach (var output in Outputs(action))
                         output.DeleteIfExists();
                     foreach (var target in action.Targets)
                         target.EnsureParentDirectoryExists();
@@ -106,12 +106,15 @@ namespace Bee.TundraBackend
             }
         }
 
-        static string Key(BackendAction action) => action.Name + "|" + string.Join("|", action.Targets.Concat(action.AllowUnexpectedOutput));
+        /// <summary>What an action writes: its target files and the folders it may write anything into.</summary>
+        static IEnumerable<NPath> Outputs(BackendAction action) => action.Targets.Concat(action.AllowUnexpectedOutput);
+
+        static string Key(BackendAction action) => action.Name + "|" + string.Join("|", Outputs(action));
 
         /// <summary>Deletes what recorded actions that the setup no longer holds wrote, but for what a held action writes too.</summary>
         void DeleteStaleOutputs(Backend backend)
         {
-            var held = backend.Actions.SelectMany(a => a.Targets.Concat(a.AllowUnexpectedOutput)).Select(t => t.ToString()).ToHashSet();
+            var held = backend.Actions.SelectMany(Outputs).Select(t => t.ToString()).ToHashSet();
             foreach (var stale in m_States.Keys.Except(backend.Actions.Select(Key)).ToList())
             {
                 foreach (var target in m_States[stale].Targets.Where(t => !held.Contains(t.ToString())))
