@@ -1,5 +1,6 @@
 // The editor stand-in's device and tool verbs: the devices adb lists, a device added by its
-// network address through the Enter IP window, and the configured tool folders.
+// network address through the Enter IP window, the profiler's player connection to a device, and
+// the configured tool folders.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -21,6 +22,21 @@ namespace EditorHost
             foreach (var device in devices)
                 Console.WriteLine($"{device.id}\t{device.name}");
             Console.WriteLine($"{devices.Length} Android device(s)");
+            return 0;
+        }
+
+        /// <summary>
+        /// The profiler attaches to a scanned device's player (CreateDevice,
+        /// StartPlayerConnectionSupport) and lets go of it again (StopPlayerConnectionSupport).
+        /// </summary>
+        static int PlayerConnection(Options options)
+        {
+            var extension = Load(options);
+            EditorApplication.Update();
+            var device = extension.CreateDevice(options.Arguments.FirstOrDefault() ?? "");
+            var address = device.StartPlayerConnectionSupport();
+            Console.WriteLine($"{address.ip}:{address.port}");
+            device.StopPlayerConnectionSupport();
             return 0;
         }
 

@@ -34,6 +34,7 @@ namespace EditorHost
   build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--apk]
   devices
   connect ADDRESS
+  player-connection DEVICE_ID
   tools
   symbols FILE ADDR... [--aab FILE]
   textures FORMAT... [--project DIR] [--output DIR] [--texture-format F]
@@ -56,6 +57,8 @@ namespace EditorHost
                         return Devices(options);
                     case "connect":
                         return Connect(options);
+                    case "player-connection":
+                        return PlayerConnection(options);
                     case "tools":
                         return Tools(options);
                     case "symbols":

@@ -30,6 +30,33 @@ namespace EditorHost.Tests
             Assert.Contains("adb connect localhost:5555", File.ReadAllLines(log));
         }
 
+        /// <summary>The profiler's connection forwards its port to the resumed app's socket and reverses it on release; an unknown device is refused.</summary>
+        [Fact]
+        public void PlayerConnection_ForwardsToTheResumedAppAndRefusesAnUnknownDevice()
+        {
+            var log = Path.Combine(Directory.CreateTempSubdirectory("tools").FullName, "tools.log");
+            var environment = new Dictionary<string, string> { ["ANDROID_TOOLS_LOG"] = log };
+
+            var (exitCode, output) = EditorProcess.Run(environment, "player-connection", "emulator-5554");
+            var lines = File.ReadAllLines(log).TakeLast(7);
+            var (unknownExitCode, unknownOutput) = EditorProcess.Run("player-connection", "nosuchdevice");
+
+            Assert.Equal(0, exitCode);
+            Assert.Contains("127.0.0.1:34999", output);
+            Assert.Equal(new[]
+            {
+                "adb -s emulator-5554 reverse --remove-all",
+                "adb -s emulator-5554 forward --remove-all",
+                "adb -s emulator-5554 shell dumpsys activity activities",
+                "adb -s emulator-5554 forward tcp:34999 localabstract:Unity-com.example.game",
+                "adb -s emulator-5554 reverse --remove-all",
+                "adb -s emulator-5554 forward --remove-all",
+                "adb -s emulator-5554 reverse tcp:34998 tcp:34999",
+            }, lines);
+            Assert.Equal(1, unknownExitCode);
+            Assert.Contains("Requested Android Device (nosuchdevice) could not be found. Are you sure it is connected?", unknownOutput);
+        }
+
         /// <summary>The configured folders pass their roots' checks; an NDK of another revision is refused.</summary>
         [Fact]
         public void Tools_ChecksTheConfiguredFolders()
