@@ -113,12 +113,22 @@ namespace UnityEditor
         public static string Tr(string s) => s;
     }
 
+    /// <summary>The editor's analytics service: each sent event is kept (name, data as JSON) and printed.</summary>
     public static class EditorAnalytics
     {
-        public static bool enabled { get; set; }
+        public static bool enabled { get; set; } = true;
+        public static List<(string name, string json)> SentEvents { get; } = new List<(string name, string json)>();
         public static UnityEngine.Analytics.AnalyticsResult RegisterEventWithLimit(string eventName, int maxEventPerHour, int maxItems, string vendorKey, int ver) =>
             enabled ? UnityEngine.Analytics.AnalyticsResult.Ok : UnityEngine.Analytics.AnalyticsResult.AnalyticsDisabled;
-        public static UnityEngine.Analytics.AnalyticsResult SendEventWithLimit(string eventName, object parameters, int ver) =>
-            enabled ? UnityEngine.Analytics.AnalyticsResult.Ok : UnityEngine.Analytics.AnalyticsResult.AnalyticsDisabled;
+
+        public static UnityEngine.Analytics.AnalyticsResult SendEventWithLimit(string eventName, object parameters, int ver)
+        {
+            if (!enabled)
+                return UnityEngine.Analytics.AnalyticsResult.AnalyticsDisabled;
+            var json = System.Text.Json.JsonSerializer.Serialize(parameters, parameters.GetType(), new System.Text.Json.JsonSerializerOptions { IncludeFields = true });
+            SentEvents.Add((eventName, json));
+            Console.WriteLine($"Analytics event {eventName} v{ver}: {json}");
+            return UnityEngine.Analytics.AnalyticsResult.Ok;
+        }
     }
 }

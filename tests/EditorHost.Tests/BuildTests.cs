@@ -147,6 +147,21 @@ public class ExtraPropertiesModifier : AndroidProjectFilesModifier
         }
 
         /// <summary>A path that holds no SDK and a package name against the convention stop the build.</summary>
+        /// <summary>The build reports its custom asset pack to the analytics service, and no feature use when the player uses none.</summary>
+        [Fact]
+        public void Build_SendsTheAssetPacksBuildEvent()
+        {
+            var project = NewProject();
+            Directory.CreateDirectory(Path.Combine(project, "Assets", "Pack.androidpack"));
+            File.WriteAllText(Path.Combine(project, "Assets", "Pack.androidpack", "build.gradle"), "apply plugin: 'com.android.asset-pack'\n");
+
+            var (exitCode, output) = EditorProcess.Run("build", "--project", project);
+
+            Assert.Equal(0, exitCode);
+            Assert.Contains("Analytics event androidAssetPacksBuild v1: {\"createCoreAssetPacks\":false,\"customAssetPacksCount\":1}", output);
+            Assert.Single(output.Split('\n'), l => l.StartsWith("Analytics event"));
+        }
+
         [Fact]
         public void Build_StopsOnAMissingSdkOrABadPackageName()
         {

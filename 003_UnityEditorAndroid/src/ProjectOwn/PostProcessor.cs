@@ -84,7 +84,7 @@ namespace UnityEditor.Android
             (PlayerSettings.Android.minifyRelease ? 2 : 0) | (PlayerSettings.Android.minifyDebug ? 4 : 0);
 
         /// <summary>
-        /// After the build program: the checks, then, unless the project is only exported, the
+        /// After the build program: its usage events, the checks, then, unless the project is only exported, the
         /// Gradle or Visual Studio build of the project it wrote, the symbols and the bundle size.
         /// </summary>
         public static BuildProperties PostProcess(BuildPostProcessArgs args, AndroidPlayerBuildProgramOutput output)
@@ -92,6 +92,9 @@ namespace UnityEditor.Android
             var context = Context;
             context.Set("BuildProgramOutput", output);
             context.Set("GradleProjectOutput", output.GradleProjectDir);
+            AndroidFeatureTracker.SendUsedFeaturesEvent(output.UsedFeatures, context.Get<int>("TargetSDKVersion"));
+            AndroidEditorAnalytics.SendAssetPacksBuildEvent(context.Get<AndroidApplicationSplitMode>("ApplicationSplitMode") == AndroidApplicationSplitMode.UsingAssetPacks,
+                context.Get<string[]>("CustomAssetPacks").Length);
 
             var runner = new PostProcessRunner(args.report);
             runner.AddNextTask(new CheckPrerequisites());
