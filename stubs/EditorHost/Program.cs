@@ -6,11 +6,12 @@
  * program the post-processor hands its data to is run through the build driver stand-in, in this
  * process, with the editor's RPC callbacks.
  *
- *   EditorHost build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--apk]
+ *   EditorHost build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--apk [--run]]
  *
  * The other verbs run one editor job each (see Usage); they take the same --project and tool
  * folder options. The tool folders default to the stand-in Android player (stubs/AndroidPlayer), whose SDK, JDK,
- * NDK and Gradle hold small fakes of the tools. --apk builds the package instead of exporting.
+ * NDK and Gradle hold small fakes of the tools. --apk builds the package instead of exporting, to
+ * Build.apk unless --output is given; --run then installs and starts it (Build And Run).
  */
 using System;
 using System.Collections.Generic;
@@ -31,7 +32,7 @@ namespace EditorHost
     public static partial class Program
     {
         const string Usage = @"usage: EditorHost VERB [options]
-  build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--apk]
+  build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--apk [--run]]
   devices
   connect ADDRESS
   player-connection DEVICE_ID
@@ -115,7 +116,11 @@ namespace EditorHost
             PlayerSettings.Android.targetArchitectures = AndroidArchitecture.ARMv7;
             PlayerSettings.Android.applicationEntry = AndroidApplicationEntry.Activity;
             EditorUserBuildSettings.exportAsGoogleAndroidProject = !options.Has("apk");
-            var output = Path.GetFullPath(options.Get("output", "Build"));
+            BeeBuildPostprocessor.RunBuildProgram = RunBuildProgram;
+            var postprocessor = extension.CreateBuildPostprocessor();
+            var buildOptions = options.Has("run") ? BuildOptions.AutoRunPlayer : BuildOptions.None;
+            var extensionName = postprocessor.GetExtension(BuildTarget.Android, 0, buildOptions);
+            var output = Path.GetFullPath(options.Get("output", extensionName == "" ? "Build" : "Build." + extensionName));
             var args = new BuildPostProcessArgs
             {
                 target = BuildTarget.Android,
@@ -124,15 +129,19 @@ namespace EditorHost
                 installPath = output,
                 productName = PlayerSettings.productName,
                 companyName = PlayerSettings.companyName,
-                options = BuildOptions.None,
+                options = buildOptions,
                 report = new BuildReport(),
             };
             args.stagingAreaData = Path.Combine(args.stagingArea, "Data");
-            BeeBuildPostprocessor.RunBuildProgram = RunBuildProgram;
-            var postprocessor = extension.CreateBuildPostprocessor();
             postprocessor.PrepareForBuild(args.options, args.target);
             WritePlayerData(args.stagingAreaData);
             postprocessor.PostProcess(args, out _);
+            if (options.Has("run"))
+            {
+                // Build And Run: the editor's loop has finished the device scan by now.
+                EditorApplication.Update();
+                postprocessor.LaunchPlayer(new BuildLaunchPlayerArgs { target = args.target, playerPackage = AndroidPlayer, installPath = output, productName = args.productName, options = buildOptions, report = args.report });
+            }
             return output;
         }
 

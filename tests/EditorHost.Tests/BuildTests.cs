@@ -128,25 +128,23 @@ public class ExtraPropertiesModifier : AndroidProjectFilesModifier
             Assert.Contains(new KeyValuePair<LogType, string>(LogType.Error, "Modifying Android project files: no signing config"), Debug.Messages);
         }
 
-        /// <summary>Without export the post-processor goes on to build the project with Gradle through java.</summary>
+        /// <summary>Build And Run: Gradle builds the package through java, it is copied to Build.apk, installed on the scanned device and started.</summary>
         [Fact]
-        public void Build_WithApk_RunsTheGradleBuild()
+        public void Build_WithApkAndRun_BuildsInstallsAndStartsThePackage()
         {
+            var project = NewProject();
             var log = Path.Combine(Directory.CreateTempSubdirectory("tools").FullName, "tools.log");
-            Environment.SetEnvironmentVariable("ANDROID_TOOLS_LOG", log);
-            try
-            {
-                Build("--apk");
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("ANDROID_TOOLS_LOG", null);
-            }
 
-            Assert.Contains(File.ReadAllLines(log), l => l.StartsWith("java ") && l.Contains("org.gradle.launcher.GradleMain") && l.EndsWith(" assembleRelease"));
+            var (exitCode, _) = EditorProcess.Run(new Dictionary<string, string> { ["ANDROID_TOOLS_LOG"] = log }, "build", "--project", project, "--apk", "--run");
+
+            Assert.Equal(0, exitCode);
+            Assert.True(File.Exists(Path.Combine(project, "Build.apk")));
+            var lines = File.ReadAllLines(log);
+            Assert.Contains(lines, l => l.StartsWith("java ") && l.Contains("org.gradle.launcher.GradleMain") && l.EndsWith(" assembleRelease"));
+            Assert.Contains($"adb -s emulator-5554 install -r {Path.Combine(project, "Build.apk")}", lines);
+            Assert.Contains("adb -s emulator-5554 shell am start -n com.example.game/com.unity3d.player.UnityPlayerActivity", lines);
         }
 
-        /// <summary>A path that holds no SDK and a package name against the convention stop the build.</summary>
         /// <summary>The build reports its custom asset pack to the analytics service, and no feature use when the player uses none.</summary>
         [Fact]
         public void Build_SendsTheAssetPacksBuildEvent()
@@ -162,6 +160,7 @@ public class ExtraPropertiesModifier : AndroidProjectFilesModifier
             Assert.Single(output.Split('\n'), l => l.StartsWith("Analytics event"));
         }
 
+        /// <summary>A path that holds no SDK and a package name against the convention stop the build.</summary>
         [Fact]
         public void Build_StopsOnAMissingSdkOrABadPackageName()
         {

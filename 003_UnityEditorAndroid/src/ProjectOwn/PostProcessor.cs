@@ -3,7 +3,8 @@
  * interface and its runner, the way a task stops the build, the shared context and the steps run
  * around the build program (PostProcessAndroidPlayer), the folders of the player's libraries
  * (TasksCommon), and the first tasks: the context set up from the build arguments and settings
- * (Initializer), the check that an export does not overwrite another project, and the TV banner.
+ * (Initializer), the check that an export does not overwrite another project, and the TV banner;
+ * after the Gradle build, the copy of its packages to the install path.
  */
 using System;
 using System.IO;
@@ -109,6 +110,7 @@ namespace UnityEditor.Android
                     runner.AddNextTask(new BuildVisualStudioProject());
                 else
                     runner.AddNextTask(new BuildGradleProject());
+                runner.AddNextTask(new CopyGradleBuildResult());
                 runner.AddNextTask(new AppendExtraSymbols());
                 if (context.Get<bool>("BuildAppBundle") && context.Get<AndroidBuildType>("BuildType") == AndroidBuildType.Release && PlayerSettings.Android.appBundleSizeToValidate > 0)
                     runner.AddNextTask(new CheckApksSize());
@@ -117,11 +119,18 @@ namespace UnityEditor.Android
             return UnityEngine.ScriptableObject.CreateInstance<BuildProperties>();
         }
 
-        /// <summary>Installs the built package on the device the build was started for.</summary>
+        /// <summary>Installs the built package on each scanned device and starts the exported manifest's launcher activity.</summary>
         public static void Launch(BuildTarget target, string installPath, BuildReport report)
         {
             var adb = ADB.GetInstance() ?? throw new ProcessAbortedException("Unable to launch the player: adb not found.");
-            adb.Run(new[] { "install", "-r", $"\"{installPath}\"" }, "Unable to install " + installPath);
+            var manifest = Path.Combine(Context.Get<string>("GradleProjectOutput"), Unity.Android.Gradle.AndroidProjectGradle.LibraryManifestRelativePath);
+            var activity = Unity.Android.Gradle.Manifest.AndroidManifestUtils.GetActivityWithLauncherIntent(manifest).Attributes.Name.Get();
+            var package = Context.Get<string>("PackageName");
+            foreach (var device in AndroidExtensionData.Proxies)
+            {
+                adb.Run(new[] { "-s", device.Id, "install", "-r", $"\"{installPath}\"" }, "Unable to install " + installPath);
+                adb.Run(new[] { "-s", device.Id, "shell", "am", "start", "-n", $"{package}/{activity}" }, $"Unable to start {package} on {device.Id}");
+            }
         }
     }
 }
@@ -211,6 +220,27 @@ namespace UnityEditor.Android.PostProcessor.Tasks
 
         static bool GetInstallingIntoBuildsFolder(BuildOptions options) =>
             (options & BuildOptions.InstallInBuildFolder) != 0 || EditorUserBuildSettings.installInBuildFolder;
+    }
+
+    /// <summary>Copies the packages the Gradle build made to the install path: one package becomes the install path, per-architecture ones go into it under their own names.</summary>
+    internal class CopyGradleBuildResult : IPostProcessorTask
+    {
+        public string Name => "Copying the packages";
+        public event ProgressHandler OnProgress;
+
+        public void Execute(PostProcessorContext context)
+        {
+            if (!context.TryGet<GradleBuildResult[]>("GradleBuildResult", out var results))
+                return;
+            var installPath = context.Get<string>("InstallPath");
+            OnProgress?.Invoke(this, "Copying to " + installPath);
+            foreach (var result in results)
+            {
+                var target = result.ABI == null ? installPath : Path.Combine(installPath, Path.GetFileName(result.Path));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(result.Path, target, true);
+            }
+        }
     }
 
     /// <summary>An export goes only into an empty folder or one that already holds a Gradle project.</summary>
