@@ -6,11 +6,12 @@
  * program the post-processor hands its data to is run through the build driver stand-in, in this
  * process, with the editor's RPC callbacks.
  *
- *   EditorHost build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--apk]
+ *   EditorHost build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--build-system Gradle|VisualStudio] [--apk]
  *
  * The other verbs run one editor job each (see Usage); they take the same --project and tool
  * folder options. The tool folders default to the stand-in Android player (stubs/AndroidPlayer), whose SDK, JDK,
- * NDK and Gradle hold small fakes of the tools. --apk builds the package instead of exporting.
+ * NDK and Gradle hold small fakes of the tools, and MSBUILD defaults to its fake msbuild. --apk
+ * builds the package instead of exporting.
  */
 using System;
 using System.Collections.Generic;
@@ -31,7 +32,7 @@ namespace EditorHost
     public static partial class Program
     {
         const string Usage = @"usage: EditorHost VERB [options]
-  build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--apk]
+  build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--build-system Gradle|VisualStudio] [--apk]
   devices
   connect ADDRESS
   player-connection DEVICE_ID
@@ -115,6 +116,10 @@ namespace EditorHost
             PlayerSettings.Android.targetArchitectures = AndroidArchitecture.ARMv7;
             PlayerSettings.Android.applicationEntry = AndroidApplicationEntry.Activity;
             EditorUserBuildSettings.exportAsGoogleAndroidProject = !options.Has("apk");
+            var buildSystem = options.Get("build-system", "Gradle");
+            EditorUserBuildSettings.androidBuildSystem = Enum.IsDefined(typeof(AndroidBuildSystem), buildSystem)
+                ? Enum.Parse<AndroidBuildSystem>(buildSystem) : throw new Exception($"Unknown build system '{buildSystem}': Gradle or VisualStudio");
+            Environment.SetEnvironmentVariable("MSBUILD", Environment.GetEnvironmentVariable("MSBUILD") ?? Path.Combine(AndroidPlayer, "Tools", "msbuild"));
             var output = Path.GetFullPath(options.Get("output", "Build"));
             var args = new BuildPostProcessArgs
             {

@@ -98,6 +98,30 @@ public class ExtraPropertiesModifier : AndroidProjectFilesModifier
             Assert.Contains("org.gradle.parallel = false", File.ReadAllText(Path.Combine(project, "Build", "extra", "gradle.properties")));
         }
 
+        /// <summary>The Visual Studio build system exports the Gradle project into Build/Gradle under the ".template" names, which the user's modifier edits; an unknown build system stops the build.</summary>
+        [Fact]
+        public void Build_ExportsTheVisualStudioGradleProject()
+        {
+            var project = ProjectWithScript("JvmArgsModifier.cs", @"
+using UnityEditor.Android;
+
+public class JvmArgsModifier : AndroidProjectFilesModifier
+{
+    public override void OnModifyAndroidProjectFiles(AndroidProjectFiles projectFiles) => projectFiles.GradleProperties.JvmArgs.Set(""-Xmx1024M"");
+}");
+
+            var (exitCode, output) = EditorProcess.Run("build", "--project", project, "--build-system", "VisualStudio");
+
+            Assert.True(exitCode == 0, output);
+            var gradle = Path.Combine(project, "Build", "Gradle");
+            foreach (var file in new[] { "build.gradle.template", "settings.gradle.template", "launcher/build.gradle.template", "unityLibrary/build.gradle.template", "gradlew.bat" })
+                Assert.True(File.Exists(Path.Combine(gradle, file)), file);
+            Assert.Contains("org.gradle.jvmargs = -Xmx1024M", File.ReadAllText(Path.Combine(gradle, "gradle.properties.template")));
+            (exitCode, output) = EditorProcess.Run("build", "--project", project, "--build-system", "Ant");
+            Assert.Equal(1, exitCode);
+            Assert.Contains("Unknown build system 'Ant'", output);
+        }
+
         /// <summary>A script that does not compile stops the build with the compiler's error.</summary>
         [Fact]
         public void Build_StopsOnAScriptThatDoesNotCompile()
