@@ -6,12 +6,13 @@
  * program the post-processor hands its data to is run through the build driver stand-in, in this
  * process, with the editor's RPC callbacks.
  *
- *   EditorHost build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--apk [--run]]
+ *   EditorHost build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--build-system Gradle|VisualStudio] [--apk [--run]]
  *
  * The other verbs run one editor job each (see Usage); they take the same --project and tool
  * folder options. The tool folders default to the stand-in Android player (stubs/AndroidPlayer), whose SDK, JDK,
- * NDK and Gradle hold small fakes of the tools. --apk builds the package instead of exporting, to
- * Build.apk unless --output is given; --run then installs and starts it (Build And Run).
+ * NDK and Gradle hold small fakes of the tools, and MSBUILD defaults to its fake msbuild. --apk
+ * builds the package instead of exporting, to Build.apk unless --output is given; --run then
+ * installs and starts it (Build And Run).
  */
 using System;
 using System.Collections.Generic;
@@ -32,7 +33,7 @@ namespace EditorHost
     public static partial class Program
     {
         const string Usage = @"usage: EditorHost VERB [options]
-  build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--apk [--run]]
+  build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--build-system Gradle|VisualStudio] [--apk [--run]]
   devices
   connect ADDRESS
   player-connection DEVICE_ID
@@ -116,6 +117,10 @@ namespace EditorHost
             PlayerSettings.Android.targetArchitectures = AndroidArchitecture.ARMv7;
             PlayerSettings.Android.applicationEntry = AndroidApplicationEntry.Activity;
             EditorUserBuildSettings.exportAsGoogleAndroidProject = !options.Has("apk");
+            var buildSystem = options.Get("build-system", "Gradle");
+            EditorUserBuildSettings.androidBuildSystem = Enum.IsDefined(typeof(AndroidBuildSystem), buildSystem)
+                ? Enum.Parse<AndroidBuildSystem>(buildSystem) : throw new Exception($"Unknown build system '{buildSystem}': Gradle or VisualStudio");
+            Environment.SetEnvironmentVariable("MSBUILD", Environment.GetEnvironmentVariable("MSBUILD") ?? Path.Combine(AndroidPlayer, "Tools", "msbuild"));
             BeeBuildPostprocessor.RunBuildProgram = RunBuildProgram;
             var postprocessor = extension.CreateBuildPostprocessor();
             var buildOptions = options.Has("run") ? BuildOptions.AutoRunPlayer : BuildOptions.None;
