@@ -6,13 +6,13 @@
  * program the post-processor hands its data to is run through the build driver stand-in, in this
  * process, with the editor's RPC callbacks.
  *
- *   EditorHost build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--build-system Gradle|VisualStudio] [--apk [--run]]
+ *   EditorHost build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--build-system Gradle|VisualStudio] [--apk [--run]] [--aab] [--symbols public|debugging]
  *
  * The other verbs run one editor job each (see Usage); they take the same --project and tool
  * folder options. The tool folders default to the stand-in Android player (stubs/AndroidPlayer), whose SDK, JDK,
  * NDK and Gradle hold small fakes of the tools, and MSBUILD defaults to its fake msbuild. --apk
- * builds the package instead of exporting, to Build.apk unless --output is given; --run then
- * installs and starts it (Build And Run).
+ * builds the package instead of exporting, to Build.apk (Build.aab with --aab) unless --output is
+ * given; --run then installs and starts it (Build And Run); --symbols makes the symbols package.
  */
 using System;
 using System.Collections.Generic;
@@ -33,7 +33,7 @@ namespace EditorHost
     public static partial class Program
     {
         const string Usage = @"usage: EditorHost VERB [options]
-  build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--build-system Gradle|VisualStudio] [--apk [--run]]
+  build --project DIR --output DIR [--package ID] [--sdk DIR] [--jdk DIR] [--ndk DIR] [--gradle DIR] [--build-system Gradle|VisualStudio] [--apk [--run]] [--aab] [--symbols public|debugging]
   devices
   connect ADDRESS
   player-connection DEVICE_ID
@@ -117,6 +117,17 @@ namespace EditorHost
             PlayerSettings.Android.targetArchitectures = AndroidArchitecture.ARMv7;
             PlayerSettings.Android.applicationEntry = AndroidApplicationEntry.Activity;
             EditorUserBuildSettings.exportAsGoogleAndroidProject = !options.Has("apk");
+            if (options.Has("aab"))
+                EditorUserBuildSettings.buildAppBundle = true;
+            // The Play Store dependency report of an app bundle has a format that is not in this repository.
+            PlayerSettings.Android.reportGooglePlayAppDependencies = false;
+            EditorUserBuildSettings.androidCreateSymbols = options.Get("symbols", null) switch
+            {
+                null => AndroidCreateSymbols.Disabled,
+                "public" => AndroidCreateSymbols.Public,
+                "debugging" => AndroidCreateSymbols.Debugging,
+                var symbols => throw new Exception($"Unknown symbols choice '{symbols}': public or debugging"),
+            };
             var buildSystem = options.Get("build-system", "Gradle");
             EditorUserBuildSettings.androidBuildSystem = Enum.IsDefined(typeof(AndroidBuildSystem), buildSystem)
                 ? Enum.Parse<AndroidBuildSystem>(buildSystem) : throw new Exception($"Unknown build system '{buildSystem}': Gradle or VisualStudio");

@@ -34,8 +34,6 @@ namespace EditorHost
             handler.Formats = formats;
             Console.WriteLine("Formats: " + string.Join(", ", handler.Formats.Select(handler.DisplayName)));
             EditorUserBuildSettings.buildAppBundle = true;
-            // The Play Store dependency report's format is not in this repository.
-            PlayerSettings.Android.reportGooglePlayAppDependencies = false;
             Console.WriteLine("Targeting: " + TextureCompressionTargetingHelper.EnabledTextureCompressionTargeting);
             var output = "";
             foreach (var format in formats.Reverse())

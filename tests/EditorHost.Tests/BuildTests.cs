@@ -169,6 +169,25 @@ public class JvmArgsModifier : AndroidProjectFilesModifier
             Assert.Contains("adb -s emulator-5554 shell am start -n com.example.game/com.unity3d.player.UnityPlayerActivity", lines);
         }
 
+        /// <summary>The build program's symbols package moves beside the package, where 7-Zip drops the libraries the settings leave out; an unknown choice stops the build.</summary>
+        [Fact]
+        public void Build_WithSymbols_LeavesTheSymbolsPackageBesideThePackage()
+        {
+            var project = NewProject();
+            var log = Path.Combine(Directory.CreateTempSubdirectory("tools").FullName, "tools.log");
+
+            var (exitCode, output) = EditorProcess.Run(new Dictionary<string, string> { ["ANDROID_TOOLS_LOG"] = log }, "build", "--project", project, "--apk", "--symbols", "public");
+            var (wrongExitCode, wrongOutput) = EditorProcess.Run("build", "--project", project, "--apk", "--symbols", "all");
+
+            Assert.True(exitCode == 0, output);
+            Assert.True(File.Exists(Path.Combine(project, "Build.apk")));
+            using (var symbols = System.IO.Compression.ZipFile.OpenRead(Path.Combine(project, "Build-1.0-v1.symbols.zip")))
+                Assert.Equal(new[] { "armeabi-v7a/libmain.so", "armeabi-v7a/libmonobdwgc-2.0.so", "armeabi-v7a/libunity.so" }, symbols.Entries.Select(e => e.FullName).OrderBy(n => n));
+            Assert.Contains($"7za d {Path.Combine(project, "Build-1.0-v1.symbols.zip")} */libgame.so */libswappywrapper.so", File.ReadAllLines(log));
+            Assert.Equal(1, wrongExitCode);
+            Assert.Contains("Unknown symbols choice 'all'", wrongOutput);
+        }
+
         /// <summary>The build reports its custom asset pack to the analytics service, and no feature use when the player uses none.</summary>
         [Fact]
         public void Build_SendsTheAssetPacksBuildEvent()

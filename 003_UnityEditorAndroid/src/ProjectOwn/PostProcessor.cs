@@ -4,7 +4,7 @@
  * around the build program (PostProcessAndroidPlayer), the folders of the player's libraries
  * (TasksCommon), and the first tasks: the context set up from the build arguments and settings
  * (Initializer), the check that an export does not overwrite another project, and the TV banner;
- * after the Gradle build, the copy of its packages to the install path.
+ * after the Gradle build, the copy of its packages and the symbols package to the install path.
  */
 using System;
 using System.IO;
@@ -110,7 +110,7 @@ namespace UnityEditor.Android
                     runner.AddNextTask(new BuildVisualStudioProject());
                 else
                     runner.AddNextTask(new BuildGradleProject());
-                runner.AddNextTask(new CopyGradleBuildResult());
+                runner.AddNextTask(new CopyBuildOutputs());
                 runner.AddNextTask(new AppendExtraSymbols());
                 if (context.Get<bool>("BuildAppBundle") && context.Get<AndroidBuildType>("BuildType") == AndroidBuildType.Release && PlayerSettings.Android.appBundleSizeToValidate > 0)
                     runner.AddNextTask(new CheckApksSize());
@@ -222,14 +222,21 @@ namespace UnityEditor.Android.PostProcessor.Tasks
             (options & BuildOptions.InstallInBuildFolder) != 0 || EditorUserBuildSettings.installInBuildFolder;
     }
 
-    /// <summary>Copies the packages the Gradle build made to the install path: one package becomes the install path, per-architecture ones go into it under their own names.</summary>
-    internal class CopyGradleBuildResult : IPostProcessorTask
+    /// <summary>
+    /// Copies the packages the Gradle build made to the install path: one package becomes the
+    /// install path, per-architecture ones go into it under their own names. The build program's
+    /// symbols package moves to its final place beside them.
+    /// </summary>
+    internal class CopyBuildOutputs : IPostProcessorTask
     {
-        public string Name => "Copying the packages";
+        public string Name => "Copying the build outputs";
         public event ProgressHandler OnProgress;
 
         public void Execute(PostProcessorContext context)
         {
+            var symbols = context.Get<AndroidPlayerBuildProgramOutput>("BuildProgramOutput").SymbolsPackage;
+            if (symbols != null && !context.Get<bool>("ExportAndroidProject"))
+                File.Move(symbols, context.Get<string>("FinalSymbolsPath"), true);
             if (!context.TryGet<GradleBuildResult[]>("GradleBuildResult", out var results))
                 return;
             var installPath = context.Get<string>("InstallPath");
