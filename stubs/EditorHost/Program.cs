@@ -1,8 +1,9 @@
 /*
  * Stand-in for the editor: the start of the Android module. It compiles and loads the project's
  * scripts, loads the module the way the editor does (TargetExtension, OnLoad), takes the build
- * settings from the command line, writes the player data of the project's scenes into the staging
- * area (the engine's part), and runs the module's build post-processor to its end. The build
+ * settings from the command line, makes the importers of the project's plugins (the asset
+ * database's part), writes the player data of the project's scenes into the staging area (the
+ * engine's part), and runs the module's build post-processor to its end. The build
  * program the post-processor hands its data to is run through the build driver stand-in, in this
  * process, with the editor's RPC callbacks.
  *
@@ -24,6 +25,7 @@ using UnityEditor.Android;
 using UnityEditor.Build;
 using UnityEditor.Build.Reporting;
 using UnityEditor.Modules;
+using Unity.Android.Gradle;
 using Unity.Android.Types;
 
 namespace EditorHost
@@ -129,6 +131,8 @@ namespace EditorHost
             };
             args.stagingAreaData = Path.Combine(args.stagingArea, "Data");
             BeeBuildPostprocessor.RunBuildProgram = RunBuildProgram;
+            PluginImporter.All.Clear();
+            ImportPlugins(UnityEngine.Application.dataPath);
             var postprocessor = extension.CreateBuildPostprocessor();
             postprocessor.PrepareForBuild(args.options, args.target);
             WritePlayerData(args.stagingAreaData);
@@ -143,6 +147,33 @@ namespace EditorHost
             var scenes = Directory.GetFiles(UnityEngine.Application.dataPath, "*.unity", SearchOption.AllDirectories).OrderBy(s => s).ToArray();
             for (var i = 0; i < scenes.Length; i++)
                 File.Copy(scenes[i], Path.Combine(dataFolder, "level" + i), true);
+        }
+
+        /// <summary>
+        /// The asset database's part: one plugin importer for each file or folder under the folder
+        /// that 001 takes as a plugin (a plugin folder whole, a .dll as a managed plugin); a native
+        /// library in an ABI folder gets that folder's CPU, as a new plugin does in the editor.
+        /// </summary>
+        static void ImportPlugins(string folder)
+        {
+            foreach (var path in Directory.GetFileSystemEntries(folder).OrderBy(p => p))
+            {
+                if (!AndroidProjectGradle.IsPluginSupported(path))
+                {
+                    if (Directory.Exists(path))
+                        ImportPlugins(path);
+                    continue;
+                }
+                var importer = new PluginImporter
+                {
+                    assetPath = Path.GetRelativePath(Directory.GetCurrentDirectory(), path).Replace('\\', '/'),
+                    isNativePlugin = !string.Equals(Path.GetExtension(path), ".dll", StringComparison.OrdinalIgnoreCase),
+                };
+                var architecture = AndroidPluginImporterExtension.ResolveArchitecture(importer.assetPath, null);
+                if (architecture != AndroidArchitecture.None)
+                    importer.SetAndroidCPU(architecture);
+                PluginImporter.All.Add(importer);
+            }
         }
 
         /// <summary>

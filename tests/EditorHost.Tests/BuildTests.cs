@@ -56,6 +56,29 @@ namespace EditorHost.Tests
             Assert.Equal("scene: Main\n", File.ReadAllText(Path.Combine(output, "unityLibrary", "src", "main", "assets", "bin", "Data", "level0")));
         }
 
+        /// <summary>The project's Android plugins go to their places in the library; another platform's stays out.</summary>
+        [Fact]
+        public void Build_CopiesTheProjectsAndroidPlugins()
+        {
+            var project = NewProject();
+            var android = Path.Combine(project, "Assets", "Plugins", "Android");
+            Directory.CreateDirectory(Path.Combine(android, "libs", "armeabi-v7a"));
+            Directory.CreateDirectory(Path.Combine(project, "Assets", "Plugins", "iOS"));
+            File.WriteAllText(Path.Combine(android, "billing.aar"), "aar");
+            File.WriteAllText(Path.Combine(android, "B.java"), "package a;\nclass B {}\n");
+            File.WriteAllText(Path.Combine(android, "libs", "armeabi-v7a", "libbar.so"), "so");
+            File.WriteAllText(Path.Combine(project, "Assets", "Plugins", "iOS", "libios.so"), "so");
+
+            var (exitCode, output) = EditorProcess.Run("build", "--project", project);
+
+            Assert.True(exitCode == 0, output);
+            var library = Path.Combine(project, "Build", "unityLibrary");
+            Assert.True(File.Exists(Path.Combine(library, "libs", "billing.aar")));
+            Assert.True(File.Exists(Path.Combine(library, "src", "main", "java", "a", "B.java")));
+            Assert.True(File.Exists(Path.Combine(library, "src", "main", "jniLibs", "armeabi-v7a", "libbar.so")));
+            Assert.Empty(Directory.GetFiles(Path.Combine(project, "Build"), "libios.so", SearchOption.AllDirectories));
+        }
+
         /// <summary>A new project with the given script in its Assets/Editor.</summary>
         static string ProjectWithScript(string name, string script)
         {

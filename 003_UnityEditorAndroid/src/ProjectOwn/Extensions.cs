@@ -7,6 +7,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Unity.Android.Gradle;
 using Unity.Android.Types;
 using UnityEditor.Modules;
 
@@ -50,12 +51,14 @@ namespace UnityEditor.Android
         }
 
         /// <summary>
-        /// Where a plugin goes in the player's library: native libraries under libs/&lt;ABI&gt;,
-        /// archives under libs, library folders by their name; asset pack plugins go the same way
-        /// below the pack.
+        /// Where a plugin goes in the Gradle project, as 001 places it (ResolvePluginPathInProject).
+        /// An asset pack plugin goes below the pack: native libraries under libs/&lt;ABI&gt;,
+        /// archives under libs, library folders by their name.
         /// </summary>
         public static string CalculateFinalPluginPath(string assetPath, bool isAssetPackage, AndroidArchitecture architecture)
         {
+            if (!isAssetPackage)
+                return AndroidProjectGradle.ResolvePluginPathInProject(assetPath, isSymbolFile: false, architecture);
             var name = Path.GetFileName(assetPath.TrimEnd('/', '\\'));
             string path;
             if (HasNativeLibraryExtension(assetPath))
