@@ -85,8 +85,9 @@ namespace UnityEditor.Android
             (PlayerSettings.Android.minifyRelease ? 2 : 0) | (PlayerSettings.Android.minifyDebug ? 4 : 0);
 
         /// <summary>
-        /// After the build program: its usage events, the checks, then, unless the project is only exported, the
-        /// Gradle or Visual Studio build of the project it wrote, the symbols and the bundle size.
+        /// After the build program: its usage events, the checks, then, unless the project is only
+        /// exported, the Gradle or Visual Studio build of the project it wrote, the copy of its
+        /// outputs, the symbols and the bundle size.
         /// </summary>
         public static BuildProperties PostProcess(BuildPostProcessArgs args, AndroidPlayerBuildProgramOutput output)
         {
