@@ -180,9 +180,8 @@ public class JvmArgsModifier : AndroidProjectFilesModifier
         public void Build_WithApkAndRun_BuildsInstallsAndStartsThePackage()
         {
             var project = NewProject();
-            var log = Path.Combine(Directory.CreateTempSubdirectory("tools").FullName, "tools.log");
 
-            var (exitCode, _) = EditorProcess.Run(new Dictionary<string, string> { ["ANDROID_TOOLS_LOG"] = log }, "build", "--project", project, "--apk", "--run");
+            var (exitCode, _) = EditorProcess.Run(EditorProcess.ToolsLog(out var log), "build", "--project", project, "--apk", "--run");
 
             Assert.Equal(0, exitCode);
             Assert.True(File.Exists(Path.Combine(project, "Build.apk")));
@@ -197,9 +196,8 @@ public class JvmArgsModifier : AndroidProjectFilesModifier
         public void Build_WithSymbols_LeavesTheSymbolsPackageBesideThePackage()
         {
             var project = NewProject();
-            var log = Path.Combine(Directory.CreateTempSubdirectory("tools").FullName, "tools.log");
 
-            var (exitCode, output) = EditorProcess.Run(new Dictionary<string, string> { ["ANDROID_TOOLS_LOG"] = log }, "build", "--project", project, "--apk", "--symbols", "public");
+            var (exitCode, output) = EditorProcess.Run(EditorProcess.ToolsLog(out var log), "build", "--project", project, "--apk", "--symbols", "public");
             var (wrongExitCode, wrongOutput) = EditorProcess.Run("build", "--project", project, "--apk", "--symbols", "all");
 
             Assert.True(exitCode == 0, output);

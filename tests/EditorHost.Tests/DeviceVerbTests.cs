@@ -21,8 +21,7 @@ namespace EditorHost.Tests
         [Fact]
         public void Connect_ConnectsTheAddressAndRefusesAnEmptyOne()
         {
-            var log = Path.Combine(Directory.CreateTempSubdirectory("tools").FullName, "tools.log");
-            var environment = new Dictionary<string, string> { ["ANDROID_TOOLS_LOG"] = log };
+            var environment = EditorProcess.ToolsLog(out var log);
 
             Assert.Equal(0, EditorProcess.Run(environment, "connect", "localhost:5555").exitCode);
             Assert.Equal(1, EditorProcess.Run(environment, "connect").exitCode);
@@ -34,8 +33,7 @@ namespace EditorHost.Tests
         [Fact]
         public void PlayerConnection_ForwardsToTheResumedAppAndRefusesAnUnknownDevice()
         {
-            var log = Path.Combine(Directory.CreateTempSubdirectory("tools").FullName, "tools.log");
-            var environment = new Dictionary<string, string> { ["ANDROID_TOOLS_LOG"] = log };
+            var environment = EditorProcess.ToolsLog(out var log);
 
             var (exitCode, output) = EditorProcess.Run(environment, "player-connection", "emulator-5554");
             var lines = File.ReadAllLines(log).TakeLast(7);

@@ -22,5 +22,12 @@ namespace EditorHost.Tests
         }
 
         public static (int exitCode, string output) Run(params string[] args) => Run(null, args);
+
+        /// <summary>An environment in which the fake tools log their command lines to a new file, <paramref name="log"/>.</summary>
+        public static Dictionary<string, string> ToolsLog(out string log)
+        {
+            log = Path.Combine(Directory.CreateTempSubdirectory("tools").FullName, "tools.log");
+            return new Dictionary<string, string> { ["ANDROID_TOOLS_LOG"] = log };
+        }
     }
 }
