@@ -111,13 +111,16 @@ namespace EditorHost
         /// <summary>Builds the project the options name; gives the folder of the exported project (or the package).</summary>
         public static string Build(Options options)
         {
-            var extension = Load(options);
-            PlayerSettings.SetApplicationIdentifier(NamedBuildTarget.Android, options.Get("package", "com.example.game"));
-            PlayerSettings.productName = Path.GetFileName(Directory.GetCurrentDirectory());
+            // The defaults come before the project's scripts, whose [InitializeOnLoad] classes may set their own.
+            PlayerSettings.productName = Path.GetFileName(Path.TrimEndingDirectorySeparator(Path.GetFullPath(options.Get("project", Directory.GetCurrentDirectory()))));
+            PlayerSettings.SetApplicationIdentifier(NamedBuildTarget.Android, "com.example.game");
             // The stand-in player holds the Mono libraries for ARMv7 and the Activity entry alone.
             PlayerSettings.SetScriptingBackend(NamedBuildTarget.Android, ScriptingImplementation.Mono2x);
             PlayerSettings.Android.targetArchitectures = AndroidArchitecture.ARMv7;
             PlayerSettings.Android.applicationEntry = AndroidApplicationEntry.Activity;
+            var extension = Load(options);
+            if (options.Has("package"))
+                PlayerSettings.SetApplicationIdentifier(NamedBuildTarget.Android, options.Get("package", null));
             EditorUserBuildSettings.exportAsGoogleAndroidProject = !options.Has("apk");
             if (options.Has("aab"))
                 EditorUserBuildSettings.buildAppBundle = true;

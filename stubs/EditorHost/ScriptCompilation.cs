@@ -2,14 +2,17 @@
  * Stand-in for the editor's script compilation: every C# script under the project's Assets is
  * compiled into one assembly, against the assemblies the editor has loaded, and loaded into the
  * editor, so the project's own classes (a user's AndroidProjectFilesModifier) are found like the
- * module's. A script that does not compile stops the verb with the compiler's errors.
+ * module's; the static constructors of its [InitializeOnLoad] classes run then. A script that does
+ * not compile stops the verb with the compiler's errors.
  */
 using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
+using UnityEditor;
 using UnityEditor.Android;
 
 namespace EditorHost
@@ -33,7 +36,9 @@ namespace EditorHost
             var result = compilation.Emit(image);
             if (!result.Success)
                 throw new Exception("Scripts have compiler errors:\n" + string.Join("\n", result.Diagnostics.Where(d => d.Severity == DiagnosticSeverity.Error)));
-            Assembly.Load(image.ToArray());
+            var assembly = Assembly.Load(image.ToArray());
+            foreach (var type in assembly.GetTypes().Where(t => t.IsDefined(typeof(InitializeOnLoadAttribute), false)))
+                RuntimeHelpers.RunClassConstructor(type.TypeHandle);
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stands in for the editor's core services (UnityEditor: EditorPrefs, SessionState,
 // EditorApplication, ScriptableSingleton, BuildPipeline, FileUtil, AssetDatabase, Unsupported,
-// EditorUtility, L10n, EditorAnalytics). Preferences and session values are kept in memory; the
+// EditorUtility, L10n, EditorAnalytics, InitializeOnLoadAttribute). Preferences and session values are kept in memory; the
 // editor loop runs when Update is called.
 using System;
 using System.Collections.Generic;
@@ -9,6 +9,12 @@ using System.Linq;
 
 namespace UnityEditor
 {
+    /// <summary>Marks a class whose static constructor the editor runs once the project's scripts are loaded.</summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public class InitializeOnLoadAttribute : Attribute
+    {
+    }
+
     public static class EditorPrefs
     {
         static readonly Dictionary<string, object> s_Values = new Dictionary<string, object>();

@@ -224,6 +224,35 @@ public class JvmArgsModifier : AndroidProjectFilesModifier
             Assert.Single(output.Split('\n'), l => l.StartsWith("Analytics event"));
         }
 
+        /// <summary>A project's [InitializeOnLoad] script sets its player settings, which the export carries; --package wins over the script.</summary>
+        [Fact]
+        public void Build_TakesThePlayerSettingsOfTheProjectsScript()
+        {
+            var project = ProjectWithScript("ProjectSettings.cs", @"
+using UnityEditor;
+using UnityEditor.Build;
+
+[InitializeOnLoad]
+public static class ProjectSettings
+{
+    static ProjectSettings()
+    {
+        PlayerSettings.SetApplicationIdentifier(NamedBuildTarget.Android, ""com.acme.settings"");
+        PlayerSettings.bundleVersion = ""2.5"";
+    }
+}");
+
+            var (exitCode, output) = EditorProcess.Run("build", "--project", project);
+
+            Assert.True(exitCode == 0, output);
+            var launcher = File.ReadAllText(Path.Combine(project, "Build", "launcher", "build.gradle"));
+            Assert.Contains("applicationId \"com.acme.settings\"", launcher);
+            Assert.Contains("versionName \"2.5\"", launcher);
+            (exitCode, output) = EditorProcess.Run("build", "--project", project, "--package", "com.other.app");
+            Assert.True(exitCode == 0, output);
+            Assert.Contains("applicationId \"com.other.app\"", File.ReadAllText(Path.Combine(project, "Build", "launcher", "build.gradle")));
+        }
+
         /// <summary>A path that holds no SDK and a package name against the convention stop the build.</summary>
         [Fact]
         public void Build_StopsOnAMissingSdkOrABadPackageName()
