@@ -15,7 +15,11 @@ namespace AndroidPlayerBuildProgram
             "LauncherManifest", "GradleProperties", "GradleSettings",
         };
 
-        public override string[] Features { get; } = new[] { "UnityEngine.Android.AndroidGame::get_GameMode" }
+        public override string[] Features { get; } = new[]
+            {
+                "UnityEngine.Android.AndroidGame::SetGameState", "UnityEngine.Android.AndroidGame::get_GameMode",
+                "UnityEngine.Android.DiagnosticsReporting::CallReportFullyDrawn",
+            }
             .Concat(ProjectFileProperties.Select(p => $"UnityEditor.Android.AndroidProjectFiles::get_{p}"))
             .ToArray();
     }

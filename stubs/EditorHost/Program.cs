@@ -2,7 +2,7 @@
  * Stand-in for the editor: the start of the Android module. It compiles and loads the project's
  * scripts, loads the module the way the editor does (TargetExtension, OnLoad), takes the build
  * settings from the command line, makes the importers of the project's plugins (the asset
- * database's part), writes the player data of the project's scenes into the staging area (the
+ * database's part), writes the player data of the project's scenes and scripts into the staging area (the
  * engine's part), and runs the module's build post-processor to its end. The build
  * program the post-processor hands its data to is run through the build driver stand-in, in this
  * process, with the editor's RPC callbacks.
@@ -165,13 +165,17 @@ namespace EditorHost
             return output;
         }
 
-        /// <summary>The engine's part: each scene of the project becomes one level file of the player data.</summary>
+        /// <summary>The engine's part: each scene of the project becomes one level file of the player data, its scripts outside Editor folders the player's assembly.</summary>
         static void WritePlayerData(string dataFolder)
         {
             Directory.CreateDirectory(dataFolder);
             var scenes = Directory.GetFiles(UnityEngine.Application.dataPath, "*.unity", SearchOption.AllDirectories).OrderBy(s => s).ToArray();
             for (var i = 0; i < scenes.Length; i++)
                 File.Copy(scenes[i], Path.Combine(dataFolder, "level" + i), true);
+            var scripts = Directory.GetFiles(UnityEngine.Application.dataPath, "*.cs", SearchOption.AllDirectories).OrderBy(s => s)
+                .Where(s => !Path.GetRelativePath(UnityEngine.Application.dataPath, s).Split(Path.DirectorySeparatorChar).Contains("Editor")).ToArray();
+            if (scripts.Length > 0)
+                File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(dataFolder, "Managed")).FullName, "Assembly-CSharp.dll"), Compile(scripts));
         }
 
         /// <summary>

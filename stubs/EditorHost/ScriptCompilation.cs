@@ -2,7 +2,8 @@
  * Stand-in for the editor's script compilation: every C# script under the project's Assets is
  * compiled into one assembly, against the assemblies the editor has loaded, and loaded into the
  * editor, so the project's own classes (a user's AndroidProjectFilesModifier) are found like the
- * module's. A script that does not compile stops the verb with the compiler's errors.
+ * module's. A script that does not compile stops the verb with the compiler's errors. The scripts
+ * outside any Editor folder are the player's assembly, which the engine writes into the staging area.
  */
 using System;
 using System.IO;
@@ -24,6 +25,12 @@ namespace EditorHost
             // The editor has its module's libraries loaded before it compiles the project.
             foreach (var name in typeof(TargetExtension).Assembly.GetReferencedAssemblies())
                 Assembly.Load(name);
+            Assembly.Load(Compile(scripts));
+        }
+
+        /// <summary>The image of the assembly Assembly-CSharp compiled from <paramref name="scripts"/>.</summary>
+        static byte[] Compile(string[] scripts)
+        {
             var references = AppDomain.CurrentDomain.GetAssemblies()
                 .Where(a => !a.IsDynamic && a.Location != "")
                 .Select(a => MetadataReference.CreateFromFile(a.Location));
@@ -33,7 +40,7 @@ namespace EditorHost
             var result = compilation.Emit(image);
             if (!result.Success)
                 throw new Exception("Scripts have compiler errors:\n" + string.Join("\n", result.Diagnostics.Where(d => d.Severity == DiagnosticSeverity.Error)));
-            Assembly.Load(image.ToArray());
+            return image.ToArray();
         }
     }
 }

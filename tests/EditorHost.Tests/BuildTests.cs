@@ -79,6 +79,31 @@ namespace EditorHost.Tests
             Assert.Empty(Directory.GetFiles(Path.Combine(project, "Build"), "libios.so", SearchOption.AllDirectories));
         }
 
+        /// <summary>The game's calls to the tracked Android members, in the player's assembly, are reported, and GameMode brings the game mode config.</summary>
+        [Fact]
+        public void Build_ReportsTheTrackedAndroidMembersTheGameUses()
+        {
+            var project = NewProject();
+            Directory.CreateDirectory(Path.Combine(project, "Assets", "Scripts"));
+            File.WriteAllText(Path.Combine(project, "Assets", "Scripts", "Game.cs"), @"
+using UnityEngine.Android;
+public class Game
+{
+    public void Load() => AndroidGame.SetGameState(true, AndroidGameState.Content);
+    public AndroidGameMode Mode() => AndroidGame.GameMode;
+    public void Ready() => DiagnosticsReporting.CallReportFullyDrawn();
+}");
+
+            var (exitCode, output) = EditorProcess.Run("build", "--project", project);
+
+            Assert.True(exitCode == 0, output);
+            foreach (var name in new[] { "androidSetGameStateInUse", "androidGetGameModeInUse", "androidReportFullyDrawnOverrideInUse" })
+                Assert.Contains($"Analytics event {name} v1: {{\"targetSdkVersion\":34}}", output);
+            var main = Path.Combine(project, "Build", "unityLibrary", "src", "main");
+            Assert.True(File.Exists(Path.Combine(main, "res", "xml", "game_mode_config.xml")));
+            Assert.True(File.Exists(Path.Combine(main, "assets", "bin", "Data", "Managed", "Assembly-CSharp.dll")));
+        }
+
         /// <summary>A new project with the given script in its Assets/Editor.</summary>
         static string ProjectWithScript(string name, string script)
         {
