@@ -1,7 +1,8 @@
 /*
  * Stand-in for the editor: the start of the Android module. It compiles and loads the project's
  * scripts, loads the module the way the editor does (TargetExtension, OnLoad), takes the build
- * settings from the command line, makes the importers of the project's plugins (the asset
+ * settings from the command line, registers the packages of the project's Packages/manifest.json
+ * (the package manager's part), makes the importers of the project's plugins (the asset
  * database's part), writes the player data of the project's scenes into the staging area (the
  * engine's part), and runs the module's build post-processor to its end. The build
  * program the post-processor hands its data to is run through the build driver stand-in, in this
@@ -27,6 +28,7 @@ using UnityEditor.Android;
 using UnityEditor.Build;
 using UnityEditor.Build.Reporting;
 using UnityEditor.Modules;
+using UnityEditor.PackageManager;
 using Unity.Android.Gradle;
 using Unity.Android.Types;
 
@@ -98,6 +100,12 @@ namespace EditorHost
             var project = Path.GetFullPath(options.Get("project", Directory.GetCurrentDirectory()));
             UnityEngine.Application.dataPath = Path.Combine(project, "Assets");
             Directory.SetCurrentDirectory(project);
+            // The package manager's part: the packages the manifest names, as registry packages.
+            PackageInfo.Registered.Clear();
+            var manifest = Path.Combine(project, "Packages", "manifest.json");
+            if (File.Exists(manifest))
+                PackageInfo.Registered.AddRange(System.Text.Json.JsonDocument.Parse(File.ReadAllText(manifest)).RootElement
+                    .GetProperty("dependencies").EnumerateObject().Select(package => new PackageInfo { name = package.Name, version = package.Value.GetString(), source = PackageSource.Registry }));
             CompileProjectScripts(UnityEngine.Application.dataPath);
             AndroidExternalToolsSettings.sdkRootPath = Path.GetFullPath(options.Get("sdk", Path.Combine(AndroidPlayer, "SDK")));
             AndroidExternalToolsSettings.jdkRootPath = Path.GetFullPath(options.Get("jdk", Path.Combine(AndroidPlayer, "OpenJDK")));
@@ -121,8 +129,6 @@ namespace EditorHost
             EditorUserBuildSettings.exportAsGoogleAndroidProject = !options.Has("apk");
             if (options.Has("aab"))
                 EditorUserBuildSettings.buildAppBundle = true;
-            // The Play Store dependency report of an app bundle has a format that is not in this repository.
-            PlayerSettings.Android.reportGooglePlayAppDependencies = false;
             EditorUserBuildSettings.androidCreateSymbols = options.Get("symbols", null) switch
             {
                 null => AndroidCreateSymbols.Disabled,

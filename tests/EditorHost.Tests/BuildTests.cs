@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Google.Protobuf;
 using Unity.Android.Gradle;
 using UnityEditor.Android;
 using UnityEngine;
@@ -222,6 +223,46 @@ public class JvmArgsModifier : AndroidProjectFilesModifier
             Assert.Equal(0, exitCode);
             Assert.Contains("Analytics event androidAssetPacksBuild v1: {\"createCoreAssetPacks\":false,\"customAssetPacksCount\":1}", output);
             Assert.Single(output.Split('\n'), l => l.StartsWith("Analytics event"));
+        }
+
+        /// <summary>An app bundle reports the packages of Packages/manifest.json to the Play Store (none without it), and still builds to Build.aab.</summary>
+        [Fact]
+        public void Build_WithAab_WritesThePlayDependencies()
+        {
+            var project = NewProject();
+            var bare = NewProject();
+            Directory.CreateDirectory(Path.Combine(project, "Packages"));
+            File.WriteAllText(Path.Combine(project, "Packages", "manifest.json"), "{ \"dependencies\": { \"com.acme.physics\": \"1.2.0\", \"com.acme.ui\": \"2.0.1\" } }");
+
+            var (exitCode, output) = EditorProcess.Run("build", "--project", project, "--aab");
+            var (bareExitCode, _) = EditorProcess.Run("build", "--project", bare, "--aab");
+
+            Assert.True(exitCode == 0, output);
+            Assert.StartsWith("unityVersion=", File.ReadAllText(Path.Combine(project, "Build", "launcher", "app-metadata.properties")));
+            Assert.Equal(new[] { "com.acme.physics 1.2.0", "com.acme.ui 2.0.1" }, Libraries(project));
+            Assert.Equal(0, bareExitCode);
+            Assert.Empty(Libraries(bare));
+            Assert.Equal(0, EditorProcess.Run("build", "--project", project, "--apk", "--aab").exitCode);
+            Assert.True(File.Exists(Path.Combine(project, "Build.aab")));
+        }
+
+        /// <summary>The name and version of each library in the export's launcher/dependencies.pb, an AppDependencies message.</summary>
+        static List<string> Libraries(string project)
+        {
+            var message = new CodedInputStream(File.ReadAllBytes(Path.Combine(project, "Build", "launcher", "dependencies.pb")));
+            var libraries = new List<string>();
+            while (message.ReadTag() == WireFormat.MakeTag(1, WireFormat.WireType.LengthDelimited))
+            {
+                var library = new CodedInputStream(message.ReadBytes().ToByteArray());
+                Assert.Equal(WireFormat.MakeTag(4, WireFormat.WireType.LengthDelimited), library.ReadTag());
+                var unityLibrary = new CodedInputStream(library.ReadBytes().ToByteArray());
+                unityLibrary.ReadTag();
+                var name = unityLibrary.ReadString();
+                unityLibrary.ReadTag();
+                libraries.Add(name + " " + unityLibrary.ReadString());
+            }
+            Assert.True(message.IsAtEnd);
+            return libraries;
         }
 
         /// <summary>A path that holds no SDK and a package name against the convention stop the build.</summary>
