@@ -253,6 +253,65 @@ public static class ProjectSettings
             Assert.Contains("applicationId \"com.other.app\"", File.ReadAllText(Path.Combine(project, "Build", "launcher", "build.gradle")));
         }
 
+        /// <summary>The library and launcher manifests of a project's export.</summary>
+        static (string library, string launcher) Manifests(string project) =>
+            (File.ReadAllText(Path.Combine(project, "Build", "unityLibrary", "src", "main", "AndroidManifest.xml")),
+             File.ReadAllText(Path.Combine(project, "Build", "launcher", "src", "main", "AndroidManifest.xml")));
+
+        /// <summary>A plain build's manifests carry the default player settings.</summary>
+        [Fact]
+        public void Build_WritesThePlayerSettingsIntoTheManifests()
+        {
+            var project = NewProject();
+
+            var (exitCode, output) = EditorProcess.Run("build", "--project", project);
+
+            Assert.True(exitCode == 0, output);
+            var (library, launcher) = Manifests(project);
+            Assert.Contains("android:screenOrientation=\"fullUser\"", library);
+            Assert.Contains("android:configChanges=\"mcc|mnc|locale|touchscreen|keyboard|keyboardHidden|navigation|orientation|screenLayout|uiMode|screenSize|smallestScreenSize|fontScale|layoutDirection\"", library);
+            Assert.Contains("<uses-feature android:glEsVersion=\"0x00030000\" />", library);
+            Assert.Contains("android:installLocation=\"preferExternal\"", launcher);
+            Assert.Contains("android:isGame=\"true\"", launcher);
+        }
+
+        /// <summary>The settings a project's script sets reach the manifests; a custom library manifest keeps its own permission.</summary>
+        [Fact]
+        public void Build_WritesTheProjectsSettingsIntoTheManifests()
+        {
+            var project = ProjectWithScript("ProjectSettings.cs", @"
+using Unity.Android.Types;
+using UnityEditor;
+
+[InitializeOnLoad]
+public static class ProjectSettings
+{
+    static ProjectSettings()
+    {
+        PlayerSettings.defaultInterfaceOrientation = UIOrientation.Portrait;
+        PlayerSettings.Android.forceInternetPermission = true;
+        PlayerSettings.Android.androidTVCompatibility = true;
+        PlayerSettings.Android.preferredInstallLocation = AndroidPreferredInstallLocation.ForceInternal;
+        PlayerSettings.Android.supportedAspectRatioMode = AspectRatioMode.Custom;
+        PlayerSettings.Android.maxAspectRatio = 2.1f;
+    }
+}");
+            Directory.CreateDirectory(Path.Combine(project, "Assets", "Plugins", "Android"));
+            File.WriteAllText(Path.Combine(project, "Assets", "Plugins", "Android", "AndroidManifest.xml"),
+                File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "AndroidPlayer", "Apk", "UnityManifest.xml")).Replace("<application>", "<uses-permission android:name=\"android.permission.CAMERA\" /><application>"));
+
+            var (exitCode, output) = EditorProcess.Run("build", "--project", project);
+
+            Assert.True(exitCode == 0, output);
+            var (library, launcher) = Manifests(project);
+            Assert.Contains("android:screenOrientation=\"portrait\"", library);
+            Assert.Contains("android.permission.CAMERA", library);
+            Assert.Contains("android.permission.INTERNET", library);
+            Assert.Contains("android.intent.category.LEANBACK_LAUNCHER", library);
+            Assert.Contains("android:installLocation=\"internalOnly\"", launcher);
+            Assert.Contains("android:maxAspectRatio=\"2.1\"", launcher);
+        }
+
         /// <summary>A path that holds no SDK and a package name against the convention stop the build.</summary>
         [Fact]
         public void Build_StopsOnAMissingSdkOrABadPackageName()
