@@ -253,6 +253,29 @@ public static class ProjectSettings
             Assert.Contains("applicationId \"com.other.app\"", File.ReadAllText(Path.Combine(project, "Build", "launcher", "build.gradle")));
         }
 
+        /// <summary>With the GameActivity entry the export holds its Java file and native files and keeps its theme.</summary>
+        [Fact]
+        public void Build_ExportsTheGameActivityEntry()
+        {
+            var project = ProjectWithScript("ProjectSettings.cs", @"
+using Unity.Android.Types;
+using UnityEditor;
+
+[InitializeOnLoad]
+public static class ProjectSettings
+{
+    static ProjectSettings() => PlayerSettings.Android.applicationEntry = AndroidApplicationEntry.GameActivity;
+}");
+
+            var (exitCode, output) = EditorProcess.Run("build", "--project", project);
+
+            Assert.True(exitCode == 0, output);
+            var main = Path.Combine(project, "Build", "unityLibrary", "src", "main");
+            Assert.True(File.Exists(Path.Combine(main, "java", "com", "unity3d", "player", "UnityPlayerGameActivity.java")));
+            Assert.True(File.Exists(Path.Combine(main, "cpp", "GameActivity", "GameActivity.cpp")));
+            Assert.Contains("BaseUnityGameActivityTheme", File.ReadAllText(Path.Combine(main, "res", "values", "styles.xml")));
+        }
+
         /// <summary>A path that holds no SDK and a package name against the convention stop the build.</summary>
         [Fact]
         public void Build_StopsOnAMissingSdkOrABadPackageName()
