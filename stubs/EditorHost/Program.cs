@@ -85,6 +85,11 @@ namespace EditorHost
                 Console.Error.WriteLine(e.Message);
                 return 1;
             }
+            finally
+            {
+                // The editor quits at the end: the module's quit handlers run if it was loaded.
+                EditorApplication.Quit();
+            }
         }
 
         /// <summary>The Android player folder of the install; the stand-in one beside this program's sources.</summary>

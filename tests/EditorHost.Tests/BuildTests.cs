@@ -231,5 +231,20 @@ public class JvmArgsModifier : AndroidProjectFilesModifier
             Assert.Contains("is not valid Android SDK path", Assert.ThrowsAny<Exception>(() => Build("--sdk", "/nonexistent/sdk")).Message);
             Assert.StartsWith("Package Name has not been set up correctly", Assert.ThrowsAny<Exception>(() => Build("--package", "1bad")).Message);
         }
+
+        /// <summary>The editor quits after each verb: the adb server is killed, and the Gradle daemons are stopped after a build that ran Gradle.</summary>
+        [Fact]
+        public void Quit_KillsTheAdbServerAndStopsGradleAfterAGradleBuild()
+        {
+            var (_, devicesOutput) = EditorProcess.Run(EditorProcess.ToolsLog(out var devicesLog), "devices");
+            EditorProcess.Run(EditorProcess.ToolsLog(out var apkLog), "build", "--project", NewProject(), "--apk");
+            EditorProcess.Run(EditorProcess.ToolsLog(out var exportLog), "build", "--project", NewProject());
+
+            Assert.Matches(@"Killing ADB server in \S+ seconds\.", devicesOutput);
+            Assert.Equal("adb kill-server", File.ReadAllLines(devicesLog).Last(l => l.StartsWith("adb ")));
+            Assert.Collection(File.ReadAllLines(apkLog).Where(l => l.Contains("org.gradle.launcher.GradleMain")),
+                l => Assert.EndsWith(" assembleRelease", l), l => Assert.EndsWith(" --stop", l));
+            Assert.DoesNotContain(File.ReadAllLines(exportLog), l => l.EndsWith(" --stop"));
+        }
     }
 }

@@ -36,7 +36,7 @@ namespace EditorHost.Tests
             var environment = EditorProcess.ToolsLog(out var log);
 
             var (exitCode, output) = EditorProcess.Run(environment, "player-connection", "emulator-5554");
-            var lines = File.ReadAllLines(log).TakeLast(7);
+            var lines = File.ReadAllLines(log).TakeLast(8);
             var (unknownExitCode, unknownOutput) = EditorProcess.Run("player-connection", "nosuchdevice");
 
             Assert.Equal(0, exitCode);
@@ -50,6 +50,7 @@ namespace EditorHost.Tests
                 "adb -s emulator-5554 reverse --remove-all",
                 "adb -s emulator-5554 forward --remove-all",
                 "adb -s emulator-5554 reverse tcp:34998 tcp:34999",
+                "adb kill-server",
             }, lines);
             Assert.Equal(1, unknownExitCode);
             Assert.Contains("Requested Android Device (nosuchdevice) could not be found. Are you sure it is connected?", unknownOutput);
