@@ -131,7 +131,8 @@ namespace UnityEditor.Modules
 
         /// <summary>
         /// The editor's flow: cleans the output when asked, sets up the request, gathers the plugin
-        /// data, the player's build settings and the module's data for the build program, and runs it.
+        /// data, the player's build settings (with the IL2CPP settings for an IL2CPP build and the
+        /// editor's folders) and the module's data for the build program, and runs it.
         /// </summary>
         public override void PostProcess(BuildPostProcessArgs args, out BuildProperties outProperties)
         {
@@ -151,6 +152,10 @@ namespace UnityEditor.Modules
                 InstallIntoBuildsFolder = GetInstallingIntoBuildsFolder(args),
             });
             request.DataForBuildProgram.Add(new LinkerConfig { PerformEngineStripping = PlayerSettings.stripEngineCode });
+            if (PlayerSettings.GetScriptingBackend(Build.NamedBuildTarget.Android) == ScriptingImplementation.IL2CPP)
+                request.DataForBuildProgram.Add(new Il2CppConfig());
+            // The editor's IL2CPP folder sits beside its player folders.
+            request.DataForBuildProgram.Add(new EditorConfig { Il2CppDir = Path.GetFullPath(Path.Combine(args.playerPackage, "..", "il2cpp")) });
             request.DataForBuildProgram.Add(new BeeBuildProgramCommon.Data.ConfigurationData());
             request.DataForBuildProgram.AddRange(GetDataForBuildProgramFor(args));
             request.ResultProcessors = ResultProcessors;

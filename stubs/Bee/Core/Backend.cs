@@ -184,6 +184,9 @@ namespace Bee.Core
 
         public NPath SetupCopyFile(NPath target, NPath source)
         {
+            // A file is its own copy.
+            if (target == source)
+                return target;
             AddCSharpAction($"Copy {target}", new[] { target }, new[] { source }, CopyFile, new[] { source.ToString(), target.ToString() });
             return target;
         }

@@ -1,6 +1,7 @@
 // Stand-in for the build system's library (Unity.IL2CPP.*): the IL2CPP build logic and the data
-// passed to the IL2CPP compiler. Converting and compiling with IL2CPP needs the IL2CPP toolchain,
-// which this stand-in does not have: those members throw NotSupportedException.
+// passed to the IL2CPP compiler. IL2CPP itself is a host toolchain this stand-in does not have: the
+// command line it gives is built from the request alone (see PlayerBuildProgramBase for the fake
+// conversion and compilation).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,12 +22,6 @@ namespace Unity.IL2CPP.Api
     public class EnvironmentData
     {
         public NPath Il2CppDirectory { get; set; }
-    }
-
-    public static class Il2CppToolchain
-    {
-        public static NotSupportedException Missing() =>
-            new NotSupportedException("IL2CPP conversion and compilation need the build system's IL2CPP toolchain, which this stand-in does not have");
     }
 }
 
@@ -67,8 +62,10 @@ namespace Unity.IL2CPP.Bee.BuildLogic
             Environment = data;
         }
 
+        /// <summary>The request's architecture (by IL2CPP's name, the lower-case one), configuration and libraries as IL2CPP arguments.</summary>
         public IEnumerable<string> IL2CPPCompileCppCommandLineFor(CompilationRequest request, ConversionAndCompilationSettings settings) =>
-            throw Il2CppToolchain.Missing();
+            new[] { "--architecture=" + request.Architecture.ToLowerInvariant(), "--configuration=" + request.Settings.Configuration }
+                .Concat(request.AdditionalLibraries.Select(l => "--additional-libraries=" + l));
     }
 }
 

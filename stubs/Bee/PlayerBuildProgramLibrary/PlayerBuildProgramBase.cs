@@ -1,8 +1,10 @@
 // Stand-in for the build system's library (PlayerBuildProgramLibrary): the base of every player
 // build program. Its own setup copies the plugins, the Burst plugins and every file of the staging
 // area's Data folder (through SetupPlayerDataFile, which platforms override), and checks the
-// managed assemblies for the platform's features. IL2CPP builds need the IL2CPP toolchain, which
-// this stand-in does not have.
+// managed assemblies for the platform's features. IL2CPP is a host toolchain this stand-in does
+// not have: its conversion and its native build are fake actions writing placeholders (one C++
+// source a managed assembly of the Data folder's Managed, the IL2CPP data, and per architecture
+// the game library with its symbols), which a player not exported as a project deploys itself.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -93,9 +95,6 @@ namespace PlayerBuildProgramLibrary
 
         public virtual IEnumerable<NPath> SetupPlayerBuild()
         {
-            if (m_Context.InputData.TryGet<Il2CppConfig>(out _))
-                throw Il2CppToolchain.Missing();
-
             var outputs = new List<NPath>();
             if (m_Context.InputData.TryGet<PluginsData>(out var pluginsData))
             {
@@ -117,7 +116,45 @@ namespace PlayerBuildProgramLibrary
             var assemblies = dataFiles.Where(f => f.Parent.FileName == "Managed" && f.HasExtension("dll"));
             m_FeaturesCheckedList = FeatureExtractor.Setup(FeatureChecks, assemblies, m_Artifacts.Combine("Features")).Select(p => p.Value).ToList();
             outputs.AddRange(m_FeaturesCheckedList);
+            if (m_Context.InputData.TryGet<Il2CppConfig>(out _) && !PlayerBuildConfig.GenerateIdeProject)
+                outputs.AddRange(SetupIl2CppPlayer());
             return outputs;
+        }
+
+        NPath[] ManagedAssemblies
+        {
+            get
+            {
+                var managed = new NPath(PlayerBuildConfig.StagingArea).Combine("Data", "Managed");
+                return managed.DirectoryExists() ? managed.Files("*.dll").OrderBy(f => f.ToString(), StringComparer.Ordinal).ToArray() : Array.Empty<NPath>();
+            }
+        }
+
+        /// <summary>The player's IL2CPP part: the game library built for each architecture, deployed and copied, and the IL2CPP data.</summary>
+        IEnumerable<NPath> SetupIl2CppPlayer()
+        {
+            var il2CppSetup = SetupIl2Cpp(GameAssemblyName);
+            var sources = il2CppSetup.ConversionResult.GeneratedCode.Sources.ValuesWithoutCondition;
+            var builtPrograms = new Dictionary<ToolChain, BuiltNativeProgram>();
+            foreach (var architecture in Architectures)
+            {
+                var library = Il2CppOutput.Combine("build", architecture.DisplayName, GameAssemblyName);
+                var symbols = new[] { library.ChangeExtension(".sym.so"), library.ChangeExtension(".dbg.so") };
+                Backend.Current.AddCSharpAction($"IL2CPP compile {library}", symbols.Prepend(library).ToArray(), sources, (context, _) => WritePlaceholders(context), Il2CppDataFor(library, architecture));
+                builtPrograms[GetIl2CppToolChain(il2CppSetup.BuildLogic, architecture, null, null)] = new BuiltNativeProgram(library, symbols, Array.Empty<NPath>());
+            }
+
+            var deployDirectory = Il2CppOutput.Combine("deploy");
+            var outputs = SetupPostProcessingAndDeploymentOfIl2CppPrograms(builtPrograms, deployDirectory).ToList();
+            outputs.AddRange(SetupCopyIl2CppLibraries(deployDirectory));
+            outputs.AddRange(FilesHelper.SetupCopyOfGeneratedFilesInDirectory(PlayerDataDir.Combine(PlayerIl2CppDataDir), Il2CppOutput.Combine("data")));
+            return outputs;
+        }
+
+        static void WritePlaceholders(CSharpActionContext context)
+        {
+            foreach (var target in context.Targets)
+                target.WriteAllText("stand-in IL2CPP output\n");
         }
 
         /// <summary>The base program hands back no output data of its own.</summary>
@@ -135,11 +172,31 @@ namespace PlayerBuildProgramLibrary
             return new[] { FilesHelper.SetupCopyFile(pluginDest, pluginPath) };
         }
 
-        protected virtual IL2CPPExeBuildProgramData Il2CppDataFor(NPath libraryOutputFile, Architecture architecture) => throw Il2CppToolchain.Missing();
+        protected virtual IL2CPPExeBuildProgramData Il2CppDataFor(NPath libraryOutputFile, Architecture architecture) => new IL2CPPExeBuildProgramData
+        {
+            CompilationRequest = new CompilationRequest
+            {
+                Architecture = architecture.DisplayName,
+                Settings = new CompilationSettings { Configuration = PlayerBuildConfig.Development ? BuildConfiguration.Debug : BuildConfiguration.Release },
+            },
+        };
 
-        protected Il2CppSetup SetupIl2Cpp(string gameAssemblyName) => throw Il2CppToolchain.Missing();
+        /// <summary>Sets up the conversion, which writes one C++ source a managed assembly under the IL2CPP output's cpp and the IL2CPP data under its data.</summary>
+        protected Il2CppSetup SetupIl2Cpp(string gameAssemblyName)
+        {
+            var assemblies = ManagedAssemblies;
+            var sources = assemblies.Select(a => Il2CppOutput.Combine("cpp", a.FileNameWithoutExtension + ".cpp")).ToArray();
+            Backend.Current.AddCSharpAction("IL2CPP conversion", sources.Append(Il2CppOutput.Combine("data", "metadata.dat")).ToArray(), assemblies, WritePlaceholders);
+            return new Il2CppSetup
+            {
+                Il2CppData = Il2CppDataFor(Il2CppOutput.Combine(gameAssemblyName), Architectures[0]),
+                BuildLogic = MakePlatformBuildLogic(new EnvironmentData { Il2CppDirectory = EditorConfig.Il2CppDir }),
+                ConversionResult = new Il2CppConversionResult { GeneratedCode = new Il2CppGeneratedCode { Sources = new ConditionalFiles { ValuesWithoutCondition = sources } } },
+            };
+        }
 
-        protected IEnumerable<NPath> SetupRegistrationFilesForCodeStripping() => throw Il2CppToolchain.Missing();
+        /// <summary>The source that registers the engine classes the stripped player keeps: a placeholder.</summary>
+        protected IEnumerable<NPath> SetupRegistrationFilesForCodeStripping() => new[] { TextFile.Setup(LinkerOutput.Combine("ClassRegistration.cpp"), "stand-in class registration\n") };
 
         /// <summary>Copies the named folders of the editor's IL2CPP folder into <paramref name="destination"/>.</summary>
         protected IEnumerable<NPath> SetupCopyIl2CppContentsForIDEProject(NPath destination, string[] folders)
