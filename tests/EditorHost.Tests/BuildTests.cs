@@ -253,6 +253,61 @@ public static class ProjectSettings
             Assert.Contains("applicationId \"com.other.app\"", File.ReadAllText(Path.Combine(project, "Build", "launcher", "build.gradle")));
         }
 
+        /// <summary>A new project whose script selects ARM64 with the given scripting backend.</summary>
+        static string Arm64Project(string backend) => ProjectWithScript("ProjectSettings.cs", @"
+using Unity.Android.Types;
+using UnityEditor;
+using UnityEditor.Build;
+
+[InitializeOnLoad]
+public static class ProjectSettings
+{
+    static ProjectSettings()
+    {
+        PlayerSettings.SetScriptingBackend(NamedBuildTarget.Android, ScriptingImplementation." + backend + @");
+        PlayerSettings.Android.targetArchitectures = AndroidArchitecture.ARM64;
+    }
+}");
+
+        /// <summary>An IL2CPP ARM64 project exports the generated sources and the IL2CPP command line for Gradle; with Mono the module refuses ARM64.</summary>
+        [Fact]
+        public void Build_ExportsTheIl2CppProject()
+        {
+            var project = Arm64Project("IL2CPP");
+            // The game's assembly, which the engine writes into the staging area.
+            Directory.CreateDirectory(Path.Combine(project, "Temp", "StagingArea", "Data", "Managed"));
+            File.Copy(typeof(Unity.Android.Types.AndroidArchitecture).Assembly.Location, Path.Combine(project, "Temp", "StagingArea", "Data", "Managed", "Game.dll"));
+
+            var (exitCode, output) = EditorProcess.Run("build", "--project", project);
+            var (monoExitCode, monoOutput) = EditorProcess.Run("build", "--project", Arm64Project("Mono2x"));
+
+            Assert.True(exitCode == 0, output);
+            Assert.DoesNotContain("32-bit", output);
+            var library = Path.Combine(project, "Build", "unityLibrary");
+            Assert.True(File.Exists(Path.Combine(library, "src", "main", "Il2CppOutputProject", "Source", "il2cppOutput", "Game.cpp")));
+            var gradle = File.ReadAllText(Path.Combine(library, "build.gradle"));
+            Assert.Contains("commandLineArgs.add(\"--architecture=\" + architecture)", gradle);
+            Assert.Contains("'Release', 'arm64', 'arm64-v8a'", gradle);
+            Assert.Equal(1, monoExitCode);
+            Assert.Contains("Target architecture not specified: Select at least one Android CPU architecture in Player Settings.", monoOutput);
+        }
+
+        /// <summary>An IL2CPP ARM64 package holds the game library and the built engine library; its symbols package has the game library's symbols.</summary>
+        [Fact]
+        public void Build_PackagesTheIl2CppPlayer()
+        {
+            var project = Arm64Project("IL2CPP");
+
+            var (exitCode, output) = EditorProcess.Run("build", "--project", project, "--apk", "--symbols", "public");
+
+            Assert.True(exitCode == 0, output);
+            Assert.True(File.Exists(Path.Combine(project, "Build.apk")));
+            var jniLibs = Path.Combine(project, "Library", "Bee", "Android", "Prj", "IL2CPP", "Gradle", "unityLibrary", "src", "main", "jniLibs", "arm64-v8a");
+            Assert.True(File.Exists(Path.Combine(jniLibs, "libil2cpp.so")) && File.Exists(Path.Combine(jniLibs, "libunity.so")));
+            using (var symbols = System.IO.Compression.ZipFile.OpenRead(Path.Combine(project, "Build-1.0-v1.symbols.zip")))
+                Assert.Contains("arm64-v8a/libil2cpp.so", symbols.Entries.Select(e => e.FullName));
+        }
+
         /// <summary>A path that holds no SDK and a package name against the convention stop the build.</summary>
         [Fact]
         public void Build_StopsOnAMissingSdkOrABadPackageName()
