@@ -114,7 +114,7 @@ namespace EditorHost
             // The defaults come before the project's scripts, whose [InitializeOnLoad] classes may set their own.
             PlayerSettings.productName = Path.GetFileName(Path.TrimEndingDirectorySeparator(Path.GetFullPath(options.Get("project", Directory.GetCurrentDirectory()))));
             PlayerSettings.SetApplicationIdentifier(NamedBuildTarget.Android, "com.example.game");
-            // The defaults: Mono with ARMv7 and the Activity entry (the stand-in player holds IL2CPP for ARM64 too).
+            // The stand-in player holds the Mono libraries for ARMv7 and the Activity entry alone.
             PlayerSettings.SetScriptingBackend(NamedBuildTarget.Android, ScriptingImplementation.Mono2x);
             PlayerSettings.Android.targetArchitectures = AndroidArchitecture.ARMv7;
             PlayerSettings.Android.applicationEntry = AndroidApplicationEntry.Activity;

@@ -209,50 +209,6 @@ public class JvmArgsModifier : AndroidProjectFilesModifier
             Assert.Contains("Unknown symbols choice 'all'", wrongOutput);
         }
 
-        /// <summary>The build reports its custom asset pack to the analytics service, and no feature use when the player uses none.</summary>
-        [Fact]
-        public void Build_SendsTheAssetPacksBuildEvent()
-        {
-            var project = NewProject();
-            Directory.CreateDirectory(Path.Combine(project, "Assets", "Pack.androidpack"));
-            File.WriteAllText(Path.Combine(project, "Assets", "Pack.androidpack", "build.gradle"), "apply plugin: 'com.android.asset-pack'\n");
-
-            var (exitCode, output) = EditorProcess.Run("build", "--project", project);
-
-            Assert.Equal(0, exitCode);
-            Assert.Contains("Analytics event androidAssetPacksBuild v1: {\"createCoreAssetPacks\":false,\"customAssetPacksCount\":1}", output);
-            Assert.Single(output.Split('\n'), l => l.StartsWith("Analytics event"));
-        }
-
-        /// <summary>A project's [InitializeOnLoad] script sets its player settings, which the export carries; --package wins over the script.</summary>
-        [Fact]
-        public void Build_TakesThePlayerSettingsOfTheProjectsScript()
-        {
-            var project = ProjectWithScript("ProjectSettings.cs", @"
-using UnityEditor;
-using UnityEditor.Build;
-
-[InitializeOnLoad]
-public static class ProjectSettings
-{
-    static ProjectSettings()
-    {
-        PlayerSettings.SetApplicationIdentifier(NamedBuildTarget.Android, ""com.acme.settings"");
-        PlayerSettings.bundleVersion = ""2.5"";
-    }
-}");
-
-            var (exitCode, output) = EditorProcess.Run("build", "--project", project);
-
-            Assert.True(exitCode == 0, output);
-            var launcher = File.ReadAllText(Path.Combine(project, "Build", "launcher", "build.gradle"));
-            Assert.Contains("applicationId \"com.acme.settings\"", launcher);
-            Assert.Contains("versionName \"2.5\"", launcher);
-            (exitCode, output) = EditorProcess.Run("build", "--project", project, "--package", "com.other.app");
-            Assert.True(exitCode == 0, output);
-            Assert.Contains("applicationId \"com.other.app\"", File.ReadAllText(Path.Combine(project, "Build", "launcher", "build.gradle")));
-        }
-
         /// <summary>A new project whose script selects ARM64 with the given scripting backend.</summary>
         static string Arm64Project(string backend) => ProjectWithScript("ProjectSettings.cs", @"
 using Unity.Android.Types;
@@ -306,6 +262,50 @@ public static class ProjectSettings
             Assert.True(File.Exists(Path.Combine(jniLibs, "libil2cpp.so")) && File.Exists(Path.Combine(jniLibs, "libunity.so")));
             using (var symbols = System.IO.Compression.ZipFile.OpenRead(Path.Combine(project, "Build-1.0-v1.symbols.zip")))
                 Assert.Contains("arm64-v8a/libil2cpp.so", symbols.Entries.Select(e => e.FullName));
+        }
+
+        /// <summary>The build reports its custom asset pack to the analytics service, and no feature use when the player uses none.</summary>
+        [Fact]
+        public void Build_SendsTheAssetPacksBuildEvent()
+        {
+            var project = NewProject();
+            Directory.CreateDirectory(Path.Combine(project, "Assets", "Pack.androidpack"));
+            File.WriteAllText(Path.Combine(project, "Assets", "Pack.androidpack", "build.gradle"), "apply plugin: 'com.android.asset-pack'\n");
+
+            var (exitCode, output) = EditorProcess.Run("build", "--project", project);
+
+            Assert.Equal(0, exitCode);
+            Assert.Contains("Analytics event androidAssetPacksBuild v1: {\"createCoreAssetPacks\":false,\"customAssetPacksCount\":1}", output);
+            Assert.Single(output.Split('\n'), l => l.StartsWith("Analytics event"));
+        }
+
+        /// <summary>A project's [InitializeOnLoad] script sets its player settings, which the export carries; --package wins over the script.</summary>
+        [Fact]
+        public void Build_TakesThePlayerSettingsOfTheProjectsScript()
+        {
+            var project = ProjectWithScript("ProjectSettings.cs", @"
+using UnityEditor;
+using UnityEditor.Build;
+
+[InitializeOnLoad]
+public static class ProjectSettings
+{
+    static ProjectSettings()
+    {
+        PlayerSettings.SetApplicationIdentifier(NamedBuildTarget.Android, ""com.acme.settings"");
+        PlayerSettings.bundleVersion = ""2.5"";
+    }
+}");
+
+            var (exitCode, output) = EditorProcess.Run("build", "--project", project);
+
+            Assert.True(exitCode == 0, output);
+            var launcher = File.ReadAllText(Path.Combine(project, "Build", "launcher", "build.gradle"));
+            Assert.Contains("applicationId \"com.acme.settings\"", launcher);
+            Assert.Contains("versionName \"2.5\"", launcher);
+            (exitCode, output) = EditorProcess.Run("build", "--project", project, "--package", "com.other.app");
+            Assert.True(exitCode == 0, output);
+            Assert.Contains("applicationId \"com.other.app\"", File.ReadAllText(Path.Combine(project, "Build", "launcher", "build.gradle")));
         }
 
         /// <summary>A path that holds no SDK and a package name against the convention stop the build.</summary>
