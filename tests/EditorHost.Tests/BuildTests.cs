@@ -256,9 +256,7 @@ public static class ProjectSettings
         public void Build_ExportsTheIl2CppProject()
         {
             var project = Arm64Project("IL2CPP");
-            // The game's assembly, which the engine writes into the staging area.
-            Directory.CreateDirectory(Path.Combine(project, "Temp", "StagingArea", "Data", "Managed"));
-            File.Copy(typeof(Unity.Android.Types.AndroidArchitecture).Assembly.Location, Path.Combine(project, "Temp", "StagingArea", "Data", "Managed", "Game.dll"));
+            File.WriteAllText(Path.Combine(project, "Assets", "Game.cs"), "public class Game { }\n");
 
             var (exitCode, output) = EditorProcess.Run("build", "--project", project);
             var (monoExitCode, monoOutput) = EditorProcess.Run("build", "--project", Arm64Project("Mono2x"));
@@ -266,7 +264,7 @@ public static class ProjectSettings
             Assert.True(exitCode == 0, output);
             Assert.DoesNotContain("32-bit", output);
             var library = Path.Combine(project, "Build", "unityLibrary");
-            Assert.True(File.Exists(Path.Combine(library, "src", "main", "Il2CppOutputProject", "Source", "il2cppOutput", "Game.cpp")));
+            Assert.True(File.Exists(Path.Combine(library, "src", "main", "Il2CppOutputProject", "Source", "il2cppOutput", "Assembly-CSharp.cpp")));
             var gradle = File.ReadAllText(Path.Combine(library, "build.gradle"));
             Assert.Contains("commandLineArgs.add(\"--architecture=\" + architecture)", gradle);
             Assert.Contains("'Release', 'arm64', 'arm64-v8a'", gradle);

@@ -146,7 +146,7 @@ namespace UnityEditor.Android.PostProcessor.Tasks
 
         public static string GetLibsDirectory(PostProcessorContext context) => Path.Combine(Variation(context), "Libs");
         public static string GetStaticLibsDirectory(PostProcessorContext context) => Path.Combine(Variation(context), "StaticLibs");
-        public static string GetCommonStaticLibsDirectory(PostProcessorContext context) => Path.Combine(context.Get<string>("PlayerPackage"), "Variations", "Common", "StaticLibs");
+        public static string GetCommonStaticLibsDirectory(PostProcessorContext context) => Path.Combine(Path.GetDirectoryName(Variation(context)), "Common", "StaticLibs");
         public static string GetMonoLibsDirectory(PostProcessorContext context) => Path.Combine(Variation(context), "MonoLibs");
         public static string GetClassDirectory(PostProcessorContext context) => Path.Combine(Variation(context), "Classes");
     }
