@@ -127,7 +127,7 @@ namespace EditorHost
             // The defaults come before the project's scripts, whose [InitializeOnLoad] classes may set their own.
             PlayerSettings.productName = Path.GetFileName(Path.TrimEndingDirectorySeparator(Path.GetFullPath(options.Get("project", Directory.GetCurrentDirectory()))));
             PlayerSettings.SetApplicationIdentifier(NamedBuildTarget.Android, "com.example.game");
-            // The stand-in player holds the Mono libraries for ARMv7; Activity is the entry unless a project's script sets another.
+            // Mono, ARMv7 and the Activity entry, unless a project's script sets others.
             PlayerSettings.SetScriptingBackend(NamedBuildTarget.Android, ScriptingImplementation.Mono2x);
             PlayerSettings.Android.targetArchitectures = AndroidArchitecture.ARMv7;
             PlayerSettings.Android.applicationEntry = AndroidApplicationEntry.Activity;
