@@ -28,8 +28,10 @@ namespace AndroidPlayerBuildProgram
 
         protected override string GradleProjectPath => Path.Combine(ProjectOutputPath, m_VisualStudioCreateInfo.GradleProjectRelativePath);
 
+        Dictionary<string, string> m_RelativePaths;
+
         /// <summary>001's relative path of an intermediate file, or of its ".xml" form, as the create info holds it.</summary>
-        string Relative(string path) => path.EndsWith(".xml") ? Relative(path[..^4]) + ".xml" : new Dictionary<string, string>
+        string Relative(string path) => path.EndsWith(".xml") ? Relative(path[..^4]) + ".xml" : (m_RelativePaths ??= new Dictionary<string, string>
         {
             [ProjectLevelBuildGradleRelativePath] = CreateInfo.BaseProjectBuildGradleRelativePath,
             [UnityLibraryBuildGradleRelativePath] = CreateInfo.UnityLibraryBuildGradleRelativePath,
@@ -38,7 +40,7 @@ namespace AndroidPlayerBuildProgram
             [GradlePropertiesRelativePath] = CreateInfo.GradlePropertiesRelativePath,
             [LocalPropertiesRelativePath] = CreateInfo.LocalPropertiesRelativePath,
             [UnityProguardRelativePath] = CreateInfo.UnityProguardRelativePath,
-        }.GetValueOrDefault(path, path);
+        }).GetValueOrDefault(path, path);
 
         /// <summary>A path under the artifacts' Gradle folder resolved again: 001 keys the ".xml" forms by its own names.</summary>
         string ResolveXml(string path) => path.StartsWith(ArtifactsGradlePath) ? ResolveArtifactsPath(path.Substring(ArtifactsGradlePath.Length + 1)) : path;

@@ -98,11 +98,14 @@ namespace EditorHost
         static string AndroidPlayer =>
             Environment.GetEnvironmentVariable("UNITY_ANDROID_PLAYER") ?? Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "AndroidPlayer"));
 
+        /// <summary>The project folder the options name, the working folder by default.</summary>
+        static string ProjectFolder(Options options) => Path.TrimEndingDirectorySeparator(Path.GetFullPath(options.Get("project", Directory.GetCurrentDirectory())));
+
         /// <summary>Compiles and loads the project's scripts, loads the module and points the editor's settings at the project and the tool folders.</summary>
         internal static TargetExtension Load(Options options)
         {
             Environment.SetEnvironmentVariable("UNITY_ANDROID_PLAYER", AndroidPlayer);
-            var project = Path.GetFullPath(options.Get("project", Directory.GetCurrentDirectory()));
+            var project = ProjectFolder(options);
             UnityEngine.Application.dataPath = Path.Combine(project, "Assets");
             Directory.SetCurrentDirectory(project);
             // The package manager's part: the packages the manifest names, as registry packages.
@@ -125,7 +128,7 @@ namespace EditorHost
         public static string Build(Options options)
         {
             // The defaults come before the project's scripts, whose [InitializeOnLoad] classes may set their own.
-            PlayerSettings.productName = Path.GetFileName(Path.TrimEndingDirectorySeparator(Path.GetFullPath(options.Get("project", Directory.GetCurrentDirectory()))));
+            PlayerSettings.productName = Path.GetFileName(ProjectFolder(options));
             PlayerSettings.SetApplicationIdentifier(NamedBuildTarget.Android, "com.example.game");
             // Mono, ARMv7 and the Activity entry, unless a project's script sets others.
             PlayerSettings.SetScriptingBackend(NamedBuildTarget.Android, ScriptingImplementation.Mono2x);

@@ -1,7 +1,7 @@
 // Stands in for the editor's core services (UnityEditor: EditorPrefs, SessionState,
 // EditorApplication, ScriptableSingleton, BuildPipeline, FileUtil, AssetDatabase, Unsupported,
-// EditorUtility, L10n, EditorAnalytics, InitializeOnLoadAttribute). Preferences and session values are kept in memory; the
-// editor loop runs when Update is called.
+// EditorUtility, L10n, EditorAnalytics, InitializeOnLoadAttribute). Preferences and session values
+// are kept in memory; the editor loop runs when Update is called.
 using System;
 using System.Collections.Generic;
 using System.IO;

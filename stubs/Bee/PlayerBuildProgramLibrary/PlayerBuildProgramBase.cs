@@ -113,14 +113,14 @@ namespace PlayerBuildProgramLibrary
             foreach (var file in dataFiles.OrderBy(f => f.ToString(), StringComparer.Ordinal))
                 outputs.AddRange(SetupPlayerDataFile(file.RelativeTo(dataDir), file));
 
-            var assemblies = dataFiles.Where(f => f.Parent.FileName == "Managed" && f.HasExtension("dll"));
-            m_FeaturesCheckedList = FeatureExtractor.Setup(FeatureChecks, assemblies, m_Artifacts.Combine("Features")).Select(p => p.Value).ToList();
+            m_FeaturesCheckedList = FeatureExtractor.Setup(FeatureChecks, ManagedAssemblies, m_Artifacts.Combine("Features")).Select(p => p.Value).ToList();
             outputs.AddRange(m_FeaturesCheckedList);
             if (m_Context.InputData.TryGet<Il2CppConfig>(out _) && !PlayerBuildConfig.GenerateIdeProject)
                 outputs.AddRange(SetupIl2CppPlayer());
             return outputs;
         }
 
+        /// <summary>The managed assemblies of the staging area's Data folder: the feature checks read them, IL2CPP converts them.</summary>
         NPath[] ManagedAssemblies
         {
             get
