@@ -235,8 +235,8 @@ public class JvmArgsModifier : AndroidProjectFilesModifier
             Assert.Contains("Unknown symbols choice 'all'", wrongOutput);
         }
 
-        /// <summary>A new project whose script selects ARM64 with the given scripting backend.</summary>
-        static string Arm64Project(string backend) => ProjectWithScript("ProjectSettings.cs", @"
+        /// <summary>A new project whose [InitializeOnLoad] script, Assets/Editor/ProjectSettings.cs, runs the given statements.</summary>
+        static string ProjectWithSettings(string statements) => ProjectWithScript("ProjectSettings.cs", @"
 using Unity.Android.Types;
 using UnityEditor;
 using UnityEditor.Build;
@@ -246,10 +246,13 @@ public static class ProjectSettings
 {
     static ProjectSettings()
     {
-        PlayerSettings.SetScriptingBackend(NamedBuildTarget.Android, ScriptingImplementation." + backend + @");
-        PlayerSettings.Android.targetArchitectures = AndroidArchitecture.ARM64;
+" + statements + @"
     }
 }");
+
+        /// <summary>A new project whose script selects ARM64 with the given scripting backend.</summary>
+        static string Arm64Project(string backend) => ProjectWithSettings(
+            "PlayerSettings.SetScriptingBackend(NamedBuildTarget.Android, ScriptingImplementation." + backend + "); PlayerSettings.Android.targetArchitectures = AndroidArchitecture.ARM64;");
 
         /// <summary>An IL2CPP ARM64 project exports the generated sources and the IL2CPP command line for Gradle; with Mono the module refuses ARM64.</summary>
         [Fact]
@@ -307,19 +310,9 @@ public static class ProjectSettings
         [Fact]
         public void Build_TakesThePlayerSettingsOfTheProjectsScript()
         {
-            var project = ProjectWithScript("ProjectSettings.cs", @"
-using UnityEditor;
-using UnityEditor.Build;
-
-[InitializeOnLoad]
-public static class ProjectSettings
-{
-    static ProjectSettings()
-    {
+            var project = ProjectWithSettings(@"
         PlayerSettings.SetApplicationIdentifier(NamedBuildTarget.Android, ""com.acme.settings"");
-        PlayerSettings.bundleVersion = ""2.5"";
-    }
-}");
+        PlayerSettings.bundleVersion = ""2.5"";");
 
             var (exitCode, output) = EditorProcess.Run("build", "--project", project);
 
@@ -398,23 +391,13 @@ public static class ProjectSettings
         [Fact]
         public void Build_WritesTheProjectsSettingsIntoTheManifests()
         {
-            var project = ProjectWithScript("ProjectSettings.cs", @"
-using Unity.Android.Types;
-using UnityEditor;
-
-[InitializeOnLoad]
-public static class ProjectSettings
-{
-    static ProjectSettings()
-    {
+            var project = ProjectWithSettings(@"
         PlayerSettings.defaultInterfaceOrientation = UIOrientation.Portrait;
         PlayerSettings.Android.forceInternetPermission = true;
         PlayerSettings.Android.androidTVCompatibility = true;
         PlayerSettings.Android.preferredInstallLocation = AndroidPreferredInstallLocation.ForceInternal;
         PlayerSettings.Android.supportedAspectRatioMode = AspectRatioMode.Custom;
-        PlayerSettings.Android.maxAspectRatio = 2.1f;
-    }
-}");
+        PlayerSettings.Android.maxAspectRatio = 2.1f;");
             Directory.CreateDirectory(Path.Combine(project, "Assets", "Plugins", "Android"));
             File.WriteAllText(Path.Combine(project, "Assets", "Plugins", "Android", "AndroidManifest.xml"),
                 File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "AndroidPlayer", "Apk", "UnityManifest.xml")).Replace("<application>", "<uses-permission android:name=\"android.permission.CAMERA\" /><application>"));
@@ -435,15 +418,7 @@ public static class ProjectSettings
         [Fact]
         public void Build_ExportsTheGameActivityEntry()
         {
-            var project = ProjectWithScript("ProjectSettings.cs", @"
-using Unity.Android.Types;
-using UnityEditor;
-
-[InitializeOnLoad]
-public static class ProjectSettings
-{
-    static ProjectSettings() => PlayerSettings.Android.applicationEntry = AndroidApplicationEntry.GameActivity;
-}");
+            var project = ProjectWithSettings("PlayerSettings.Android.applicationEntry = AndroidApplicationEntry.GameActivity;");
 
             var (exitCode, output) = EditorProcess.Run("build", "--project", project);
 
