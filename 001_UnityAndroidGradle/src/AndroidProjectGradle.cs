@@ -41,13 +41,13 @@ namespace Unity.Android.Gradle
         /// then S), "sharedassets0.assets.split3" matches, "Managed/Foo.dll" matches, and "level1"
         /// does not. Any name ending in ".resS" also matches.
         /// </summary>
-        static readonly Regex FirstSceneResources = new Regex("^(?:mainData|app\\.info|sharedassets0\\.assets(?:\\.res[GS]?)?(?:\\.split\\w+)?|sharedassets0\\.resource(?:\\.res[GS]?)?(?:\\.split\\w+)?|level0(?:\\.res[GS]?)?(?:\\.split\\w+)?|GI/level0/.*|globalgamemanagers(?:\\.assets)?(?:\\.split\\w+)?|unity default resources|Resources/unity_builtin_extra|boot\\.config|Managed/.+\\.dll|Managed/.+\\.mdb|Managed/.+\\.pdb|Managed/Resources/.*|Managed/Metadata/.*|.+\\.resS|data\\.unity3d(?:\\.{AndroidProjectExtensions.UnityExp})?|RuntimeInitializeOnLoads.json|ScriptingAssemblies.json|UnitySubsystems/UnityARCore/UnitySubsystemsManifest.json)$");
+        static readonly Regex FirstSceneResources = new Regex($"^(?:mainData|app\\.info|sharedassets0\\.assets(?:\\.res[GS]?)?(?:\\.split\\w+)?|sharedassets0\\.resource(?:\\.res[GS]?)?(?:\\.split\\w+)?|level0(?:\\.res[GS]?)?(?:\\.split\\w+)?|GI/level0/.*|globalgamemanagers(?:\\.assets)?(?:\\.split\\w+)?|unity default resources|Resources/unity_builtin_extra|boot\\.config|Managed/.+\\.dll|Managed/.+\\.mdb|Managed/.+\\.pdb|Managed/Resources/.*|Managed/Metadata/.*|.+\\.resS|data\\.unity3d(?:{Regex.Escape(AndroidProjectExtensions.UnityExp)})?|RuntimeInitializeOnLoads.json|ScriptingAssemblies.json|UnitySubsystems/UnityARCore/UnitySubsystemsManifest.json)$");
         /// <summary>
         /// A narrower set than FirstSceneResources, drawn from the same names: sharedassets0,
         /// level0, globalgamemanagers and data.unity3d with their optional .res and .split
         /// suffixes. BelongsToTextureCompressionsAssetPack tests paths against it.
         /// </summary>
-        static readonly Regex TextureCompressionsAssetPackResources = new Regex("^(?:sharedassets0\\.assets(?:\\.res[GS]?)?(?:\\.split\\w+)?|level0(?:\\.res[GS]?)?(?:\\.split\\w+)?|globalgamemanagers(?:\\.assets)?(?:\\.split\\w+)?|data\\.unity3d(?:\\.{AndroidProjectExtensions.UnityExp})?)$");
+        static readonly Regex TextureCompressionsAssetPackResources = new Regex($"^(?:sharedassets0\\.assets(?:\\.res[GS]?)?(?:\\.split\\w+)?|level0(?:\\.res[GS]?)?(?:\\.split\\w+)?|globalgamemanagers(?:\\.assets)?(?:\\.split\\w+)?|data\\.unity3d(?:{Regex.Escape(AndroidProjectExtensions.UnityExp)})?)$");
 
         /// <summary>
         /// This is a string.Format pattern: the doubled braces print as single braces, {0} becomes
