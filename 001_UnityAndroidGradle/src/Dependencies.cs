@@ -188,7 +188,7 @@ namespace Unity.Android.Gradle
             // AddDependencyImplementationRaw would then rebuild the same line.
             var implementationDependencyMatch = implementationDependencyRegex.Match(addedElementStr);
             if(implementationDependencyMatch.Success)
-                return $"AddDependencyImplementationRaw(\"{implementationDependencyMatch.Value}\")";
+                return $"AddDependencyImplementationRaw(\"{implementationDependencyMatch.Value.Replace("\"", "\\\"")}\")";
 
             // Any other line gives null. This includes a plugin line from AddDependencyPlugin,
             // unless its text happens to contain one of the two patterns.
