@@ -132,8 +132,9 @@ namespace Unity.Android.Gradle
 
                 rootConversionData.AddConversionData(addDefaultBlockConversionData);
             }
-            // The structural result is merged last, after any fallback lines.
-            rootConversionData.AddConversionData(defaultBlockConversionData);
+            // The structural result is merged only when the diff succeeded.
+            else
+                rootConversionData.AddConversionData(defaultBlockConversionData);
 
             var sb = new StringBuilder();
             // Head content holds the declarations that capture placeholder values. Emitting it
@@ -602,7 +603,7 @@ namespace Unity.Android.Gradle
                                                         $".First(e => e is BaseProperty property && property.GetName() == \"{customProperty.GetName()}\");");
                     else
                         elementConversionData.AppendLine($"var {elementVar} = {parentPath}.GetElements()" +
-                                                        $".First(e => e.{customProperty.GetName()}.GetRaw() == {GradleUtils.GetRawValueBlock(customProperty.GetRaw())});");
+                                                        $".First(e => e is BaseProperty property && property.GetRaw() == {GradleUtils.GetRawValueBlock(customProperty.GetRaw())});");
                     break;
                 }
             }
@@ -1046,9 +1047,12 @@ namespace Unity.Android.Gradle
                 }
 
                 // All existing dependencies of the element are cleared whenever any dependency was
-                // removed; afterwards only the entries in depsToAdd are added.
+                // removed; afterwards every dependency of the modified element is added again.
                 if (removedDependencies.Count != 0)
+                {
                     removedDependenciesSB.AppendLine($"{elementPath}?.RemoveAllElementDependencies();");
+                    depsToAdd = modifiedElementDependencies;
+                }
 
                 foreach (var dependency in depsToAdd)
                 {
