@@ -586,7 +586,7 @@ namespace Unity.Android.Gradle.Manifest
         {
             var activity  = ManifestUtils.CastElement<Activity>(baseElement);
             var activityMods = ManifestUtils.CastElement<Activity>(mods);
-            Merger.MergeElements<IntentFilter>(activity.IntentFilterList, activityMods.IntentFilterList, mergeState);
+            activity.IntentFilterList = Merger.MergeElements<IntentFilter>(activity.IntentFilterList, activityMods.IntentFilterList, mergeState);
             activity.MetaDataList = Merger.MergeElements<MetaData>(activity.MetaDataList, activityMods.MetaDataList, mergeState);
             // The merged Layout replaces the base slot, as with the other single slots in this
             // file.
