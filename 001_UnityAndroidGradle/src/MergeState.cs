@@ -125,8 +125,8 @@ namespace Unity.Android.Gradle
             // MergeStateInfo has no Equals override, so Contains compares references, and entries
             // copied in by Clone are skipped.
             m_Log.AddRange(mergeState.Log.Where(l => !m_Log.Contains(l)));
-            // Only the other state's unresolved conflicts are taken over.
-            m_Conflicts.AddRange(mergeState.Conflicts.Where(l => !m_Conflicts.Contains(l)));
+            // All of the other state's conflicts are taken over, resolved or not.
+            m_Conflicts.AddRange(mergeState.m_Conflicts.Where(l => !m_Conflicts.Contains(l)));
 
             // Update conflict state from module
             mergeState.m_Conflicts.ForEach(c => m_Conflicts.First(cc => cc == c).Conflict = c.Conflict);
