@@ -37,6 +37,7 @@ namespace Unity.Android.Gradle
                 {
                     innerMergeState.AddLog(new ElementMergeInfo(mergeState.GetPath(), MergeStateInfoEvent.Removing, baseBlock, mods));
                 }
+                mergeState.MergeLogs(innerMergeState);
                 return baseBlock;
             }
             
