@@ -93,7 +93,7 @@ namespace Unity.Android.Gradle
             // We need to convert line endings to UNIX to make it compatible with STREAM and thus enabling us to parse template files.
             fileText = Regex.Replace(fileText, @"\r\n|\n\r|\n|\r", "\n");
             // Example: "a\r\nb\rc" becomes "a\nb\nc", so every handler only has to test for '\n'.
-            byte[] byteArray = Encoding.ASCII.GetBytes(fileText);
+            byte[] byteArray = Encoding.UTF8.GetBytes(fileText);
             MemoryStream memoryStream = new MemoryStream(byteArray);
             StreamReader stream = new StreamReader(memoryStream);
             return stream;
