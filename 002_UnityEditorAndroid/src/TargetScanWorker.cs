@@ -163,8 +163,12 @@ namespace UnityEditor.Android
 
                     AddNewTargets(targets, cancelToken);
                 }
-                catch
+                catch (OperationCanceledException)
                 {
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine($"Android Extension - Scanning For ADB Devices failed: {e}");
                 }
             }
         }
@@ -198,7 +202,8 @@ namespace UnityEditor.Android
 
                     var ctx = m_AndroidExtension.GetMainThreadContext(true);
                     m_CancelCmd = new CancellationTokenSource();
-                    m_Task = Task.Factory.StartNew(() => DoScan(m_AndroidExtension, ctx, m_CancelCmd.Token), m_CancelCmd.Token);
+                    var cancelToken = m_CancelCmd.Token;
+                    m_Task = Task.Factory.StartNew(() => DoScan(m_AndroidExtension, ctx, cancelToken), cancelToken);
 
                     PersistentData.HasPendingAsyncRequest = false;
                     // Recording the start time lets a rescan wait at least the retry delay after
