@@ -91,6 +91,13 @@ namespace UnityEditor.Android
             RenderTexture.active = null;
 
             File.WriteAllBytes(dstPath, renderedTexture.EncodeToPNG());
+
+            cam.targetTexture = null;
+            rt.Release();
+            Object.DestroyImmediate(rt);
+            Object.DestroyImmediate(renderedTexture);
+            Object.DestroyImmediate(texture);
+            Object.DestroyImmediate(mat);
         }
     }
 }

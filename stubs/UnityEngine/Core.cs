@@ -47,6 +47,9 @@ namespace UnityEngine
     public class Object
     {
         public string name { get; set; }
+
+        /// <summary>The stand-in holds no native memory, so destroying frees nothing.</summary>
+        public static void DestroyImmediate(Object obj) { }
     }
 
     public class ScriptableObject : Object
