@@ -71,18 +71,21 @@ namespace UnityEditor.Android
 
             // The passwords go into files because the command line refers to them with file:
             // references.
-            File.WriteAllText(keystorePassFilePath, keystorePass);
-            File.WriteAllText(keyaliasPassFilePath, keyaliasPass);
-            var toolArgs = String.Format(
-                "-jar \"{0}\" build-apks --bundle=\"{1}\" --output=\"{2}\" --ks=\"{3}\" --ks-pass=file:\"{4}\" --ks-key-alias=\"{5}\" --key-pass=file:\"{6}\" --local-testing",
-                bundleToolJar, installPath, apksPath, keystorePath,keystorePassFilePath, keystoreAlias, keyaliasPassFilePath);
+            string result;
+            try {
+                File.WriteAllText(keystorePassFilePath, keystorePass);
+                File.WriteAllText(keyaliasPassFilePath, keyaliasPass);
+                var toolArgs = String.Format(
+                    "-jar \"{0}\" build-apks --bundle=\"{1}\" --output=\"{2}\" --ks=\"{3}\" --ks-pass=file:\"{4}\" --ks-key-alias=\"{5}\" --key-pass=file:\"{6}\" --local-testing",
+                    bundleToolJar, installPath, apksPath, keystorePath,keystorePassFilePath, keystoreAlias, keyaliasPassFilePath);
 
-            string result = javaTools.RunJava(toolArgs, "", progress, "BundleTool build apks failed. ");
-
-            // The password files are removed after Java returns and before the output is passed
-            // back.
-            File.Delete(keystorePassFilePath);
-            File.Delete(keyaliasPassFilePath);
+                result = javaTools.RunJava(toolArgs, "", progress, "BundleTool build apks failed. ");
+            } finally {
+                // The password files are removed after Java returns or fails, before the output
+                // is passed back.
+                File.Delete(keystorePassFilePath);
+                File.Delete(keyaliasPassFilePath);
+            }
             return result;
         }
 
