@@ -82,7 +82,8 @@ namespace UnityEditor.Android
             // The context is fetched on the calling thread and handed to the background task.
             var ctx = m_AndroidExtension.GetMainThreadContext(true);
             m_CancelCmd = new CancellationTokenSource();
-            m_Task = Task.Factory.StartNew(() => DoScan(m_AndroidExtension, ctx, m_CancelCmd.Token), m_CancelCmd.Token);
+            var cancelToken = m_CancelCmd.Token;
+            m_Task = Task.Factory.StartNew(() => DoScan(m_AndroidExtension, ctx, cancelToken), cancelToken);
         }
 
         void Stop()
@@ -90,6 +91,8 @@ namespace UnityEditor.Android
             if (m_Task == null)
                 return;
 
+            var task = m_Task;
+            var cancelCmd = m_CancelCmd;
             try
             {
                 // Signals the running scan to stop; the remaining cleanup is deferred to a later
@@ -97,7 +100,7 @@ namespace UnityEditor.Android
                 m_CancelCmd.Cancel();
 
                 EditorApplication.CallDelayed(
-                    () => Task.Factory.ContinueWhenAll(new[] { m_Task }, prev => m_CancelCmd.Dispose())
+                    () => Task.Factory.ContinueWhenAll(new[] { task }, prev => cancelCmd.Dispose())
                     , 0.0
                 );
             }
