@@ -542,6 +542,7 @@ namespace UnityEditor.Android
                         return;
                     }
                     m_Warnings.AddRange(warnings);
+                    warnings = new List<string>();
                 }
 
                 // Built only after every checked template converted without an exception.
