@@ -81,6 +81,14 @@ namespace UnityEditor.Android
             RenderTexture.active = null;
 
             File.WriteAllBytes(dstPath, output.EncodeToPNG());
+
+            cam.targetTexture = null;
+            foreach (var go in gos) UnityEngine.Object.DestroyImmediate(go);
+            UnityEngine.Object.DestroyImmediate(mat);
+            rt.Release();
+            UnityEngine.Object.DestroyImmediate(rt);
+            UnityEngine.Object.DestroyImmediate(output);
+            UnityEngine.Object.DestroyImmediate(tex);
         }
     }
 }
