@@ -72,7 +72,7 @@ namespace UnityEditor.Android
             }
 
             GUI.enabled = m_IPString.Length != 0;
-            if (GUILayout.Button(Content.kAddButtonContent) || enterKeyPressed)
+            if (GUILayout.Button(Content.kAddButtonContent) || (enterKeyPressed && m_IPString.Length != 0))
             {
                 Close();
                 // Stored under the key GetLastIPString reads, so OnEnable prefills this address
