@@ -530,6 +530,7 @@ namespace UnityEditor.Android
                         }
 
                         m_Warnings.AddRange(warnSublist);
+                        warnSublist = new List<string>();
                     }
 
                     var file = callbackFile.GetFile();
@@ -538,7 +539,7 @@ namespace UnityEditor.Android
                     // The older script is kept beside the new one under a ".BACKUP" suffix instead
                     // of being overwritten in place.
                     if (AssetDatabase.AssetPathExists(filepath))
-                        AssetDatabase.MoveAsset(filepath, filepath + ".BACKUP");
+                        AssetDatabase.MoveAsset(filepath, AssetDatabase.GenerateUniqueAssetPath(filepath + ".BACKUP"));
 
                     // Creates the folder if needed, writes the file through its full disk path,
                     // and then imports it so the asset database registers it.
