@@ -16,7 +16,7 @@ namespace UnityEditor.Android
         {
             var dependencies = new List<string>();
 
-            if (PlayerSettings.Android.applicationEntry == AndroidApplicationEntry.GameActivity)
+            if ((PlayerSettings.Android.applicationEntry & AndroidApplicationEntry.GameActivity) != 0)
                 dependencies.AddRange(AndroidGradle.GameActivityDependencies);
 
             if (PlayerSettings.Android.optimizedFramePacing)
