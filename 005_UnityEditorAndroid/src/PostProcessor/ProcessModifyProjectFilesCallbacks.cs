@@ -203,7 +203,7 @@ namespace UnityEditor.Android.PostProcessor
             // Keyed by the library's relative build.gradle path; the same keys index the plain
             // paths and the merge states below.
             var additionalLibrariesBuildGradleFiles = additionalLibrariesBuildGradleMetadataPaths.Select(p => new KeyValuePair<string, ModuleBuildGradleFile>(p.Key, LoadGradleFile<ModuleBuildGradleFile>(p.Value)))
-                .ToDictionary(pair => pair.Key, pair => pair.Value);
+                .Where(pair => pair.Value != null).ToDictionary(pair => pair.Key, pair => pair.Value);
 
             var launcherBuildGradleFile = LoadGradleFile<ModuleBuildGradleFile>(launcherBuildGradleMetadataPath);
             var libraryBuildGradleFile = LoadGradleFile<ModuleBuildGradleFile>(libraryBuildGradleMetadataPath);
@@ -326,7 +326,8 @@ namespace UnityEditor.Android.PostProcessor
             // ResolvedElements of the original file rather than a per-modifier copy.
             foreach (var lib in additionalLibrariesBuildGradleMergeState)
             {
-                var outFile = additionalLibrariesBuildGradleFiles[lib.Key];
+                if (!additionalLibrariesBuildGradleFiles.TryGetValue(lib.Key, out var outFile))
+                    continue;
                 lib.Value.ResolveConflicts($"BuildGradle ({lib.Key})", outFile.ResolvedElements);
 
                 CollectGradleFileLogs($"BuildGradle ({lib.Key})", lib.Value.Conflicts, conflicts);
@@ -538,7 +539,7 @@ namespace UnityEditor.Android.PostProcessor
             }
 
             buildModifyAndroidProjectFilesProcessors.Sort((p1, p2) => String.Compare(p1.GetType().Name, p2.GetType().Name, StringComparison.Ordinal));
-            buildModifyAndroidProjectFilesProcessors.Sort(BuildPipelineInterfaces.CompareICallbackOrder);
+            buildModifyAndroidProjectFilesProcessors = buildModifyAndroidProjectFilesProcessors.OrderBy(p => p, Comparer<AndroidProjectFilesModifier>.Create(BuildPipelineInterfaces.CompareICallbackOrder)).ToList();
         }
 
         static Unity.Android.Gradle.Manifest.AndroidManifestFile LoadManifest(NPath path)
