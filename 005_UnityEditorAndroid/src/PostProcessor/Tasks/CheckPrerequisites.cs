@@ -114,7 +114,7 @@ namespace UnityEditor.Android.PostProcessor.Tasks
                     if (deviceTypes[i].TargetArchitecture != AndroidArchitecture.ARMv7)
                     {
                         deviceTypes.RemoveAt(i);
-                        break;
+                        i--;
                     }
                 }
 
