@@ -57,11 +57,17 @@ namespace AndroidPlayerBuildProgram.Actions
             NPath targetDir = arguments.TargetDirectory;
             NPath sourceFile = arguments.SourceFile;
             long fileSize = sourceFile.GetFileSize();
+            if (targetDir.DirectoryExists())
+            {
+                File.Delete(GeneratePath(targetDir, sourceFile));
+                foreach (var stalePiece in targetDir.Files(sourceFile.FileName + ".split*"))
+                    stalePiece.Delete();
+            }
             // Files under 1M are copied whole rather than split.
             if (fileSize < SizeThreshold)
             {
                 var targetPath = GeneratePath(targetDir, sourceFile);
-                File.Copy(sourceFile.ToString(), targetPath);
+                File.Copy(sourceFile.ToString(), targetPath, true);
                 // The copy gets the current time as its write time instead of the source's.
                 File.SetLastWriteTimeUtc(targetPath, System.DateTime.UtcNow);
                 return;
