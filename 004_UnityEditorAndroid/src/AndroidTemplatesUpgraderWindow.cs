@@ -550,7 +550,7 @@ namespace UnityEditor.Android
                 var filePath = Path.Combine(s_CallbacksFileDir, s_CallbacksFileName);
                 // An existing script is moved to a .BACKUP path before the new one is written.
                 if (AssetDatabase.AssetPathExists(filePath))
-                    AssetDatabase.MoveAsset(filePath, filePath + ".BACKUP");
+                    AssetDatabase.MoveAsset(filePath, AssetDatabase.GenerateUniqueAssetPath(filePath + ".BACKUP"));
                 // Creates the folder if it is missing; the file is written through the file system
                 // and then imported so the asset database picks it up.
                 Directory.CreateDirectory(s_CallbacksFileDir);

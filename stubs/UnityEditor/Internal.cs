@@ -193,6 +193,14 @@ namespace UnityEditor
             File.Move(Full(oldPath), Full(newPath));
             return "";
         }
+        /// <summary>The path itself while free, else the first free one with " 1", " 2"... before its extension.</summary>
+        public static string GenerateUniqueAssetPath(string path)
+        {
+            var unique = path;
+            for (var i = 1; AssetPathExists(unique); i++)
+                unique = Path.Combine(Path.GetDirectoryName(path), $"{Path.GetFileNameWithoutExtension(path)} {i}{Path.GetExtension(path)}");
+            return unique;
+        }
         public static void ImportAsset(string path) { }
         public static string GUIDToAssetPath(string guid) => guid;
         public static string[] FindAssets(SearchFilter filter) => filter.anyWithAssetOrigin ? Origins.Keys.ToArray() : new string[0];
