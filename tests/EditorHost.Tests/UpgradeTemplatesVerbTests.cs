@@ -6,7 +6,7 @@ namespace EditorHost.Tests
 {
     public class UpgradeTemplatesVerbTests
     {
-        /// <summary>A custom main template with an added dependency becomes the C# script and is backed up.</summary>
+        /// <summary>A custom main template with an added dependency becomes the C# script and is backed up; earlier scripts are kept.</summary>
         [Fact]
         public void UpgradeTemplates_ConvertsTheCustomTemplateToAScript()
         {
@@ -14,6 +14,10 @@ namespace EditorHost.Tests
             var plugins = Directory.CreateDirectory(Path.Combine(project, "Assets", "Plugins", "Android")).FullName;
             var stock = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "AndroidPlayer", "Tools", "GradleTemplates", "mainTemplate.gradle"));
             File.WriteAllText(Path.Combine(plugins, "mainTemplate.gradle"), stock.Replace("**DEPS**", "**DEPS**    implementation 'x:y:1.0'\n"));
+            // A script and its backup from two earlier upgrades: both are kept.
+            var scripts = Directory.CreateDirectory(Path.Combine(project, "Assets", "Editor", "Android")).FullName;
+            File.WriteAllText(Path.Combine(scripts, "ModifyProjectScript.cs"), "// second upgrade\n");
+            File.WriteAllText(Path.Combine(scripts, "ModifyProjectScript.cs.BACKUP"), "// first upgrade\n");
 
             var (exitCode, output) = EditorProcess.Run("upgrade-templates", project);
 
@@ -22,7 +26,9 @@ namespace EditorHost.Tests
             Assert.False(File.Exists(Path.Combine(plugins, "mainTemplate.gradle")));
             Assert.True(File.Exists(Path.Combine(plugins, "mainTemplate.gradle.backup")));
             Assert.Contains("projectFiles.UnityLibraryBuildGradle.Dependencies.AddDependencyImplementationRaw(\"'x:y:1.0'\");",
-                File.ReadAllText(Path.Combine(project, "Assets", "Editor", "Android", "ModifyProjectScript.cs")));
+                File.ReadAllText(Path.Combine(scripts, "ModifyProjectScript.cs")));
+            Assert.Equal("// first upgrade\n", File.ReadAllText(Path.Combine(scripts, "ModifyProjectScript.cs.BACKUP")));
+            Assert.Single(Directory.GetFiles(scripts), f => File.ReadAllText(f) == "// second upgrade\n");
         }
     }
 }

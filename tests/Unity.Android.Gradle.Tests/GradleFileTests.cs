@@ -18,7 +18,7 @@ dependencies {
 }
 
 android {
-    namespace 'com.example.game'
+    namespace 'com.example.game' // Spiel für alle
     defaultConfig {
         minSdkVersion 23
         targetSdkVersion 34
@@ -36,6 +36,7 @@ android {
             Assert.DoesNotContain("minSdkVersion 23", written);
             Assert.Contains("targetSdkVersion 34", written);
             Assert.Contains("com.android.application", written);
+            Assert.Contains("// Spiel für alle", written);
             Assert.Contains("implementation project(':unityLibrary')\n    implementation 'androidx.core:core:1.9.0'\n}", written.Replace("\r", ""));
         }
 

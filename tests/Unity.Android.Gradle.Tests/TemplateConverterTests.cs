@@ -20,11 +20,12 @@ namespace Unity.Android.Gradle.Tests
         public void GradleTemplate_ConvertedToScript()
         {
             const string stock = "apply plugin: 'com.android.library'\n\ndependencies {\n**DEPS**}\n\nandroid {\n    defaultConfig {\n        minSdkVersion **MINSDKVERSION**\n    }\n}\n";
-            var (original, changed) = Write(".gradle", stock, stock.Replace("**DEPS**", "**DEPS**    implementation 'x:y:1.0'\n").Replace("**MINSDKVERSION**", "26"));
+            var (original, changed) = Write(".gradle", stock, stock.Replace("**DEPS**", "**DEPS**    implementation 'x:y:1.0'\n    implementation \"z:w:2.0\"\n").Replace("**MINSDKVERSION**", "26"));
 
             var script = TemplateConverter.ConvertGradleFile("projectFiles.UnityLibraryBuildGradle", original, changed, typeof(ModuleBuildGradleFile), out _);
 
             Assert.Contains("projectFiles.UnityLibraryBuildGradle.Dependencies.AddDependencyImplementationRaw(\"'x:y:1.0'\");", script);
+            Assert.Contains("projectFiles.UnityLibraryBuildGradle.Dependencies.AddDependencyImplementationRaw(\"\\\"z:w:2.0\\\"\");", script);
             Assert.Contains("projectFiles.UnityLibraryBuildGradle.Android.DefaultConfig.MinSdkVersion.Set(26);", script);
             Assert.DoesNotContain("apply plugin", script);
         }
