@@ -21,10 +21,10 @@ namespace UnityEditor.Android
         {
             base.ShowImportSettings(baseEditor);
 
-            // The format enum is compared as an integer; values from 66 through 71 show the HDR
-            // warning.
+            // The format enum is compared as an integer; the ASTC HDR formats from 4x4 through 12x12
+            // show the HDR warning.
             var format = (int)baseEditor.model.platformTextureSettings.format;
-            if (66 <= format && format <= 71)
+            if ((int)TextureImporterFormat.ASTC_HDR_4x4 <= format && format <= (int)TextureImporterFormat.ASTC_HDR_12x12)
                 EditorGUILayout.HelpBox(astchdrWarning, MessageType.Warning);
 
             // ETC2 fallback override.
