@@ -506,10 +506,10 @@ namespace AndroidPlayerBuildProgram
             // If a supplied app icon exists but no adaptive layers were supplied, the default
             // adaptive xml and ic_launcher_ layers are removed so they cannot take precedence over
             // the supplied icon.
-            bool hasDefaultAppIcons = resources.Values.Where(resource => !resource.IsBaseResource && resource.Path.FileName.Contains("app_icon")).ToList().Count > 0;
+            bool hasSuppliedAppIcons = resources.Values.Where(resource => !resource.IsBaseResource && resource.Path.FileName.Contains("app_icon")).ToList().Count > 0;
             bool hasAdaptiveIcons = resources.Values.Where(resource => resource.Path.FileName.Contains("adaptive_icon-")).ToList().Count > 0;
 
-            if (hasDefaultAppIcons && !hasAdaptiveIcons)
+            if (hasSuppliedAppIcons && !hasAdaptiveIcons)
             {
                 foreach (var resource in resources.Where(resource => resource.Value.Path.Extension.Equals("xml") || resource.Value.Path.FileName.Contains("ic_launcher_")).ToList())
                 {
@@ -621,8 +621,8 @@ namespace AndroidPlayerBuildProgram
 
                 // Libraries are read from the corrected ABI folder (Armv9 security variant) but
                 // placed under the plain ABI in jniLibs.
-                var dstAbi = AndroidTargetDeviceType.GetCorrectDeviceType(deviceType, EnableArmv9SecurityFeatures).ABI;
-                var srcLibsDirectory = VariationLibsDirectory.Combine(dstAbi);
+                var srcAbi = AndroidTargetDeviceType.GetCorrectDeviceType(deviceType, EnableArmv9SecurityFeatures).ABI;
+                var srcLibsDirectory = VariationLibsDirectory.Combine(srcAbi);
                 foreach (var file in srcLibsDirectory.Files("so"))
                 {
                     // When engine code is stripped, libunity.so is skipped because
@@ -1128,16 +1128,16 @@ namespace AndroidPlayerBuildProgram
 
             // "arm32" is accepted in addition to each device type's own Il2CppArchitecture value.
             var acceptableIl2CppTargets = DeviceTypes.Select(a => a.Il2CppArchitecture).Concat(new[] { "arm32" }).ToArray();
-            var il2cppCmdLines = SetupIl2CppIdeCommandLine(Architectures, out var arguments, out var configuration).ToArray();
+            var il2cppGeneratedSources = SetupIl2CppIdeCommandLine(Architectures, out var arguments, out var configuration).ToArray();
 
-            var commandLine = AdjustCommandLineForGradle(arguments, acceptableIl2CppTargets, out var linkingArguments);
+            var commandLine = AdjustCommandLineForGradle(arguments, acceptableIl2CppTargets, out var staticLibraryFileNames);
             // Maps a generated source under the IL2CPP output's cpp folder to the same relative
             // path inside Il2CppOutputProject/Source/il2cppOutput. This matches the
             // --generatedcppdir value added to every architecture's command line.
             Func<NPath, NPath> mapPathToProject = (NPath p) => $"Il2CppOutputProject/Source/il2cppOutput/{p.RelativeTo($"{Il2CppOutput}/cpp")}";
 
             // Copy all the code for the Il2CppOutputProject
-            outputFiles.AddRange(il2cppCmdLines.Select(p => CopyTool.Instance().Setup($"{LibrarySrcMain}/{mapPathToProject(p)}", p)));
+            outputFiles.AddRange(il2cppGeneratedSources.Select(p => CopyTool.Instance().Setup($"{LibrarySrcMain}/{mapPathToProject(p)}", p)));
 
             var il2cppOutputProjectDir = $"{LibrarySrcMain}/{"Il2CppOutputProject"}";
             outputFiles.AddRange(SetupCopyIl2CppContentsForIDEProject(il2cppOutputProjectDir, new[]
@@ -1166,7 +1166,7 @@ namespace AndroidPlayerBuildProgram
                 IL2CppBinaryPathWithoutExtension = "\"/src/main/Il2CppOutputProject/IL2CPP/build/deploy/il2cpp\"",
                 IL2CppCommandLineArguments = commandLine,
                 GenerateUsymFile = Il2CppConfig.GenerateUsymFile,
-                ABI = linkingArguments.Select(a => new AndroidIL2CppConfigurationABI
+                ABI = staticLibraryFileNames.Select(a => new AndroidIL2CppConfigurationABI
                 {
                     Architecture = AndroidUtils.GetAndroidArchitecture(a.Key),
                     StaticLibraries = a.Value.ToArray()
@@ -1722,14 +1722,14 @@ namespace AndroidPlayerBuildProgram
 
             if (AndroidConfig.ApplicationEntry.HasFlag(AndroidApplicationEntry.GameActivity))
             {
-                var androidPFiles = createProjectArgs.GradleProjectCreateInfo.PlayerPackage.ToNPath().Combine(AndroidProjectGradle.GameActivityDirectoryInPlayerPackage);
-                filesToAdd.AddRange(androidPFiles.Files());
+                var gameActivityDirectory = createProjectArgs.GradleProjectCreateInfo.PlayerPackage.ToNPath().Combine(AndroidProjectGradle.GameActivityDirectoryInPlayerPackage);
+                filesToAdd.AddRange(gameActivityDirectory.Files());
             }
 
             if (createProjectArgs.GradleProjectCreateInfo.UseOptimizedFramePacing)
             {
-                var androidPFiles = createProjectArgs.GradleProjectCreateInfo.PlayerPackage.ToNPath().Combine(AndroidProjectGradle.FramePacingDirectoryInPlayerPackage);
-                filesToAdd.AddRange(androidPFiles.Files());
+                var framePacingDirectory = createProjectArgs.GradleProjectCreateInfo.PlayerPackage.ToNPath().Combine(AndroidProjectGradle.FramePacingDirectoryInPlayerPackage);
+                filesToAdd.AddRange(framePacingDirectory.Files());
             }
 
             // An empty pack list is passed as null rather than as an empty array.
@@ -2080,8 +2080,8 @@ public class JavaPluginPreloader {
             var collectedSymbols = CollectSymbols(AndroidConfig.CreateSymbols).ToArray();
             // Symbols are always copied into the project symbols folder. The settings below only
             // decide whether they are returned and zipped.
-            foreach (var builtinSymbol in collectedSymbols)
-                inputFiles.Add(CopyTool.Instance().Setup(LibrarySymbols.Combine(builtinSymbol.Value), builtinSymbol.Key));
+            foreach (var collectedSymbol in collectedSymbols)
+                inputFiles.Add(CopyTool.Instance().Setup(LibrarySymbols.Combine(collectedSymbol.Value), collectedSymbol.Key));
 
             // Enabled if distribute with crash reporting or public/debug symbols releases
             if (IfCreateSymbols())
@@ -2120,8 +2120,7 @@ public class JavaPluginPreloader {
                 outputFiles.Add(GradleProjectPath.Combine(AndroidConfig.GradleProjectCreateInfo.UserProguardRelativePath));
 
             var userCopyData = AndroidConfig.GradleProjectCreateInfo.UserCopyData;
-            var additionalUserOutputFiles = AndroidConfig.GradleProjectCreateInfo.AdditionalUserOutputs;
-            var additionalUserFiles = GetAdditionalUserFilesArray(additionalUserOutputFiles);
+            var additionalUserFiles = GetAdditionalUserFilesArray(AndroidConfig.GradleProjectCreateInfo.AdditionalUserOutputs);
             var additionalProjectFiles = additionalUserFiles.Select(o =>
             {
                 var outPath = new NPath(o);
