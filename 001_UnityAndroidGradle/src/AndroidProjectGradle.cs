@@ -316,8 +316,7 @@ assetPack {{
             if (CreateInfo.InstallIntoBuildsFolder) return Array.Empty<NPath>();
 
             // Otherwise it returns a new array holding the same paths.
-            var result = new List<NPath>(sourceFilesPaths);
-            return result.ToArray();
+            return new List<NPath>(sourceFilesPaths).ToArray();
         }
 
         protected NPath[] GameActivitySourceFiles => GatherExternalSourceFiles(GameActivitySourcePath);
@@ -1523,9 +1522,7 @@ assetPack {{
             var copy = m_GradleTemplateValues.ToDictionary(d => d.Key, d => d.Value);
             copy["INCLUDES"] = includeBuilder.ToString();
             var template = TemplateReplace(settingsTemplate, copy);
-            var trimmedTemplate = template.Trim();
-
-            return trimmedTemplate;
+            return template.Trim();
         }
 
         /// <summary>
@@ -1846,22 +1843,22 @@ keyPassword '{3}'", EscapeString(keystorePath), EscapeString(CreateInfo.Keystore
         /// </summary>
         void AddGooglePlayDependencies()
         {
-            var splits = new StringBuilder();
+            var googlePlayDependencies = new StringBuilder();
 
-            splits.Append("\n    androidComponents {");
-            splits.Append("\n        onVariants(selector().all(), { variant ->");
-            splits.Append("\n            variant.bundleConfig.addMetadataFile(");
-            splits.Append("\n                \"com.unity\",");
-            splits.Append("\n                project.layout.file(project.providers.provider { new File(\"dependencies.pb\") })");
-            splits.Append("\n            )");
-            splits.Append("\n            variant.bundleConfig.addMetadataFile(");
-            splits.Append("\n                \"com.unity\",");
-            splits.Append("\n                project.layout.file(project.providers.provider { new File(\"app-metadata.properties\") })");
-            splits.Append("\n            )");
-            splits.Append("\n        })");
-            splits.Append("\n    }");
+            googlePlayDependencies.Append("\n    androidComponents {");
+            googlePlayDependencies.Append("\n        onVariants(selector().all(), { variant ->");
+            googlePlayDependencies.Append("\n            variant.bundleConfig.addMetadataFile(");
+            googlePlayDependencies.Append("\n                \"com.unity\",");
+            googlePlayDependencies.Append("\n                project.layout.file(project.providers.provider { new File(\"dependencies.pb\") })");
+            googlePlayDependencies.Append("\n            )");
+            googlePlayDependencies.Append("\n            variant.bundleConfig.addMetadataFile(");
+            googlePlayDependencies.Append("\n                \"com.unity\",");
+            googlePlayDependencies.Append("\n                project.layout.file(project.providers.provider { new File(\"app-metadata.properties\") })");
+            googlePlayDependencies.Append("\n            )");
+            googlePlayDependencies.Append("\n        })");
+            googlePlayDependencies.Append("\n    }");
 
-            m_GradleTemplateValues["GOOGLE_PLAY_DEPENDENCIES"] = splits.ToString();
+            m_GradleTemplateValues["GOOGLE_PLAY_DEPENDENCIES"] = googlePlayDependencies.ToString();
         }
 
         void AddDependencies(Dependencies dependencies)
@@ -2786,10 +2783,10 @@ keyPassword '{3}'", EscapeString(keystorePath), EscapeString(CreateInfo.Keystore
                 builtImplementations.AppendLine("        doLast {");
                 // Only Debug maps to the "debug" build config; Development and Release both map to
                 // "release".
-                string minify = config.type == ConfigurationType.Debug ? "debug" : "release";
+                string unityConfig = config.type == ConfigurationType.Debug ? "debug" : "release";
                 // The flag is false only for Release, so only Release targets get the
                 // "NoDevelopment" suffix below.
-                bool noDevelopment = config.type != ConfigurationType.Release;
+                bool isDevelopment = config.type != ConfigurationType.Release;
 
                 string libName = "AndroidPlayer";
                 // ARMv7 and any other architecture not listed keep the plain name "AndroidPlayer".
@@ -2808,14 +2805,14 @@ keyPassword '{3}'", EscapeString(keystorePath), EscapeString(CreateInfo.Keystore
 
                 if (!scriptingImplementation.Equals("mono", StringComparison.InvariantCultureIgnoreCase))
                     libName += scriptingImplementation.ToUpper();
-                if (!noDevelopment) libName += "NoDevelopment";
+                if (!isDevelopment) libName += "NoDevelopment";
                 // For example, ARM64, IL2CPP, Release and stripped engine code give
                 // AndroidPlayer64IL2CPPNoDevelopmentStatic.
                 if (CreateInfo.ScriptingImplementation == AndroidScriptingImplementation.IL2CPP &&
                     CreateInfo.InstallIntoBuildsFolderData.StripEngineCode)
                     libName += "Static";
 
-                builtImplementations.AppendLine("           BuildUnityLibraries('" + libName + "', '" + minify + "')");
+                builtImplementations.AppendLine("           BuildUnityLibraries('" + libName + "', '" + unityConfig + "')");
                 builtImplementations.AppendLine("           FinalizeUnityLibraries()");
                 builtImplementations.AppendLine("        }");
                 builtImplementations.AppendLine("    }");
