@@ -64,13 +64,13 @@ namespace Unity.Android.Gradle
         /// <summary>
         /// Copy constructor, used when cloning PluginManagement.
         /// </summary>
-        /// <param name="dependencyResolutionManagement">Input pluginManagement object that will be cloned</param>
-        PluginManagement(PluginManagement dependencyResolutionManagement) : base(dependencyResolutionManagement)
+        /// <param name="pluginManagement">Input pluginManagement object that will be cloned</param>
+        PluginManagement(PluginManagement pluginManagement) : base(pluginManagement)
         {
             // The children come from CloneDefaultElement applied to the source's fields, which
             // pairs with the InitDefaultElement calls in the public constructor.
-            m_Repositories = CloneDefaultElement(dependencyResolutionManagement.m_Repositories);
-            m_Plugins = CloneDefaultElement(dependencyResolutionManagement.m_Plugins);
+            m_Repositories = CloneDefaultElement(pluginManagement.m_Repositories);
+            m_Plugins = CloneDefaultElement(pluginManagement.m_Plugins);
         }
 
         /// <summary>
