@@ -273,8 +273,7 @@ namespace Unity.Android.Gradle
                 string templatedValueName;
                 if (!TryGetTemplatedValue(elementConversionData, addedElementRawValue, out rawValue, out templatedValueName))
                 {
-                    var propertyValue = GradleUtils.GetPropertyValueString(addedElement);
-                    rawValue = propertyValue;
+                    rawValue = GradleUtils.GetPropertyValueString(addedElement);
                     elementConversionData.AppendLine($"{parentPath}.{addedElementProperty.Name}.Set({rawValue});");
                 }
                 else
@@ -361,10 +360,10 @@ namespace Unity.Android.Gradle
             // A parent-supplied adder expression both creates and attaches the element, so it
             // needs no constructor or AddElement line. The expression is appended to parentPath,
             // as in "var elementG2 = p.<adder>;".
-            var customElementGetter = addedElement.Parent.GetCustomElementAdder(addedElement);
-            if (customElementGetter != null)
+            var customElementAdder = addedElement.Parent.GetCustomElementAdder(addedElement);
+            if (customElementAdder != null)
             {
-                elementConversionData.AppendLine($"var {addedElementVarName} = {parentPath}.{customElementGetter};");
+                elementConversionData.AppendLine($"var {addedElementVarName} = {parentPath}.{customElementAdder};");
                 elementConversionData.Converted = true;
             }
             // Properties end here: with an adder the line is already written, and without one
@@ -373,7 +372,7 @@ namespace Unity.Android.Gradle
                 return elementConversionData;
 
 
-            if (customElementGetter == null)
+            if (customElementAdder == null)
             {
                 string value;
                 string templatedValueName;
@@ -813,7 +812,7 @@ namespace Unity.Android.Gradle
 
         /// <summary>
         /// Diffs a custom block reached through a variable. The getter declaration goes into
-        /// templateUpdaterVersion, while ConvertBlock runs with parentConversionData as its parent
+        /// elementConversionData, while ConvertBlock runs with parentConversionData as its parent
         /// and is merged in afterwards. If the diff fails or emits no lines, the whole result,
         /// getter declaration included, is replaced with fresh empty data, so an unchanged block
         /// leaves no variable behind.
@@ -821,23 +820,23 @@ namespace Unity.Android.Gradle
         private static ElementConversionData ConvertCustomBlock(ElementConversionData parentConversionData,
             string parentPath, BaseBlock originalParentElement, BaseBlock modifiedParentElement)
         {
-            var templateUpdaterVersion = new ElementConversionData(parentConversionData);
-            string customElementPath1;
-            if (TryGetCustomElementGetter(templateUpdaterVersion, out customElementPath1, parentPath, originalParentElement, originalParentElement.Parent))
+            var elementConversionData = new ElementConversionData(parentConversionData);
+            string customElementPath;
+            if (TryGetCustomElementGetter(elementConversionData, out customElementPath, parentPath, originalParentElement, originalParentElement.Parent))
             {
-                var converted = ConvertBlock(parentConversionData, customElementPath1, originalParentElement, modifiedParentElement);
-                templateUpdaterVersion.AddConversionData(converted);
+                var converted = ConvertBlock(parentConversionData, customElementPath, originalParentElement, modifiedParentElement);
+                elementConversionData.AddConversionData(converted);
                 // Only Content is tested, so a diff that produced nothing but head declarations
                 // also counts as empty and is discarded.
                 if (string.IsNullOrEmpty(converted.Content.ToString()) || !converted.Converted)
-                    templateUpdaterVersion = new ElementConversionData(parentConversionData);
-                templateUpdaterVersion.Converted = converted.Converted;
-                return templateUpdaterVersion;
+                    elementConversionData = new ElementConversionData(parentConversionData);
+                elementConversionData.Converted = converted.Converted;
+                return elementConversionData;
             }
 
-            templateUpdaterVersion.Converted = false;
-            templateUpdaterVersion.SetEmptyLine();
-            return templateUpdaterVersion;
+            elementConversionData.Converted = false;
+            elementConversionData.SetEmptyLine();
+            return elementConversionData;
         }
 
         /// <summary>
