@@ -557,9 +557,7 @@ namespace Unity.Android.Gradle
         /// </summary>
         private static List<System.Reflection.PropertyInfo> GetElementProperties(BaseElement parentElement)
         {
-            var result = parentElement?.GetType().GetProperties().Where(pi => pi.PropertyType.IsSubclassOf(typeof(BaseElement))).ToList();
-
-            return result;
+            return parentElement?.GetType().GetProperties().Where(pi => pi.PropertyType.IsSubclassOf(typeof(BaseElement))).ToList();
         }
 
         private static string StringToLiteral(string input)
