@@ -95,8 +95,7 @@ namespace Unity.Android.Gradle
             // Example: "a\r\nb\rc" becomes "a\nb\nc", so every handler only has to test for '\n'.
             byte[] byteArray = Encoding.UTF8.GetBytes(fileText);
             MemoryStream memoryStream = new MemoryStream(byteArray);
-            StreamReader stream = new StreamReader(memoryStream);
-            return stream;
+            return new StreamReader(memoryStream);
         }
 
         // Parses the portion of the file that is a new block and everything within it
@@ -511,8 +510,7 @@ namespace Unity.Android.Gradle
             if (string.IsNullOrWhiteSpace(content))
                 return null;
 
-            BaseElement result = SetElementWithContent(parsingInfo, content);
-            return result;
+            return SetElementWithContent(parsingInfo, content);
         }
 
         /// <summary>
@@ -816,37 +814,37 @@ namespace Unity.Android.Gradle
                 assign = assign.Substring(1).Trim();
 
             // See if we know this element yet
-            BaseElement element1 = parent.GetDefaultProperty(assigner);
+            BaseElement defaultProperty = parent.GetDefaultProperty(assigner);
 
             // Check if the element is disallowing default duplications
-            if (element1 != null && parsingInfo.ParsedDefaultElements.Contains(element1))
-                element1 = null;
+            if (defaultProperty != null && parsingInfo.ParsedDefaultElements.Contains(defaultProperty))
+                defaultProperty = null;
 
-            if (element1 == null)
+            if (defaultProperty == null)
             {
                 // A custom property is returned directly and is not recorded in
                 // ParsedDefaultElements.
-                element1 = parent.SetCustomPropertyIfSupported(assigner, assign);
-                if (element1 != null)
-                    return element1;
+                defaultProperty = parent.SetCustomPropertyIfSupported(assigner, assign);
+                if (defaultProperty != null)
+                    return defaultProperty;
             }
 
             // If we do know this property, add it and parse it
-            if (element1 != null)
+            if (defaultProperty != null)
             {
                 // Recorded so that a second line with the same name in this block does not
                 // overwrite the value.
-                parsingInfo.ParsedDefaultElements.Add(element1);
-                Type type = element1.GetType();
+                parsingInfo.ParsedDefaultElements.Add(defaultProperty);
+                Type type = defaultProperty.GetType();
                 // Any generic subclass of BaseProperty takes the value as raw text, without
                 // conversion.
                 if (type.IsGenericType && type.IsSubclassOf(typeof(BaseProperty)))
                 {
-                    ((BaseProperty) (object) element1).SetRaw(assign, assignType);
-                    return element1;
+                    ((BaseProperty)defaultProperty).SetRaw(assign, assignType);
+                    return defaultProperty;
                 }
 
-                switch (element1)
+                switch (defaultProperty)
                 {
                     case PropertyBoolean p:
                     {
