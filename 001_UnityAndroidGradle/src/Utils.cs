@@ -88,7 +88,7 @@ namespace Unity.Android.Gradle
 
             // A chosen comparison whose score is not above zero becomes null, so an original that
             // only met zero-score candidates ends up unmatched.
-            Dictionary<BaseElement, BaseElement> result = elementsMapDic.ToDictionary(keyVal => keyVal.Key, keyVal => keyVal.Value != null && keyVal.Value.MatchScore > 0 ? keyVal.Value.Second : null);
+            Dictionary<BaseElement, BaseElement> result = elementsMapDic.ToDictionary(keyVal => keyVal.Key, keyVal => keyVal.Value != null && keyVal.Value.MatchScore > ElementComparisonResult.ElementMatchScore.None ? keyVal.Value.Second : null);
 
             return result;
         }
