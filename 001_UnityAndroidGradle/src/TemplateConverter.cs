@@ -17,7 +17,7 @@ namespace Unity.Android.Gradle
             return ManifestTemplateConverter.ConvertFile(manifestPropertyName,originalManifestPath, changedManifestPath);
         }
 
-        public static string ConvertGradleFile(string manifestPropertyName, string originalFilePath, string modifiedFilePath, Type fileType, out List<string> warnings)
+        public static string ConvertGradleFile(string filePropertyName, string originalFilePath, string modifiedFilePath, Type fileType, out List<string> warnings)
         {
             BaseBlock block;
             BaseBlock convertedBlock;
@@ -50,7 +50,7 @@ namespace Unity.Android.Gradle
                     throw new ArgumentException($"Not supported file type {fileType.FullName}");
             }
 
-            return GradleTemplateConverter.ConvertFile(manifestPropertyName, originalFilePath, modifiedFilePath, block, convertedBlock,out warnings);
+            return GradleTemplateConverter.ConvertFile(filePropertyName, originalFilePath, modifiedFilePath, block, convertedBlock,out warnings);
         }
     }
 }
