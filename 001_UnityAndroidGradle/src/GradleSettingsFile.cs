@@ -43,7 +43,7 @@ namespace Unity.Android.Gradle
         internal override BaseElement SetCustomElementIfSupported(string content)
         {
             var IncludeString = "include ";
-            var quotesIncludeString = "**INCLUDES**";
+            var includesMarker = "**INCLUDES**";
             if (content.StartsWith(IncludeString))
             {
                 var includeParam = content.Substring(IncludeString.Length, content.Length - IncludeString.Length);
@@ -62,7 +62,7 @@ namespace Unity.Android.Gradle
                     return m_IncludeList;
                 }
             }
-            else if (content.Contains(quotesIncludeString))
+            else if (content.Contains(includesMarker))
             {
                 // The whole line is kept unchanged as a raw Element.
                 m_IncludeList.AddElement(new Element(content));
