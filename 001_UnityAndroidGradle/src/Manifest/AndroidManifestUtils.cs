@@ -54,7 +54,7 @@ namespace Unity.Android.Gradle.Manifest
                 return false;
 
             var activities = manifest.GetActivitiesWithLauncherIntent();
-            var hadThis = false;
+            var addedLeanbackCategory = false;
             foreach (var activity in activities)
             {
                 var launcherIntentFilter = activity.GetLauncherIntentFilter();
@@ -66,10 +66,10 @@ namespace Unity.Android.Gradle.Manifest
                 var category = new Category();
                 category.Attributes.Name.Set("android.intent.category.LEANBACK_LAUNCHER");
                 launcherIntentFilter.CategoryList.AddElement(category);
-                hadThis = true;
+                addedLeanbackCategory = true;
             }
 
-            return hadThis;
+            return addedLeanbackCategory;
         }
 
         /// <summary>
