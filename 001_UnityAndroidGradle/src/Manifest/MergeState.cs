@@ -141,10 +141,10 @@ namespace Unity.Android.Gradle.Manifest
         internal void ResolveConflicts(string fileName, IReadOnlyList<string> resolveIDs)
         {
             // The call fails if any requested ID already appears in m_UserResolvedConflicts.
-            var wasResolved = m_UserResolvedConflicts.Where(r => resolveIDs.Any(nr => nr.Equals(r))).ToList();
-            if (wasResolved.Count > 0)
+            var alreadyResolved = m_UserResolvedConflicts.Where(r => resolveIDs.Any(nr => nr.Equals(r))).ToList();
+            if (alreadyResolved.Count > 0)
             {
-                var resolvedIDs = string.Join(", ", wasResolved);
+                var resolvedIDs = string.Join(", ", alreadyResolved);
                 throw new Exception(fileName + ": Trying to resolve a conflict that was already resolved by another AndroidProjectFilesModifier. Element IDs that were already resolved: " + resolvedIDs);
             }
 
@@ -153,11 +153,11 @@ namespace Unity.Android.Gradle.Manifest
             // only matching conflict has been resolved.
             foreach (var resolveElementId in resolveIDs)
             {
-                var missingConflict = Conflicts.FirstOrDefault(c => c.MatchesID(resolveElementId));
-                if (missingConflict == null)
+                var conflict = Conflicts.FirstOrDefault(c => c.MatchesID(resolveElementId));
+                if (conflict == null)
                     throw new Exception(fileName + ": Trying to resolve a conflict on an element that does not have a conflict. Element ID: " + resolveElementId);
 
-                missingConflict.Resolved = true;
+                conflict.Resolved = true;
                 m_UserResolvedConflicts.Add(resolveElementId);
             }
         }
