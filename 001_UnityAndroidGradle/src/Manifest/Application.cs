@@ -251,10 +251,10 @@ namespace Unity.Android.Gradle.Manifest
         /// </summary>
         public void AddMetaDataValue(string name, string value)
         {
-            var defaultPath = new MetaData();
-            defaultPath.Attributes.Name.Set(name);
-            defaultPath.Attributes.Value.Set(value);
-            MetaDataList.AddElement(defaultPath);
+            var metaData = new MetaData();
+            metaData.Attributes.Name.Set(name);
+            metaData.Attributes.Value.Set(value);
+            MetaDataList.AddElement(metaData);
         }
 
         /// <summary>
@@ -263,10 +263,10 @@ namespace Unity.Android.Gradle.Manifest
         /// </summary>
         public void AddMetaDataResource(string name, string resource)
         {
-            var defaultPath = new MetaData();
-            defaultPath.Attributes.Name.Set(name);
-            defaultPath.Attributes.Resource.Set(resource);
-            MetaDataList.AddElement(defaultPath);
+            var metaData = new MetaData();
+            metaData.Attributes.Name.Set(name);
+            metaData.Attributes.Resource.Set(resource);
+            MetaDataList.AddElement(metaData);
         }
 
         /// <summary>
