@@ -273,9 +273,8 @@ namespace Unity.Android.Gradle.Manifest
         {
             // The comparison is made by calling the Name attribute's Equals with the literal
             // category string, one category at a time, and Any stops at the first match.
-            var intent = IntentFilterList.FirstOrDefault(i =>
+            return IntentFilterList.FirstOrDefault(i =>
                 i.CategoryList.Any(category => category.Attributes.Name.Equals("android.intent.category.LAUNCHER")));
-            return intent;
         }
     }
 }
