@@ -40,21 +40,21 @@ namespace Unity.Android.Gradle.Manifest
             // Copied per element, so prefixes declared here reach this element's descendants but
             // not its parent or siblings. For example, xmlns:foo maps prefix foo to that
             // attribute's value, because Substring(6) strips the six characters of "xmlns:".
-            var xmlnsDefinitions2 = xmlnsDefinitions.ToDictionary(xmlns => xmlns.Key, xmlns => xmlns.Value);
+            var elementXmlnsDefinitions = xmlnsDefinitions.ToDictionary(xmlns => xmlns.Key, xmlns => xmlns.Value);
             foreach (var atr in element.DefaultAttributes)
             {
                 if (atr.Key.StartsWith("xmlns:"))
-                    xmlnsDefinitions2[atr.Key.Substring(6)] = atr.Value.Value;
+                    elementXmlnsDefinitions[atr.Key.Substring(6)] = atr.Value.Value;
             }
             foreach (var atr in element.CustomAttributes)
             {
                 if (atr.Key.StartsWith("xmlns:"))
-                    xmlnsDefinitions2[atr.Key.Substring(6)] = atr.Value.Value;
+                    elementXmlnsDefinitions[atr.Key.Substring(6)] = atr.Value.Value;
             }
 
             // Attributes are written before any child, so namespace prefixes used here resolve
             // against the map built just above.
-            SerializeAttributes(ref xmlNode, xmlnsDefinitions2, element);
+            SerializeAttributes(ref xmlNode, elementXmlnsDefinitions, element);
 
             //Do not perform this for custom elements, they do not have any special serialize methods and will just fallback to the base serialization that has already been performed
             if (!isCustomElement)
@@ -62,13 +62,13 @@ namespace Unity.Android.Gradle.Manifest
                 // No null check is made, so every non-custom element name needs a serialize
                 // operator.
                 var sExec = OperatorFactory.GetOperator<ISerializable>(xmlNode.Name);
-                sExec.Serialize(xmlNode, xmlnsDefinitions2, element);
+                sExec.Serialize(xmlNode, elementXmlnsDefinitions, element);
             }
 
             // Custom children go last, after anything the operator appended.
             foreach (var customElement in element.CustomElements)
             {
-                SerializeElement(xmlNode, xmlnsDefinitions2, customElement, true);
+                SerializeElement(xmlNode, elementXmlnsDefinitions, customElement, true);
             }
         }
 
