@@ -39,13 +39,13 @@ namespace Unity.Android.Gradle.Manifest
 
         static BaseElement ParseElement(XmlElement xmlElement)
         {
-            // el is used without a null check, so a name with no parse operator fails here. Child
+            // parseOperator is used without a null check, so a name with no parse operator fails here. Child
             // elements only reach this point after their name appeared in the parent operator's
             // supported list.
-            var el = OperatorFactory.GetOperator<IParseable>(xmlElement.Name);
-            var element = el.CreateElement();
+            var parseOperator = OperatorFactory.GetOperator<IParseable>(xmlElement.Name);
+            var element = parseOperator.CreateElement();
             ParseAttributes(xmlElement, element);
-            ParseElementChildren(xmlElement, element, el);
+            ParseElementChildren(xmlElement, element, parseOperator);
 
             return element;
         }
