@@ -814,37 +814,37 @@ namespace Unity.Android.Gradle
                 assign = assign.Substring(1).Trim();
 
             // See if we know this element yet
-            BaseElement defaultProperty = parent.GetDefaultProperty(assigner);
+            BaseElement property = parent.GetDefaultProperty(assigner);
 
             // Check if the element is disallowing default duplications
-            if (defaultProperty != null && parsingInfo.ParsedDefaultElements.Contains(defaultProperty))
-                defaultProperty = null;
+            if (property != null && parsingInfo.ParsedDefaultElements.Contains(property))
+                property = null;
 
-            if (defaultProperty == null)
+            if (property == null)
             {
                 // A custom property is returned directly and is not recorded in
                 // ParsedDefaultElements.
-                defaultProperty = parent.SetCustomPropertyIfSupported(assigner, assign);
-                if (defaultProperty != null)
-                    return defaultProperty;
+                property = parent.SetCustomPropertyIfSupported(assigner, assign);
+                if (property != null)
+                    return property;
             }
 
             // If we do know this property, add it and parse it
-            if (defaultProperty != null)
+            if (property != null)
             {
                 // Recorded so that a second line with the same name in this block does not
                 // overwrite the value.
-                parsingInfo.ParsedDefaultElements.Add(defaultProperty);
-                Type type = defaultProperty.GetType();
+                parsingInfo.ParsedDefaultElements.Add(property);
+                Type type = property.GetType();
                 // Any generic subclass of BaseProperty takes the value as raw text, without
                 // conversion.
                 if (type.IsGenericType && type.IsSubclassOf(typeof(BaseProperty)))
                 {
-                    ((BaseProperty)defaultProperty).SetRaw(assign, assignType);
-                    return defaultProperty;
+                    ((BaseProperty)property).SetRaw(assign, assignType);
+                    return property;
                 }
 
-                switch (defaultProperty)
+                switch (property)
                 {
                     case PropertyBoolean p:
                     {

@@ -39,9 +39,9 @@ namespace Unity.Android.Gradle.Manifest
 
         static BaseElement ParseElement(XmlElement xmlElement)
         {
-            // parseOperator is used without a null check, so a name with no parse operator fails here. Child
-            // elements only reach this point after their name appeared in the parent operator's
-            // supported list.
+            // parseOperator is used without a null check, so a name with no parse operator fails
+            // here. Child elements only reach this point after their name appeared in the parent
+            // operator's supported list.
             var parseOperator = OperatorFactory.GetOperator<IParseable>(xmlElement.Name);
             var element = parseOperator.CreateElement();
             ParseAttributes(xmlElement, element);
