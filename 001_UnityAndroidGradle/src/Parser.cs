@@ -95,8 +95,7 @@ namespace Unity.Android.Gradle
             // Example: "a\r\nb\rc" becomes "a\nb\nc", so every handler only has to test for '\n'.
             byte[] byteArray = Encoding.UTF8.GetBytes(fileText);
             MemoryStream memoryStream = new MemoryStream(byteArray);
-            StreamReader stream = new StreamReader(memoryStream);
-            return stream;
+            return new StreamReader(memoryStream);
         }
 
         // Parses the portion of the file that is a new block and everything within it
@@ -511,8 +510,7 @@ namespace Unity.Android.Gradle
             if (string.IsNullOrWhiteSpace(content))
                 return null;
 
-            BaseElement result = SetElementWithContent(parsingInfo, content);
-            return result;
+            return SetElementWithContent(parsingInfo, content);
         }
 
         /// <summary>
@@ -816,37 +814,37 @@ namespace Unity.Android.Gradle
                 assign = assign.Substring(1).Trim();
 
             // See if we know this element yet
-            BaseElement element1 = parent.GetDefaultProperty(assigner);
+            BaseElement property = parent.GetDefaultProperty(assigner);
 
             // Check if the element is disallowing default duplications
-            if (element1 != null && parsingInfo.ParsedDefaultElements.Contains(element1))
-                element1 = null;
+            if (property != null && parsingInfo.ParsedDefaultElements.Contains(property))
+                property = null;
 
-            if (element1 == null)
+            if (property == null)
             {
                 // A custom property is returned directly and is not recorded in
                 // ParsedDefaultElements.
-                element1 = parent.SetCustomPropertyIfSupported(assigner, assign);
-                if (element1 != null)
-                    return element1;
+                property = parent.SetCustomPropertyIfSupported(assigner, assign);
+                if (property != null)
+                    return property;
             }
 
             // If we do know this property, add it and parse it
-            if (element1 != null)
+            if (property != null)
             {
                 // Recorded so that a second line with the same name in this block does not
                 // overwrite the value.
-                parsingInfo.ParsedDefaultElements.Add(element1);
-                Type type = element1.GetType();
+                parsingInfo.ParsedDefaultElements.Add(property);
+                Type type = property.GetType();
                 // Any generic subclass of BaseProperty takes the value as raw text, without
                 // conversion.
                 if (type.IsGenericType && type.IsSubclassOf(typeof(BaseProperty)))
                 {
-                    ((BaseProperty) (object) element1).SetRaw(assign, assignType);
-                    return element1;
+                    ((BaseProperty)property).SetRaw(assign, assignType);
+                    return property;
                 }
 
-                switch (element1)
+                switch (property)
                 {
                     case PropertyBoolean p:
                     {
