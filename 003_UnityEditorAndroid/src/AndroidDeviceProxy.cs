@@ -70,9 +70,9 @@ namespace UnityEditor.Android
                 uint port = uint.Parse(ProfilerDriver.directConnectionPort);
                 // For a port of 34999 this gives tcp:34998 then tcp:34999, because the decrement
                 // and increment both change port in place.
-                var forwardPort = k_TcpToken + --port;
-                var rebackPort = k_TcpToken + ++port;
-                device.Reverse(forwardPort, rebackPort);
+                var remoteProfilerPort = k_TcpToken + --port;
+                var remoteDebuggerPort = k_TcpToken + ++port;
+                device.Reverse(remoteProfilerPort, remoteDebuggerPort);
             }
             catch (Exception ex)
             {
