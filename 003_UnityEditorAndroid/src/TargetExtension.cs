@@ -98,8 +98,8 @@ namespace UnityEditor.Android
             // The explicit cast throws if the context is non-null but of another type. A null
             // context means no device can be reached, so the stored proxies and the published
             // device list are both emptied.
-            AndroidDeploymentTargetsExtension.AndroidDeploymentTargetsMainThreadContext proxy = (AndroidDeploymentTargetsExtension.AndroidDeploymentTargetsMainThreadContext)tmpTargetExt.GetMainThreadContext(true);
-            if (proxy == null)
+            AndroidDeploymentTargetsExtension.AndroidDeploymentTargetsMainThreadContext context = (AndroidDeploymentTargetsExtension.AndroidDeploymentTargetsMainThreadContext)tmpTargetExt.GetMainThreadContext(true);
+            if (context == null)
             {
                 AndroidExtensionData.Proxies.Clear();
                 DevDeviceList.Update(TargetName, new DevDevice[0]);
