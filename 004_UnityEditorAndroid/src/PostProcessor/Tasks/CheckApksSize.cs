@@ -46,23 +46,23 @@ namespace UnityEditor.Android.PostProcessor.Tasks
                 {
                     string stagingArea = context.Get<string>("StagingArea");
                     var javaTools = AndroidJavaTools.GetInstanceOrThrow();
-                    var sdtTools = AndroidSDKTools.GetInstanceOrThrow();
+                    var sdkTools = AndroidSDKTools.GetInstanceOrThrow();
                     try
                     {
                         OnProgress?.Invoke(this, "Preparing APKs");
-                        BundleToolWrapper.BuildApks(javaTools, sdtTools, aabPath, stagingArea);
+                        BundleToolWrapper.BuildApks(javaTools, sdkTools, aabPath, stagingArea);
                         OnProgress?.Invoke(this, "Checking APK sizes");
                         // Each call returns a pair that is read as (min, max) bytes and shown
                         // divided by MegaByte.
-                        var usCompressedSize = BundleToolWrapper.CheckApksSize(javaTools, stagingArea, onlyBaseModule: false);
-                        var dsCompressedSize = BundleToolWrapper.CheckApksSize(javaTools, stagingArea, onlyBaseModule: true);
+                        var allModulesSizes = BundleToolWrapper.CheckApksSize(javaTools, stagingArea, onlyBaseModule: false);
+                        var baseModuleSizes = BundleToolWrapper.CheckApksSize(javaTools, stagingArea, onlyBaseModule: true);
                         var msg = new System.Text.StringBuilder("The download sizes of APKs generated from your App Bundle will be ")
-                            .Append(dsCompressedSize.Item1 / MegaByte).Append('-').Append(dsCompressedSize.Item2 / MegaByte)
+                            .Append(baseModuleSizes.Item1 / MegaByte).Append('-').Append(baseModuleSizes.Item2 / MegaByte)
                             .Append(" MB for \"base\" module");
                         // If both ends of the two ranges are equal, only the base range is printed
                         // and the sentence ends with a period.
-                        if (usCompressedSize.Item1 != dsCompressedSize.Item1 || usCompressedSize.Item2 != dsCompressedSize.Item2)
-                            msg.Append(" and ").Append(usCompressedSize.Item1 / MegaByte).Append('-').Append(usCompressedSize.Item2 / MegaByte)
+                        if (allModulesSizes.Item1 != baseModuleSizes.Item1 || allModulesSizes.Item2 != baseModuleSizes.Item2)
+                            msg.Append(" and ").Append(allModulesSizes.Item1 / MegaByte).Append('-').Append(allModulesSizes.Item2 / MegaByte)
                                 .AppendLine(" MB for \"base\" module + install-time delivered asset packs.");
                         else
                             msg.AppendLine(".");
