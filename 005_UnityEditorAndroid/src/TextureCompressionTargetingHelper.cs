@@ -156,20 +156,20 @@ namespace UnityEditor.Android
                 }
 
                 var coreTCFPath = Path.Combine(coreDataPath, "Data" + TcfPostfix(subtarget));
-                long coreTCFSizeOfTCF = 0;
+                long coreSizeOfTCF = 0;
                 if (hasCoreDataAssetPack)
                 {
                     foreach (var file in Directory.EnumerateFiles(coreTCFPath))
                     {
-                        coreTCFSizeOfTCF += new FileInfo(file).Length;
+                        coreSizeOfTCF += new FileInfo(file).Length;
                     }
                 }
 
                 maxSizeOfTextureCompressionsAssetPack = System.Math.Max(maxSizeOfTextureCompressionsAssetPack, sizeOfTCF);
-                maxSizeOfCoreDataAssetPack = System.Math.Max(maxSizeOfCoreDataAssetPack, coreTCFSizeOfTCF);
+                maxSizeOfCoreDataAssetPack = System.Math.Max(maxSizeOfCoreDataAssetPack, coreSizeOfTCF);
                 // Takes the largest sum for a single format, not the sum of the two separate
                 // maxima.
-                maxSizeOfBothAssetPacks = System.Math.Max(maxSizeOfBothAssetPacks, sizeOfTCF + coreTCFSizeOfTCF);
+                maxSizeOfBothAssetPacks = System.Math.Max(maxSizeOfBothAssetPacks, sizeOfTCF + coreSizeOfTCF);
             }
 
             var hasStreamingAssets = false;
@@ -246,8 +246,8 @@ namespace UnityEditor.Android
             var andString = hasStreamingAssets ? "," : "and";
             var bundleDataText = hasCoreDataAssetPack ? $"{andString} {(maxSizeOfCoreDataAssetPack / (1024 * 1024))}MB of core data assets into the {dataAssetsDeliveryType.Name} delivery type asset pack" : "";
             var bundleStreamingText = hasStreamingAssets ? $"and {(streamingAssetsSize / (1024 * 1024))}MB of streaming assets into the {streamingAssetsDeliveryType.Name} delivery type asset pack" : "";
-            var inFact = $"The total size of core Unity asset packs went over the maximum asset pack size allowed by the Google Play Store. Most likely the app upload to the Play Store will fail. You should try to reduce the size of your assets or move some of them into the custom asset pack. Unity is packing {bundleCoreText} {bundleDataText} {bundleStreamingText}. Play Store has a {k_MaxDownloadSizeForInstallTimeDelivery / (1024 * 1024)}MB size limit for all install-time asset packs and {k_MaxDownloadSizeForFastFollow / (1024 * 1024)}MB size limit for each fast-follow asset pack. See https://developer.android.com/guide/playcore/asset-delivery#download-size-limits for more details.";
-            Debug.LogWarning(inFact);
+            var warningMessage = $"The total size of core Unity asset packs went over the maximum asset pack size allowed by the Google Play Store. Most likely the app upload to the Play Store will fail. You should try to reduce the size of your assets or move some of them into the custom asset pack. Unity is packing {bundleCoreText} {bundleDataText} {bundleStreamingText}. Play Store has a {k_MaxDownloadSizeForInstallTimeDelivery / (1024 * 1024)}MB size limit for all install-time asset packs and {k_MaxDownloadSizeForFastFollow / (1024 * 1024)}MB size limit for each fast-follow asset pack. See https://developer.android.com/guide/playcore/asset-delivery#download-size-limits for more details.";
+            Debug.LogWarning(warningMessage);
         }
 
         /// <summary>
