@@ -582,7 +582,7 @@ namespace UnityEditor.Android
         /// </summary>
         private string FindClassName()
         {
-            var availableNames = TypeCache.GetTypesDerivedFrom<AndroidProjectFilesModifier>().Select(t => t.Name);
+            var takenNames = TypeCache.GetTypesDerivedFrom<AndroidProjectFilesModifier>().Select(t => t.Name);
             string className;
             int index = 0;
             do
@@ -590,7 +590,7 @@ namespace UnityEditor.Android
                 className = "ModifyProjectScript" + (index == 0 ? string.Empty : index.ToString());
                 index++;
             }
-            while (availableNames.Contains(className));
+            while (takenNames.Contains(className));
 
             return className;
         }
