@@ -467,8 +467,8 @@ namespace UnityEditor.Android.PostProcessor.Tasks
                     $"* Navigate to \"{sdkManagerDir}\"\n" +
                     $"* Execute {Utils.Bat("sdkmanager")} --install \"cmake;{cmakeVersion}\"\n";
 
-                var em = context.Get<bool>("ExportAndroidProject");
-                if (em)
+                var exportAndroidProject = context.Get<bool>("ExportAndroidProject");
+                if (exportAndroidProject)
                     Debug.LogWarning(message);
                 else
                     CancelPostProcess.AbortBuild($"Missing CMake {cmakeVersion}", message);
