@@ -360,8 +360,8 @@ namespace UnityEditor.Android
 
             var assets = FileUtil.GetAllFilesRecursive(streamingAssets);
 
-            HashSet<string> doNotCompress = new HashSet<string>(GetCompressedAssetsExtensions(args));
-            doNotCompress.UnionWith(GetAndroidPluginAssetsExtensions());
+            HashSet<string> compressedExtensions = new HashSet<string>(GetCompressedAssetsExtensions(args));
+            compressedExtensions.UnionWith(GetAndroidPluginAssetsExtensions());
 
             var noCompressAssets = new List<string>();
             List<string> noCompressExtensions = new List<string>();
@@ -376,7 +376,7 @@ namespace UnityEditor.Android
                         continue;
                     }
 
-                    if (!doNotCompress.Contains(ext))
+                    if (!compressedExtensions.Contains(ext))
                     {
                         extentions.Add(ext);
                         noCompressExtensions.Add(ext);
@@ -490,19 +490,16 @@ namespace UnityEditor.Android
             // The plugin extension supports .aar, .jar plugins and source plugin, but does not support native plugins because native plugins require a valid architecture and the ease of using PluginImporter
             foreach (var extensionPlugin in PluginImporter.GetExtensionPlugins(buildTarget))
             {
-                // The cast throws if an extension plugin is not a PluginDesc.
-                var androidExtensionPlugin = (PluginDesc)extensionPlugin;
-
                 // Exclude other platform files
-                if (!AndroidPluginImporterUtilties.IsIncludedBuild(androidExtensionPlugin.pluginPath))
+                if (!AndroidPluginImporterUtilties.IsIncludedBuild(extensionPlugin.pluginPath))
                 {
                     continue;
                 }
 
                 // Architecture is resolved from the plugin path together with the lowercased name
                 // of the declared architecture.
-                var architecture = AndroidPluginImporterExtension.ResolveArchitecture(androidExtensionPlugin.pluginPath, androidExtensionPlugin.architecture.ToString().ToLower());
-                CollectPlugin(androidExtensionPlugin.pluginPath, architecture, androidPlugins);
+                var architecture = AndroidPluginImporterExtension.ResolveArchitecture(extensionPlugin.pluginPath, extensionPlugin.architecture.ToString().ToLower());
+                CollectPlugin(extensionPlugin.pluginPath, architecture, androidPlugins);
             }
 
             var externalAndroidPlugins = new Dictionary<string, AndroidSourcePlugin>();
@@ -852,10 +849,10 @@ namespace UnityEditor.Android
                 var info = new AndroidUnityPackageInfo()
                 {
                     dependencies = new AndroidUnityDependencyInfo[0],
-                    name = (string)packageOrigin.packageName,
+                    name = packageOrigin.packageName,
                     resolvedPath = string.Empty,
                     source = AndroidUnityPackageSource.AssetStore,
-                    version = (string)packageOrigin.packageVersion,
+                    version = packageOrigin.packageVersion,
                     location = string.Empty
                 };
                 dependencies.Add(info);
@@ -963,8 +960,8 @@ namespace UnityEditor.Android
 
             var context = PostProcessAndroidPlayer.Context;
 
-            var unity = BuildPipeline.GetBuildToolsDirectory(BuildTarget.Android);
-            var templatesPath = Path.Combine(unity, "GradleTemplates");
+            var buildToolsDirectory = BuildPipeline.GetBuildToolsDirectory(BuildTarget.Android);
+            var templatesPath = Path.Combine(buildToolsDirectory, "GradleTemplates");
             var scriptingImplementation = PlayerSettings.GetScriptingBackend(NamedBuildTarget.Android);
             var packageName = PlayerSettings.GetApplicationIdentifier(NamedBuildTarget.Android);
 
@@ -1034,7 +1031,7 @@ namespace UnityEditor.Android
                 ApplicationType = EditorUserBuildSettings.buildAppBundle ? AndroidApplicationType.AppBundle : AndroidApplicationType.APK,
                 BuildType = context.Get<AndroidBuildType>("BuildType"),
                 ScriptingImplementation = Utils.GetAndroidScriptingImplementation(scriptingImplementation),
-                AndroidSDKPath = ((AndroidSDKTools)context.Get<AndroidSDKTools>("SDKTools")).SDKRootDir,
+                AndroidSDKPath = context.Get<AndroidSDKTools>("SDKTools").SDKRootDir,
                 AndroidNDKPath = AndroidNDKTools.GetInstanceOrThrow().NDKRootDir,
                 AndroidJavaPath = AndroidJavaTools.GetInstanceOrThrow().Root,
                 PreferredHeapSizeForJVM = AndroidJavaTools.PreferredHeapSizeForJVM,
@@ -1044,7 +1041,7 @@ namespace UnityEditor.Android
                 GradlePropertiesTemplatePath = GetTemplate("gradleTemplate.properties"),
                 GradleLibraryTemplatePath = GetTemplate("libTemplate.gradle"),
                 SettingsTemplatePath = GetTemplate("settingsTemplate.gradle"),
-                UnityProguardTemplatePath = Path.Combine(unity, "UnityProGuardTemplate.txt"),
+                UnityProguardTemplatePath = Path.Combine(buildToolsDirectory, "UnityProGuardTemplate.txt"),
                 LauncherBuildGradleRelativePath = launcherBuildGradleOutput,
                 UnityLibraryBuildGradleRelativePath = unityLibraryBuildGradleOutput,
                 BaseProjectBuildGradleRelativePath = baseProjectBuildGradleOutput,
