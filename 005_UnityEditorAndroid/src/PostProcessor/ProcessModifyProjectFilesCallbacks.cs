@@ -195,10 +195,10 @@ namespace UnityEditor.Android.PostProcessor
             // intermediate list; LoadGradleFile returns null for any whose ".xml" file does not
             // exist.
             var additionalLibrariesBuildGradleMetadataPaths = androidProjectFiles.AdditionalLibrariesBuildGradlePaths
-                .Select(p => new KeyValuePair<string, NPath>(p, new NPath(gradleArtifacts.Combine($"{p}.xml").ToString()))).ToDictionary(pair => pair.Key, pair => pair.Value);
+                .Select(p => new KeyValuePair<string, NPath>(p, gradleArtifacts.Combine($"{p}.xml"))).ToDictionary(pair => pair.Key, pair => pair.Value);
 
             var additionalLibrariesBuildGradlePaths = androidProjectFiles.AdditionalLibrariesBuildGradlePaths
-                .Select(p => new KeyValuePair<string, NPath>(p, new NPath(gradleArtifacts.Combine(p).ToString()))).ToDictionary(pair => pair.Key, pair => pair.Value);
+                .Select(p => new KeyValuePair<string, NPath>(p, gradleArtifacts.Combine(p))).ToDictionary(pair => pair.Key, pair => pair.Value);
 
             // Keyed by the library's relative build.gradle path; the same keys index the plain
             // paths and the merge states below.
