@@ -89,8 +89,7 @@ namespace UnityEditor.Android
         {
             // A new dictionary is built per call, so a caller editing the returned arrays does not
             // affect later calls.
-            var value = GetNewPlatformIconsInstance();
-            return value;
+            return GetNewPlatformIconsInstance();
         }
 
         public PlatformIconKind GetPlatformIconKindFromEnumValue(IconKind kind)
