@@ -50,8 +50,7 @@ namespace UnityEditor.Android.PostProcessor.Tasks
             else if (orientation == UIOrientation.AutoRotation)
             {
                 //Android is allowing AutoRotateToLandscape and AutoRotateToReversedLandscape as AutoRotateToLandscape
-                bool androidAuto = PlayerSettings.allowedAutorotateToLandscapeLeft || PlayerSettings.allowedAutorotateToLandscapeRight;
-                return androidAuto;
+                return PlayerSettings.allowedAutorotateToLandscapeLeft || PlayerSettings.allowedAutorotateToLandscapeRight;
             }
             return false;
         }
