@@ -87,8 +87,7 @@ namespace Unity.Android.Types
 
                 // Single throws if an enum bit has no descriptor in All or if two descriptors
                 // claim the same bit.
-                var d = All.Single(t => t.TargetArchitecture == architecture);
-                r.Add(d);
+                r.Add(All.Single(t => t.TargetArchitecture == architecture));
             }
 
             return r;
