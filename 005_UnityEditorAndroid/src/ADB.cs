@@ -87,7 +87,7 @@ namespace UnityEditor.Android
             {
                 // The elapsed time is written in a finally block, so it is printed even if the
                 // kill throws.
-                var watch = DateTime.Now;
+                var startTime = DateTime.Now;
                 try
                 {
                     // A wait of 0 skips the post-kill sleep.
@@ -95,7 +95,7 @@ namespace UnityEditor.Android
                 }
                 finally
                 {
-                    System.Console.WriteLine($"{content} in {(DateTime.Now - watch).TotalSeconds} seconds.");
+                    System.Console.WriteLine($"{content} in {(DateTime.Now - startTime).TotalSeconds} seconds.");
                 }
             }
         }
