@@ -61,9 +61,9 @@ namespace UnityEditor.Android
         CancellationTokenSource m_CancelCmd = null;
         Task m_Task = null;
 
-        public TargetScanWorker(string targetName, IDeploymentTargetsExtension ex)
+        public TargetScanWorker(string targetName, IDeploymentTargetsExtension extension)
         {
-            m_AndroidExtension = ex;
+            m_AndroidExtension = extension;
             PersistentData.TargetName = targetName;
 
             // The tick handler stays subscribed until Dispose removes it.
@@ -142,7 +142,7 @@ namespace UnityEditor.Android
                 m_CancelCmd = null;
             }
         }
-        private void DoScan(IDeploymentTargetsExtension ex, IDeploymentTargetsMainThreadContext ctx, CancellationToken cancelToken)
+        private void DoScan(IDeploymentTargetsExtension extension, IDeploymentTargetsMainThreadContext ctx, CancellationToken cancelToken)
         {
             using (s_ADBQueryPerfMarker.Auto())
             {
@@ -155,7 +155,7 @@ namespace UnityEditor.Android
                     cancelToken.ThrowIfCancellationRequested();
 
                     Stopwatch sw = Stopwatch.StartNew();
-                    targets = ex.GetKnownTargets(ctx, null);
+                    targets = extension.GetKnownTargets(ctx, null);
                     sw.Stop();
                     Console.WriteLine($"Android Extension - Scanning For ADB Devices {sw.ElapsedMilliseconds} ms");
 
