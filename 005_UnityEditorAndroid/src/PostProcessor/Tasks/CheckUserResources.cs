@@ -32,8 +32,8 @@ namespace UnityEditor.Android.PostProcessor.Tasks
             var dirs = new[] { "res", "assets" };
             foreach (var dir in dirs)
             {
-                var path2 = Path.Combine(pluginPath, dir);
-                if (Directory.Exists(path2))
+                var resourceDir = Path.Combine(pluginPath, dir);
+                if (Directory.Exists(resourceDir))
                 {
                     throw new Exception("OBSOLETE - Providing Android resources in Assets/Plugins/Android/" + dir + " was removed, please move your resources to an AAR or an Android Library. See \"AAR plug-ins and Android Libraries\" section of the Manual for more details.");
                 }
