@@ -42,7 +42,7 @@ namespace UnityEditor.Android
 
         public TargetProcessor() { }
 
-        /// <summary>Merged from the 003 copy, where a request is made with its list at once.</summary>
+        /// <summary>Creates a processor already armed with the given targets, as Assign does.</summary>
         public TargetProcessor(List<string> targets, CancellationToken cancelToken)
         {
             Assign(targets, cancelToken);
