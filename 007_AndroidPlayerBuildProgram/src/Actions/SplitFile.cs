@@ -67,7 +67,7 @@ namespace AndroidPlayerBuildProgram.Actions
             if (fileSize < SizeThreshold)
             {
                 var targetPath = GeneratePath(targetDir, sourceFile);
-                File.Copy(sourceFile.ToString(), targetPath, true);
+                File.Copy(sourceFile.ToString(), targetPath);
                 // The copy gets the current time as its write time instead of the source's.
                 File.SetLastWriteTimeUtc(targetPath, System.DateTime.UtcNow);
                 return;
