@@ -51,15 +51,18 @@ namespace Unity.Android.Gradle
         }
 
         /// <summary>
-        /// Walks only the source's non-empty elements and finds each counterpart in the destination
-        /// by ID, so it must run after the content copy has created those counterparts. Child
-        /// blocks are searched among all destination elements, but child properties only among its
-        /// default elements. A missing counterpart throws.
+        /// Walks only the source's non-empty elements, none for a raw source, and finds each
+        /// counterpart in the destination by ID, so it must run after the content copy has created those counterparts. Child
+        /// blocks and properties are searched among all destination elements. A missing counterpart
+        /// throws.
         /// </summary>
         private static void CopyDependenciesRecursively(BaseBlock source, BaseBlock destination)
         {
             // The block's own dependency IDs are added before descending into its children.
             destination.AddElementDependencies(source.GetElementDependenciesIDs());
+            // A raw block's text holds its children, whose elements can't be read.
+            if (source.RawValue != null)
+                return;
 
             foreach (BaseElement element in source.AllNonEmptyElements())
             {
@@ -73,7 +76,7 @@ namespace Unity.Android.Gradle
                 }
                 else if (element is BaseProperty property)
                 {
-                    BaseProperty foundDefaultProperty = destination.DefaultElements.FirstOrDefault(de => de.GetID() == property.GetID()) as BaseProperty;
+                    BaseProperty foundDefaultProperty = destination.AllElements().FirstOrDefault(de => de.GetID() == property.GetID()) as BaseProperty;
                     if (foundDefaultProperty == null)
                         throw new System.Exception($"Child property not found in the destination block when trying to copy element dependencies.");
 
@@ -366,7 +369,7 @@ namespace Unity.Android.Gradle
         }
 
         /// <summary>
-        /// Checks a's direct dependency IDs for b's ID, then recurses into a dependency of a,
+        /// Checks a's direct dependency IDs for b's ID, then recurses into each dependency of a,
         /// resolved through a's parent with GetElement.
         /// </summary>
         private static bool ContainsElementInDependenciesTree(BaseElement a, BaseElement b)
@@ -377,7 +380,8 @@ namespace Unity.Android.Gradle
             foreach (uint elementDependencyId in a.GetElementDependenciesIDs())
             {
                 var dependency = a.Parent.GetElement(elementDependencyId, true);
-                return ContainsElementInDependenciesTree(dependency, b);
+                if (ContainsElementInDependenciesTree(dependency, b))
+                    return true;
             }
 
             return false;

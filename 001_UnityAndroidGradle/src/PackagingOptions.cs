@@ -175,14 +175,13 @@ namespace Unity.Android.Gradle
         }
 
         /// <summary>
-        /// Adds specified value to the "pickFirst" property.
+        /// Adds specified value to the "pickFirst" property and returns the added instance.
         /// </summary>
         /// <param name="value">String value to set.</param>
-        public void AddPickFirst(string value)
+        /// <returns>Instance of added <see cref="PropertyString"/>. Null if value already exists.</returns>
+        public PropertyString AddPickFirst(string value)
         {
-            // Unlike the other three Add methods, this discards the added property. The caller
-            // therefore cannot tell whether a duplicate was skipped.
-            AddStringProperty(k_PickFirst, value);
+            return AddStringProperty(k_PickFirst, value);
         }
 
         /// <summary>

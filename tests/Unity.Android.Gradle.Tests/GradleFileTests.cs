@@ -30,6 +30,14 @@ android {
 
             file.Android.DefaultConfig.MinSdkVersion.Set(26);
             file.Dependencies.AddDependencyImplementationByName("androidx.core:core:1.9.0");
+            // x needs y and w, and w needs z: z, found through x's second dependency, comes first.
+            var x = file.Android.AddElement(new Block("x", "1"));
+            var z = file.Android.AddElement(new Block("z", "2"));
+            var y = file.Android.AddElement(new Block("y", "3"));
+            var w = file.Android.AddElement(new Block("w", "4"));
+            x.AddElementDependency(y);
+            x.AddElementDependency(w);
+            w.AddElementDependency(z);
             var written = file.ToString();
 
             Assert.Contains("minSdkVersion 26", written);
@@ -38,6 +46,7 @@ android {
             Assert.Contains("com.android.application", written);
             Assert.Contains("// Spiel für alle", written);
             Assert.Contains("implementation project(':unityLibrary')\n    implementation 'androidx.core:core:1.9.0'\n}", written.Replace("\r", ""));
+            Assert.Contains("z {\n        2\n    }\n\n    y {\n        3\n    }\n\n    w {\n        4\n    }\n\n    x {", written.Replace("\r", ""));
         }
 
         [Fact]

@@ -50,6 +50,17 @@ namespace Unity.Android.Gradle.Tests
             Assert.Empty(state.Conflicts);
             Assert.Contains("already resolved by another AndroidProjectFilesModifier",
                 Assert.ThrowsAny<System.Exception>(() => state.ResolveConflicts("build.gradle", second.ResolvedElements)).Message);
+
+            // One edit leaves the block as raw text; a later one replaces it with an added property.
+            var third = (ModuleBuildGradleFile)file.Clone();
+            third.Android.DefaultConfig.SetRaw("minSdkVersion 29");
+            GradleMerger.MergeElements(file, third, state);
+            var fourth = (ModuleBuildGradleFile)file.Clone();
+            fourth.Android.DefaultConfig.Clear();
+            fourth.Android.DefaultConfig.AddElement(new Property<string>("testInstrumentationRunner", "'x.Runner'"));
+            GradleMerger.MergeElements(file, fourth, state);
+            Assert.Contains("testInstrumentationRunner 'x.Runner'", file.ToString());
+            Assert.DoesNotContain("minSdkVersion 29", file.ToString());
         }
 
         [Fact]
