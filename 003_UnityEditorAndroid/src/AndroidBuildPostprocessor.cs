@@ -695,7 +695,7 @@ namespace UnityEditor.Android
             var createInfo = new AndroidGradleProjectCreateInfo
             {
                 HostPlatform = Utils.GetAndroidHostPlatform(Application.platform),
-                ApplicationType = EditorUserBuildSettings.buildAppBundle ? ApplicationType.AndroidPackage : ApplicationType.AndroidPlayer,
+                ApplicationType = EditorUserBuildSettings.buildAppBundle ? AndroidApplicationType.AppBundle : AndroidApplicationType.APK,
                 BuildType = context.Get<BuildType>("BuildType"),
                 ScriptingImplementation = Utils.GetAndroidScriptingImplementation(scriptingBackend),
                 AndroidSDKPath = context.Get<AndroidSDKTools>("SDKTools").SDKRootDir,
