@@ -52,9 +52,9 @@ namespace Unity.Android.Gradle
 
         /// <summary>
         /// Walks only the source's non-empty elements, none for a raw source, and finds each
-        /// counterpart in the destination by ID, so it must run after the content copy has created those counterparts. Child
-        /// blocks and properties are searched among all destination elements. A missing counterpart
-        /// throws.
+        /// counterpart in the destination by ID, so it must run after the content copy has created
+        /// those counterparts. Child blocks and properties are searched among all destination
+        /// elements. A missing counterpart throws.
         /// </summary>
         private static void CopyDependenciesRecursively(BaseBlock source, BaseBlock destination)
         {
